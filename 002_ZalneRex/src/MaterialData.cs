@@ -1,0 +1,214 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace ZalneRex
+{
+    /// <summary>
+    /// Owns three 8-byte native cells each holding an attribute handle; all are destroyed together
+    /// on release.
+    /// </summary>
+    public class MaterialData : IDisposable
+    {
+        public unsafe MaterialData()
+        {
+            // A null allocation leaves the field null; the flag is set in both branches, so the
+            // finally only frees when the create call throws.
+            LcNwcMaterial* numPtr = (LcNwcMaterial*) Module1.@new(8UL);
+            Boolean flag = false;
+            try
+            {
+                if (numPtr != null)
+                {
+                    *((long*) numPtr) = Module1.LiNwcMaterialCreate();
+                    flag = true;
+                    this.m_material = numPtr;
+                }
+                else
+                {
+                    this.m_material = null;
+                    flag = true;
+                }
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    Module1.delete((void*) numPtr, 8UL);
+                }
+            }
+            // Same pattern as above for the Autodesk material cell.
+            LcNwcAutodeskMaterial* ptrPointer2 = (LcNwcAutodeskMaterial*) Module1.@new(8UL);
+            flag = false;
+            try
+            {
+                if (ptrPointer2 != null)
+                {
+                    *((long*) ptrPointer2) = Module1.LiNwcAutodeskMaterialCreate();
+                    flag = true;
+                    this.m_adsk_material = ptrPointer2;
+                }
+                else
+                {
+                    this.m_adsk_material = null;
+                    flag = true;
+                }
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    Module1.delete((void*) ptrPointer2, 8UL);
+                }
+            }
+            // Same pattern for the property attribute cell.
+            LcNwcPropertyAttribute* pointer2 = (LcNwcPropertyAttribute*) Module1.@new(8UL);
+            flag = false;
+            try
+            {
+                if (pointer2 != null)
+                {
+                    *((long*) pointer2) = Module1.LiNwcPropertyAttributeCreate();
+                    flag = true;
+                    this.m_prop_attribute = pointer2;
+                }
+                else
+                {
+                    this.m_prop_attribute = null;
+                    flag = true;
+                }
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    Module1.delete((void*) pointer2, 8UL);
+                }
+            }
+            this.m_name = "";
+            this.m_id = 0;
+            GC.KeepAlive(this);
+        }
+
+        private void DisposeCore()
+        {
+            this.ReleaseResources();
+        }
+
+        private unsafe void ReleaseResources()
+        {
+            LcNwcPropertyAttribute* pointer2;
+            LcNwcAutodeskMaterial* matPtr;
+            LcNwcMaterial* ptrPointer1;
+            // Each cell's handle is destroyed before its 8-byte block is freed, and fields are
+            // nulled so repeat calls are no-ops.
+            LcNwcMaterial* ptrPointer2 = this.m_material;
+            if (ptrPointer2 != null)
+            {
+                ptrPointer1 = ptrPointer2;
+                Module1.LiNwcAttributeDestroy(*((long*) ptrPointer1));
+                Module1.delete((void*) ptrPointer1, 8UL);
+                this.m_material = null;
+            }
+            LcNwcAutodeskMaterial* mAdskMaterial = this.m_adsk_material;
+            if (mAdskMaterial != null)
+            {
+                matPtr = mAdskMaterial;
+                Module1.LiNwcAttributeDestroy(*((long*) matPtr));
+                Module1.delete((void*) matPtr, 8UL);
+                this.m_adsk_material = null;
+            }
+            LcNwcPropertyAttribute* mPropAttribute = this.m_prop_attribute;
+            if (mPropAttribute != null)
+            {
+                pointer2 = mPropAttribute;
+                Module1.LiNwcAttributeDestroy(*((long*) pointer2));
+                Module1.delete((void*) pointer2, 8UL);
+                this.m_prop_attribute = null;
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Returned pointers are owned by this object and become invalid after Dispose.
+        /// </summary>
+        public unsafe LcNwcMaterial* Material()
+        {
+            return (LcNwcMaterial*) this.m_material;
+        }
+
+        public unsafe LcNwcAutodeskMaterial* AdskMaterial()
+        {
+            return (LcNwcAutodeskMaterial*) this.m_adsk_material;
+        }
+
+        public unsafe LcNwcPropertyAttribute* Properties()
+        {
+            return (LcNwcPropertyAttribute*) this.m_prop_attribute;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe Boolean IsValid()
+        {
+            Int32 num;
+            LcNwcMaterial* mMaterial = (LcNwcMaterial*) this.m_material;
+            // Valid only when the cell exists and holds a non-zero handle; the other two
+            // attributes are not checked.
+            if ((mMaterial != null) && ((Int64) (*((long*) mMaterial))) != 0L)
+            {
+                num = 1;
+            }
+            else
+            {
+                num = 0;
+            }
+            GC.KeepAlive(this);
+            return ((Byte) num) != 0;
+        }
+
+        public void SetId(String name, Int32 id)
+        {
+            // Null or empty names keep the previous name, while the id is always replaced.
+            if (!String.IsNullOrEmpty(name))
+            {
+                this.m_name = name;
+            }
+            this.m_id = id;
+        }
+
+        public String GetName()
+        {
+            return this.m_name;
+        }
+
+        public Int32 GetId()
+        {
+            return this.m_id;
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
+        {
+            if (disposing)
+            {
+                this.DisposeCore();
+            }
+            else
+            {
+                this.ReleaseResources();
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        private String m_name;
+        private Int32 m_id;
+        private unsafe LcNwcMaterial* m_material;
+        private unsafe LcNwcAutodeskMaterial* m_adsk_material;
+        private unsafe LcNwcPropertyAttribute* m_prop_attribute;
+    }
+}

@@ -1,0 +1,1499 @@
+using cli;
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using Autodesk.Pelvotor.Api;
+using Autodesk.Pelvotor.Api.DocumentParts;
+using Autodesk.Pelvotor.Api.Interop.ComApi;
+using Autodesk.Pelvotor.Gui;
+using Autodesk.Pelvotor.Internal.ApiImplementation;
+using Autodesk.Pelvotor.OdViewDll;
+using Pelvotor.Glue.Rest.Interop;
+
+internal partial class Module1
+{
+    /// <summary>
+    /// Placement form. It returns _Where unchanged and ignores the size, so no memory is allocated
+    /// here.
+    /// </summary>
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, j.__clr_placement_new_t __unnamed002)
+    {
+        return _Where;
+    }
+
+    internal unsafe static void* @new(ulong _Size, void* _Where)
+    {
+        return _Where;
+    }
+
+    internal static int HRESULT_FROM_WIN32(uint x)
+    {
+        if ((int)x <= 0)
+        {
+            return (int)x;
+        }
+        // Non-positive inputs pass through unchanged, so zero stays success and values that
+        // already have the high bit set keep it. Positive codes keep their low 16 bits under
+        // 0x80070000. For example, 5 becomes 0x80070005.
+        return (int)(x & 65535U) | -2147024896;
+    }
+
+    internal unsafe static int GetObject(void* h, int c, void* pv)
+    {
+        return Module1.GetObjectW(h, c, pv);
+    }
+
+    internal unsafe static long SendMessage(HWND__* hWnd, uint Msg, ulong wParam, long lParam)
+    {
+        return Module1.SendMessageW(hWnd, Msg, wParam, lParam);
+    }
+
+    internal unsafe static HWND__* GetNextWindow(HWND__* hWnd, uint nDirection)
+    {
+        return Module1.GetWindow(hWnd, nDirection);
+    }
+
+    internal static int abs(int _X)
+    {
+        return Math.Abs(_X);
+    }
+
+    internal unsafe static int AtlMultiplyUInt(uint* piResult, uint iLeft, uint iRight)
+    {
+        // Widening both operands to 64 bits makes the product exact, so comparing it against
+        // uint.MaxValue detects overflow. For example, 65536 * 65536 = 4294967296 fails.
+        ulong num = (ulong)iLeft * (ulong)iRight;
+        int result;
+        if (num > uint.MaxValue)
+        {
+            // *piResult is left untouched on failure.
+            result = Module1.HRESULT_FROM_WIN32(534U);
+        }
+        else
+        {
+            *piResult = (uint)num;
+            result = 0;
+        }
+        return result;
+    }
+
+    internal unsafe static void AtlRaiseException(uint dwExceptionCode, uint dwExceptionFlags)
+    {
+        Module1.RaiseException(dwExceptionCode, dwExceptionFlags, 0U, 0L);
+    }
+
+    internal static void AtlThrowImpl(int hr)
+    {
+        // -2147024882 is 0x8007000E. Only this HRESULT goes to AfxThrowMemoryException. Every
+        // other value, including success codes, reaches AfxThrowOleException.
+        if (hr == -2147024882)
+        {
+            Module1.AfxThrowMemoryException();
+        }
+        Module1.AfxThrowOleException(hr);
+    }
+
+    internal unsafe static int InitCriticalSection(ATL.CComCriticalSection* b)
+    {
+        int result = 0;
+        if (Module1.elf((_RTL_CRITICAL_SECTION*)b, 0U, 0U) == 0)
+        {
+            uint lastError;
+            uint value;
+            // GetLastError has to be read straight after elf fails, before any other Win32 call
+            // can overwrite it. The branch below applies the same mapping as HRESULT_FROM_WIN32,
+            // because 2147942400 is 0x80070000.
+            if ((int)(lastError = Module1.GetLastError()) <= 0)
+            {
+                value = lastError;
+            }
+            else
+            {
+                value = ((lastError & 65535U) | 2147942400U);
+            }
+            result = (int)value;
+        }
+        // Returns 0 when elf succeeds. Otherwise it returns the mapped last error.
+        return result;
+    }
+
+    internal unsafe static int TermCriticalSection(ATL.CComCriticalSection* b)
+    {
+        Module1.DeleteCriticalSection((_RTL_CRITICAL_SECTION*)b);
+        return 0;
+    }
+
+    internal unsafe static char* CopyBstr(ATL.CComBSTR* b)
+    {
+        // The first pointer-sized field of a CComBSTR is the string pointer itself.
+        ulong num = (ulong)(*(long*)b);
+        char* result;
+        // A null BSTR copies to null, not to an empty string.
+        if ((byte)((num == 0UL) ? 1 : 0) != 0)
+        {
+            result = null;
+        }
+        else if (num != 0UL)
+        {
+            // The copy uses the byte length, so characters after an embedded null are kept too.
+            uint len = Module1.SysStringByteLen(num);
+            result = Module1.SysAllocStringByteLen(*(long*)b, len);
+        }
+        else
+        {
+            result = Module1.SysAllocStringByteLen(0L, 0U);
+        }
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal unsafe static bool IsBstrEmpty(ATL.CComBSTR* b)
+    {
+        return (byte)((*(long*)b == 0L) ? 1 : 0) != 0;
+    }
+
+    internal unsafe static int CopyVariant(ATL.CComVariant* b, tagVARIANT* pSrc)
+    {
+        return Module1.VariantCopy((tagVARIANT*)b, pSrc);
+    }
+
+    internal unsafe static void InitNilStringData(ATL.CNilStringData* b, ATL.IAtlStringMgr* pMgr)
+    {
+        *(long*)b = (long)pMgr;
+    }
+
+    [SpecialName]
+    internal unsafe static ATL.CFileTimeSpan* AssignFileTimeSpan(ATL.CFileTimeSpan* b, ATL.CFileTimeSpan* span)
+    {
+        *(long*)b = *(long*)span;
+        return b;
+    }
+
+    internal static int _AfxInitManaged()
+    {
+        return 0;
+    }
+
+    [SpecialName]
+    internal unsafe static CDumpContext* AssignDumpContext(CDumpContext* b, CDumpContext* dcSrc)
+    {
+        return b;
+    }
+
+    [SpecialName]
+    internal unsafe static ATL.CHandle* MoveHandle(ATL.CHandle* b, ATL.CHandle* h)
+    {
+        // Ownership moves. The source is cleared so that only b holds the handle afterwards.
+        void* value = (void*)(*(long*)h);
+        *(long*)h = 0L;
+        *(long*)b = (long)value;
+        return b;
+    }
+
+    internal unsafe static void AttachHandle(ATL.CHandle* b, void* h)
+    {
+        *(long*)b = (long)h;
+    }
+
+    internal unsafe static void* DetachHandle(ATL.CHandle* b)
+    {
+        // The handle is cleared from b, and the caller becomes responsible for it.
+        long result = *(long*)b;
+        *(long*)b = 0L;
+        return (void*)result;
+    }
+
+    internal unsafe static ATL.CAtlReleaseManagedClassFactories* ConstructReleaseManagedClassFactories(ATL.CAtlReleaseManagedClassFactories* b)
+    {
+        return b;
+    }
+
+    internal unsafe static void RegisterReleaseManagedClassFactoriesCleanup()
+    {
+        // Queues czf to run when the module shuts down.
+        Module1._atexit_m((delegate*<void>)&Module1.czf);
+    }
+
+    internal unsafe static ATL.IAtlStringMgr* GetStringMgrInterface(ATL.CAtlStringMgr* b)
+    {
+        return (ATL.IAtlStringMgr*)b;
+    }
+
+    internal static void InitializeStringMgr()
+    {
+    }
+
+    internal unsafe static void DestroyStringMgr(ATL.CAtlStringMgr* b)
+    {
+    }
+
+    internal unsafe static ATL.ATLImplementationDetails.CAtlStringMgrStaticInitializer* ConstructStringMgrStaticInitializer(ATL.ATLImplementationDetails.CAtlStringMgrStaticInitializer* b)
+    {
+        Module1.czm();
+        return b;
+    }
+
+    internal unsafe static void InitializeStringMgrStatics()
+    {
+        Module1.czm();
+    }
+
+    internal unsafe static void AttachGraphicsPath(Gdiplus.GraphicsPath* b, Gdiplus.GpPath* nativePath)
+    {
+        *(long*)b = (long)nativePath;
+    }
+
+    internal static int ComputePitch(int nWidth, int nBPP)
+    {
+        // Rounds each row up to a multiple of 32 bits and returns bytes. For example, width 10 at
+        // 24 bits per pixel gives 240 + 31 = 271, then 271 / 32 = 8, then 8 * 4 = 32 bytes.
+        return (nWidth * nBPP + 31) / 32 * 4;
+    }
+
+    internal unsafe static ATL.ATLImplementationDetails.CImageStaticInitializer* ConstructImageStaticInitializer(ATL.ATLImplementationDetails.CImageStaticInitializer* b)
+    {
+        Module1.dai();
+        Module1.dak();
+        return b;
+    }
+
+    internal unsafe static void DestroyInitGdiPlus(ATL.CImage.CInitGDIPlus* b)
+    {
+        Module1.dar(b);
+    }
+
+    internal static long MaxDuration()
+    {
+        return 9223372036854775807L;
+    }
+
+    internal unsafe static void DestroyExceptionPtr(std.exception_ptr* b)
+    {
+        Module1.__ExceptionPtrDestroy(b);
+    }
+
+    [SpecialName]
+    internal unsafe static std.exception_ptr* AssignExceptionPtr(std.exception_ptr* b, std.exception_ptr* _Rhs)
+    {
+        Module1.__ExceptionPtrCopy(b, _Rhs);
+        return b;
+    }
+
+    internal unsafe static void* AllocateBytes(ulong _Bytes)
+    {
+        // Plain heap allocation with no size split. It is released through delete, not through the
+        // dhf path.
+        return Module1.@new(_Bytes);
+    }
+
+    internal unsafe static void DestroyContainerBase0(std._Container_base0* b)
+    {
+    }
+
+    internal unsafe static void SwapContainerBase0(std._Container_base0* b, std._Container_base0* A_0)
+    {
+    }
+
+    internal unsafe static void AllocContainerProxy0(std._Container_base0* b, std._Fake_allocator* A_0)
+    {
+    }
+
+    internal unsafe static void AdoptIterator(std._Iterator_base12* b, std._Container_base12* _Parent)
+    {
+        // A null parent leaves the iterator pointing at nothing.
+        if (_Parent != null)
+        {
+            *(long*)b = *(long*)_Parent;
+            return;
+        }
+        *(long*)b = 0L;
+    }
+
+    internal unsafe static std._Fake_proxy_ptr_impl* ConstructFakeProxy(std._Fake_proxy_ptr_impl* b, std._Fake_allocator* A_0, std._Container_base0* A_1)
+    {
+        return b;
+    }
+
+    internal unsafe static void DestroyFakeProxy(std._Fake_proxy_ptr_impl* b)
+    {
+    }
+
+    [SpecialName]
+    internal unsafe static std.gw* AssignGw(std.gw* b, std.gw* A_0)
+    {
+        return b;
+    }
+
+    internal unsafe static long ResolveWindowProcResult(long lAppFrameResult, HWND__* hWnd, uint uMsg, ulong wParam, long lParam)
+    {
+        // DefWindowProcW is always called, even when its result is then thrown away, so the
+        // default handling of the message still happens.
+        long num = Module1.DefWindowProcW(hWnd, uMsg, wParam, lParam);
+        long result;
+        // A non-zero frame result means the default procedure's value is returned. Zero forces a
+        // result of 0.
+        if (lAppFrameResult != 0L)
+        {
+            result = num;
+        }
+        else
+        {
+            result = 0L;
+        }
+        return result;
+    }
+
+    internal unsafe static long DispatchAppFrameMessage(AdApplicationFrame* pAppFrame, HWND__* hWnd, uint uMsg, ulong wParam, long lParam)
+    {
+        long num;
+        if (pAppFrame != null)
+        {
+            // The frame sees the message before DefWindowProcW does.
+            num = Module1.emw(pAppFrame, hWnd, uMsg, wParam, lParam);
+        }
+        else
+        {
+            // Without a frame, the message is treated as if the frame asked for default handling,
+            // so the caller gets DefWindowProcW's value.
+            num = 1L;
+        }
+        // This runs for every message, whatever the frame returned. Only the returned value
+        // depends on it.
+        long num2 = Module1.DefWindowProcW(hWnd, uMsg, wParam, lParam);
+        long result;
+        if (num != 0L)
+        {
+            result = num2;
+        }
+        else
+        {
+            result = 0L;
+        }
+        return result;
+    }
+
+    [SpecialName]
+    internal unsafe static LcUAnonWeakReference* AssignAnonWeakReference(LcUAnonWeakReference* b, LcUAnonWeakReference* x)
+    {
+        Module1.elp((LcUBaseWeakReference*)b, (LcUBaseWeakReference*)x);
+        return b;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal unsafe static bool LoadWebServices(WebServicesLoader* b)
+    {
+        Module1.els();
+        return true;
+    }
+
+    internal unsafe static void OnWebServicesChanged(WebServicesObserver* b, LcWebServicesManagerObserver.ChangeType change_type)
+    {
+        switch (change_type)
+        {
+        // Each native change type is forwarded to the matching AppFrameBridge event.
+        case LcWebServicesManagerObserver.ChangeType.SignedIn:
+            AppFrameBridge.RaiseSignedIn();
+            break;
+        case LcWebServicesManagerObserver.ChangeType.SignedOut:
+            AppFrameBridge.RaiseSignedOut();
+            break;
+        case LcWebServicesManagerObserver.ChangeType.SigningOut:
+            AppFrameBridge.RaiseSigningOut();
+            break;
+        default:
+            // Change types not listed here are ignored.
+            if (change_type != LcWebServicesManagerObserver.ChangeType.ServerTypeChanged)
+            {
+                return;
+            }
+            AppFrameBridge.RaiseServerTypeChanged();
+            break;
+        }
+    }
+
+    internal unsafe static void DestroyNa(std.na* b)
+    {
+    }
+
+    internal unsafe static void DestroyNe(std.ne* b)
+    {
+    }
+
+    internal unsafe static std.ni* GetAllocatorFromGx(std.gx* b)
+    {
+        return (std.ni*)b;
+    }
+
+    internal unsafe static std.ni* GetAllocatorFromGxAlt(std.gx* b)
+    {
+        return (std.ni*)b;
+    }
+
+    internal unsafe static void DestroyBxty(std.ne._Bxty* b)
+    {
+    }
+
+    internal unsafe static std.ni* CopyAllocator(std.ni* b, std.ni* _Al)
+    {
+        return b;
+    }
+
+    internal unsafe static ulong* MaxOf(ulong* _Left, ulong* _Right)
+    {
+        // On a tie the left pointer is returned. The result is one of the two pointers, not a copy
+        // of the value.
+        if (*_Left >= *_Right)
+        {
+            return _Left;
+        }
+        return _Right;
+    }
+
+    internal unsafe static std.ni* GetAllocatorFromNa(std.na* b)
+    {
+        return (std.ni*)b;
+    }
+
+    internal unsafe static std.ni* GetAllocatorFromNaAlt(std.na* b)
+    {
+        return (std.ni*)b;
+    }
+
+    internal unsafe static void SwapGx(std.gx* b, std.gx* _Right)
+    {
+    }
+
+    internal unsafe static ulong MaxSizeGx(std.gx* b)
+    {
+        return 9223372036854775807UL;
+    }
+
+    internal unsafe static sbyte* AllocateChars(std.ni* b, ulong _Count)
+    {
+        void* result;
+        // Requests of 4096 bytes or more go through dhf, and smaller non-zero ones go through new.
+        // A zero count yields null without allocating.
+        if (_Count >= 4096UL)
+        {
+            result = Module1.dhf(_Count);
+        }
+        else if (_Count != 0UL)
+        {
+            result = Module1.@new(_Count);
+        }
+        else
+        {
+            result = null;
+        }
+        return (sbyte*)result;
+    }
+
+    internal unsafe static void AssignChar(sbyte* _Left, sbyte* _Right)
+    {
+        *_Left = *_Right;
+    }
+
+    internal unsafe static ulong MaxSizeAllocator(std.ni* A_0)
+    {
+        return ulong.MaxValue;
+    }
+
+    internal unsafe static int AtlAddULong(ulong* ptResult, ulong tLeft, ulong tRight)
+    {
+        // The sum is checked by subtraction so that the overflowing addition is never computed.
+        // The output is written only on success.
+        if (ulong.MaxValue - tLeft < tRight)
+        {
+            return Module1.HRESULT_FROM_WIN32(534U);
+        }
+        *(long*)ptResult = (long)(tLeft + tRight);
+        return 0;
+    }
+
+    internal unsafe static ATL.ob* ConstructTraceCategory1(ATL.ob* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.od* ConstructTraceCategory2(ATL.od* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.of* ConstructTraceCategory3(ATL.of* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.oh* ConstructTraceCategory4(ATL.oh* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.oj* ConstructTraceCategory5(ATL.oj* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.ol* ConstructTraceCategory6(ATL.ol* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.oo* ConstructTraceCategory7(ATL.oo* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.oq* ConstructTraceCategory8(ATL.oq* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.ot* ConstructTraceCategory9(ATL.ot* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.ov* ConstructTraceCategory10(ATL.ov* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.ox* ConstructTraceCategory11(ATL.ox* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.oz* ConstructTraceCategory12(ATL.oz* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pb* ConstructTraceCategory13(ATL.pb* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pd* ConstructTraceCategory14(ATL.pd* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pf* ConstructTraceCategory15(ATL.pf* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.ph* ConstructTraceCategory16(ATL.ph* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pj* ConstructTraceCategory17(ATL.pj* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pl* ConstructTraceCategory18(ATL.pl* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pn* ConstructTraceCategory19(ATL.pn* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pp* ConstructTraceCategory20(ATL.pp* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pr* ConstructTraceCategory21(ATL.pr* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pt* ConstructTraceCategory22(ATL.pt* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static ATL.pw* ConstructTraceCategory23(ATL.pw* b, char* pszCategoryName)
+    {
+        return b;
+    }
+
+    internal unsafe static int AtlMultiplyULong(ulong* ptResult, ulong tLeft, ulong tRight)
+    {
+        // A zero left operand is handled first because the overflow test below divides by tLeft.
+        if (tLeft == 0UL)
+        {
+            *(long*)ptResult = 0L;
+            return 0;
+        }
+        // For example, with tLeft 2 the limit is 9223372036854775807. A larger tRight is rejected
+        // and the output is not written.
+        if (ulong.MaxValue / tLeft < tRight)
+        {
+            return Module1.HRESULT_FROM_WIN32(534U);
+        }
+        *(long*)ptResult = (long)(tLeft * tRight);
+        return 0;
+    }
+
+    internal unsafe static int AtlAddInt(int* ptResult, int tLeft, int tRight)
+    {
+        // The output is written only when the check passes. On failure the error HRESULT is
+        // returned instead.
+        if (int.MaxValue - tLeft < tRight)
+        {
+            return Module1.HRESULT_FROM_WIN32(534U);
+        }
+        *ptResult = tLeft + tRight;
+        return 0;
+    }
+
+    internal unsafe static void DestroyMn(ATL.mn* b)
+    {
+        Module1.ded(b);
+    }
+
+    internal static int AlignUp(int n, uint nAlign)
+    {
+        // The mask is correct only when nAlign is a power of two. For example, n 13 with nAlign 8
+        // gives 20 & ~7 = 16.
+        return n + (int)nAlign - 1 & ~((int)nAlign - 1);
+    }
+
+    internal unsafe static int AtlAddUInt(uint* ptResult, uint tLeft, uint tRight)
+    {
+        // The same subtraction test as the 64-bit version, applied in 32 bits. For example,
+        // 4294967295 + 1 is rejected.
+        if (uint.MaxValue - tLeft < tRight)
+        {
+            return Module1.HRESULT_FROM_WIN32(534U);
+        }
+        *ptResult = tLeft + tRight;
+        return 0;
+    }
+
+    internal unsafe static ulong* MinOf(ulong* _Left, ulong* _Right)
+    {
+        // On a tie the left pointer is returned, as in MaxOf.
+        if (*_Right >= *_Left)
+        {
+            return _Left;
+        }
+        return _Right;
+    }
+
+    internal unsafe static std.ni* ForwardAllocator(std.ni* _Arg)
+    {
+        return _Arg;
+    }
+
+    internal unsafe static void DestroyCharPtr(sbyte** _Obj)
+    {
+    }
+
+    internal unsafe static void ConstructCharPtr(sbyte** _Obj, sbyte** b)
+    {
+        *(long*)_Obj = *(long*)b;
+    }
+
+    internal unsafe static sbyte* UnfancyChars(sbyte* _Ptr)
+    {
+        return _Ptr;
+    }
+
+    internal unsafe static void CopyCharPtr(sbyte** _Obj, sbyte** b)
+    {
+        *(long*)_Obj = *(long*)b;
+    }
+
+    internal unsafe static std.ne* AddressOfNe(std.ne* _Val)
+    {
+        return _Val;
+    }
+
+    internal unsafe static std.ne* ForwardNe(std.ne* _Val)
+    {
+        return _Val;
+    }
+
+    internal static ulong IdentitySize(ulong _Count)
+    {
+        return _Count;
+    }
+
+    internal unsafe static void* AllocateAligned(ulong _Bytes)
+    {
+        // Uses the same size split as AllocateChars: 4096 bytes or more go to dhf, 1 to 4095 go to
+        // new, and 0 returns null.
+        if (_Bytes >= 4096UL)
+        {
+            return Module1.dhf(_Bytes);
+        }
+        if (_Bytes != 0UL)
+        {
+            return Module1.@new(_Bytes);
+        }
+        return null;
+    }
+
+    internal unsafe static std.ne._Bxty* ConstructBxty(std.ne._Bxty* b)
+    {
+        *(long*)b = 0L;
+        return b;
+    }
+
+    internal unsafe static std.ni* ForwardAllocatorAlt(std.ni* _Arg)
+    {
+        return _Arg;
+    }
+
+    internal unsafe static sbyte** ForwardCharPtrRef(sbyte** _Val)
+    {
+        return _Val;
+    }
+
+    internal unsafe static void* VoidifyCharPtr(sbyte** _It)
+    {
+        return _It;
+    }
+
+    internal unsafe static sbyte** MoveCharPtr(sbyte** _Arg)
+    {
+        return _Arg;
+    }
+
+    internal unsafe static sbyte** ForwardCharPtr(sbyte** _Arg)
+    {
+        return _Arg;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsAutomationAction()
+    {
+        return ApplicationImpl.IsAutomationAction;
+    }
+
+    internal unsafe static std.gy* ElementAt(std.aaz* b, ulong _Pos)
+    {
+        // Each element is 32 bytes, so _Pos 3 is 96 bytes past the start. There is no bounds
+        // check, so callers keep _Pos below the element count.
+        return (std.gy*)(*(long*)b + (long)(_Pos * 32UL));
+    }
+
+    internal unsafe static char* UnfancyWideChars(char* _Ptr)
+    {
+        return _Ptr;
+    }
+
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, aa.__clr_placement_new_t __unnamed002)
+    {
+        return _Where;
+    }
+
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, k.__clr_placement_new_t __unnamed002)
+    {
+        return _Where;
+    }
+
+    internal unsafe static void DestroyCriticalSectionObject(ATL.CComCriticalSection* b)
+    {
+    }
+
+    internal unsafe static void RegisterStaticCleanupA()
+    {
+        // Queues diz to run when the module shuts down.
+        Module1._atexit_m((delegate*<void>)&Module1.diz);
+    }
+
+    internal unsafe static void InitializeStaticsA()
+    {
+        Module1.czm();
+    }
+
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, o.__clr_placement_new_t __unnamed002)
+    {
+        return _Where;
+    }
+
+    internal unsafe static void delete(void* A_0, void* A_1, o.__clr_placement_new_t A_2)
+    {
+    }
+
+    internal unsafe static ATL.CComBSTR* ConstructBstr(ATL.CComBSTR* b)
+    {
+        *(long*)b = 0L;
+        return b;
+    }
+
+    internal unsafe static char* GetBstr(ATL.CComBSTR* b)
+    {
+        // Returns the raw string without copying it. It stays owned by b.
+        return (char*)(*(long*)b);
+    }
+
+    internal unsafe static char** GetBstrAddress(ATL.CComBSTR* b)
+    {
+        return (char**)b;
+    }
+
+    internal unsafe static void FreeBstr(ATL.CComBSTR* b)
+    {
+        // Frees the string but does not clear the field, so b must not be freed again.
+        Module1.SysFreeString(*(long*)b);
+    }
+
+    internal unsafe static void DestroyVariant(ATL.CComVariant* b)
+    {
+        Module1.VariantClear((tagVARIANT*)b);
+    }
+
+    internal unsafe static int ClearVariant(ATL.CComVariant* b)
+    {
+        return Module1.VariantClear((tagVARIANT*)b);
+    }
+
+    internal unsafe static void SerializeObject(CObject* b, CArchive* ar)
+    {
+    }
+
+    internal unsafe static void FreeObjectMemory(void* p)
+    {
+        Module1.delete(p);
+    }
+
+    internal unsafe static void* AllocateObjectMemory(ulong nSize)
+    {
+        return Module1.@new(nSize);
+    }
+
+    internal unsafe static void AssertValidObject(CObject* b)
+    {
+    }
+
+    internal unsafe static void DumpObject(CObject* b, CDumpContext* dc)
+    {
+    }
+
+    internal unsafe static void RegisterStaticCleanupB()
+    {
+        // Queues dlb to run when the module shuts down.
+        Module1._atexit_m((delegate*<void>)&Module1.dlb);
+    }
+
+    internal unsafe static void InitializeStaticsB()
+    {
+        Module1.czm();
+    }
+
+    internal unsafe static void DocumentNoOp1(CDocument* b)
+    {
+    }
+
+    internal unsafe static void DocumentNoOp2(CDocument* b)
+    {
+    }
+
+    internal unsafe static void DocumentNoOp3(CDocument* b)
+    {
+    }
+
+    internal unsafe static void DocumentNoOp4(CDocument* b)
+    {
+    }
+
+    internal unsafe static void DocumentNoOp5(CDocument* b)
+    {
+    }
+
+    internal unsafe static void DocumentNoOp6(CDocument* b)
+    {
+    }
+
+    internal unsafe static void DoDataExchange(CWnd* b, CDataExchange* pDX)
+    {
+    }
+
+    internal unsafe static int CreateDialogFromTemplate(CDialog* b, uint nIDTemplate, CWnd* pParentWnd)
+    {
+        // Only the low 16 bits of the template id are passed on. For example, 0x10065 is sent as
+        // 0x65.
+        return Module1.dmj(b, (ulong)((ushort)nIDTemplate), pParentWnd);
+    }
+
+    internal unsafe static int PropertySheetHandleWindow(CPropertySheet* b, HWND__* A_0)
+    {
+        return 0;
+    }
+
+    internal unsafe static int PropertySheetIsModal(CPropertySheet* b)
+    {
+        return 1;
+    }
+
+    internal unsafe static void ReleaseDispatchDriver(COleDispatchDriver* b)
+    {
+        Module1.etf(b);
+    }
+
+    internal static ulong IdentityLength(ulong _Len)
+    {
+        return _Len;
+    }
+
+    internal unsafe static void AdoptIteratorBase0(std._Iterator_base0* b, void* A_0)
+    {
+    }
+
+    internal static uint CeilLog2(ulong _Value)
+    {
+        return Module1.epv(_Value - 1UL) + 1U;
+    }
+
+    internal unsafe static View* GetActiveView(DocState* b)
+    {
+        return (View*)Module1.euu((LcOmDoc*)b);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal unsafe static bool OpenDocuments(DocState* b, ATL.et* filenames)
+    {
+        return Module1.evq(b, filenames, false);
+    }
+
+    internal unsafe static void SetPathName(DocState* b, char* lpszPathName, int bAddToMRU)
+    {
+    }
+
+    internal unsafe static void ToggleMoveObject(MoveObject* b)
+    {
+        // Writes back the inverse of the current flag, so two calls restore the original state.
+        bool flag = !Module1.eug(b);
+        Module1.euh(b, flag);
+    }
+
+    internal unsafe static Frame* GetMainFrame()
+    {
+        return (Frame*)Module1.eqy();
+    }
+
+    [SpecialName]
+    internal unsafe static adb* AssignAdb(adb* b, adb* A_0)
+    {
+        return b;
+    }
+
+    internal unsafe static DispatchDriver* ConstructDispatchDriver(DispatchDriver* b)
+    {
+        Module1.etd((COleDispatchDriver*)b);
+        return b;
+    }
+
+    internal unsafe static void DestroyDispatchDriver(DispatchDriver* b)
+    {
+        Module1.etf((COleDispatchDriver*)b);
+    }
+
+    internal unsafe static CObject* CreateDocObject()
+    {
+        // 648 bytes are reserved for the Doc before dnm constructs it in place.
+        Doc* ptr = (Doc*)Module1.@new(648UL);
+        bool flag = false;
+        Doc* result;
+        try
+        {
+            if (ptr != null)
+            {
+                result = Module1.dnm(ptr);
+                // The flag is set only after dnm returns. If dnm throws, the finally block frees
+                // the raw block through FreeObjectMemory.
+                flag = true;
+            }
+            else
+            {
+                // A null allocation yields a null object instead of calling dnm.
+                result = null;
+                flag = true;
+            }
+        }
+        finally
+        {
+            if (!flag)
+            {
+                Module1.___CxxCallUnwindDelDtor((delegate*<void*, void>)&Module1.FreeObjectMemory, ptr);
+            }
+        }
+        return (CObject*)result;
+    }
+
+    internal unsafe static CRuntimeClass* GetDocRuntimeClass()
+    {
+        return Module1.evk();
+    }
+
+    internal unsafe static AFX_MSGMAP* GetDocMessageMap(Doc* b)
+    {
+        return Module1.dnw();
+    }
+
+    internal unsafe static LcOmStateSelectionTreeCtrl* GetSelectionTree()
+    {
+        Frame* ptr = (Frame*)Module1.eqy();
+        // Returns null when there is no main frame.
+        if (ptr == null)
+        {
+            return null;
+        }
+        return Module1.erp(Module1.etg((LcOmFrame*)ptr));
+    }
+
+    internal unsafe static void UseDisplayNames(Doc* b)
+    {
+        Module1.dox((LcOpState*)Module1.eqp((LcOmDoc*)b), WhichName.Display);
+    }
+
+    internal unsafe static void UseInternalNames(Doc* b)
+    {
+        Module1.dox((LcOpState*)Module1.eqp((LcOmDoc*)b), WhichName.Internal);
+    }
+
+    internal unsafe static void UpdateKernel(Doc* b)
+    {
+        Module1.esr((LcOpKernelEx*)Module1.euv((LcOmDoc*)b));
+    }
+
+    internal unsafe static LcOglMaterial* GetCurrentMaterial(Doc* b)
+    {
+        // Returns null when dpn gives no fragment.
+        return Module1.GetFragmentMaterial(b, Module1.dpn(b));
+    }
+
+    internal unsafe static LcOglMaterial* GetFragmentMaterial(Doc* b, LcOaFragment* fragment)
+    {
+        // Returns null when there is no fragment or when no appearance is found for its path.
+        if (fragment != null)
+        {
+            LcOaFragPath* path = Module1.epp(fragment);
+            LcOglAppearance* ptr = Module1.eul((LcOpState*)Module1.euv((LcOmDoc*)b), path);
+            if (ptr != null)
+            {
+                return Module1.epi(ptr);
+            }
+        }
+        return null;
+    }
+
+    internal unsafe static void ApplyStateA(Doc* b)
+    {
+        Module1.dpv(b, Module1.evm((DocState*)b));
+    }
+
+    internal unsafe static void ClearStateA(Doc* b)
+    {
+        Module1.dpv(b, null);
+    }
+
+    internal unsafe static void ApplyStateB(Doc* b)
+    {
+        Module1.dpz(b, Module1.evm((DocState*)b));
+    }
+
+    internal unsafe static void ClearStateB(Doc* b)
+    {
+        Module1.dpz(b, null);
+    }
+
+    internal unsafe static void RefreshDocument(Doc* b)
+    {
+        Module1.drr(b, false);
+    }
+
+    internal unsafe static void RefreshState(Doc* b)
+    {
+        Module1.esx((LcOpState*)Module1.eqp((LcOmDoc*)b));
+    }
+
+    internal unsafe static int GetVisible(Doc* b)
+    {
+        // evr(true) and evr(false) wrap the query. The result is 0 when dnl returns no window.
+        Module1.evr(true);
+        // Stays 0 unless a window exists and IsWindowVisible reports it as visible.
+        int result = 0;
+        HWND__* ptr = Module1.dnl();
+        if (ptr != null)
+        {
+            result = Module1.IsWindowVisible(ptr);
+        }
+        Module1.evr(false);
+        return result;
+    }
+
+    internal unsafe static void SetVisible(Doc* b, int bNewValue)
+    {
+        // When ewd() is true, the call does nothing at all, including the evr bracketing.
+        if (!Module1.ewd())
+        {
+            Module1.evr(true);
+            // Only the exact value 1 triggers edc/ede. Any other non-zero value shows the window
+            // without that step.
+            if (bNewValue == 1 && Module1.edc())
+            {
+                Module1.ede();
+            }
+            HWND__* ptr = Module1.dnl();
+            // With no window from dnl, only the evr calls take effect.
+            if (ptr != null)
+            {
+                int nCmdShow;
+                if (bNewValue == 0)
+                {
+                    // 0 is the ShowWindow code that hides the window. 9 restores it to its
+                    // previous size and position.
+                    nCmdShow = 0;
+                }
+                else
+                {
+                    nCmdShow = 9;
+                }
+                Module1.ShowWindow(ptr, nCmdShow);
+            }
+            Module1.evr(false);
+        }
+    }
+
+    internal unsafe static int QueryKernel(Doc* b)
+    {
+        Module1.evr(true);
+        // The bool is returned as 1 or 0 once evr(false) has run.
+        bool result = Module1.euj((LcOpKernel*)Module1.euv((LcOmDoc*)b));
+        Module1.evr(false);
+        return result ? 1 : 0;
+    }
+
+    internal unsafe static void RefreshDocumentDefault(Doc* b)
+    {
+        Module1.drr(b, false);
+    }
+
+    internal unsafe static ATL.adj* GetAdj(ATL.adi* b)
+    {
+        return (ATL.adj*)(*(long*)b);
+    }
+
+    internal unsafe static void PushBack(std.aaz* b, std.gy* _Val)
+    {
+        Module1.drz(b, _Val);
+    }
+
+    internal unsafe static void TidyVector(std.aaz* b)
+    {
+        Module1.dsy(b);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal unsafe static bool IteratorsEqual(std.adk* b, std.adk* _Right)
+    {
+        // Only the first pointer-sized field of each iterator is compared.
+        return (byte)((*(long*)b == *(long*)_Right) ? 1 : 0) != 0;
+    }
+
+    internal unsafe static void DestroyAdl(std.adl* b)
+    {
+        Module1.dsz(b);
+    }
+
+    internal unsafe static void DestroyAdn(std.adn* b)
+    {
+        Module1.dtb(b);
+    }
+
+    internal unsafe static uint* GetAdoValue(std.ado* b)
+    {
+        return (uint*)b;
+    }
+
+    internal unsafe static CPropertyPage* ReleasePage(adp* b)
+    {
+        // The holder is cleared, so the caller now owns the returned page.
+        long result = *(long*)b;
+        *(long*)b = 0L;
+        return (CPropertyPage*)result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal unsafe static bool HasPage(adp* b)
+    {
+        // True whenever a page pointer is held. ReleasePage clears it.
+        return (byte)((0L != *(long*)b) ? 1 : 0) != 0;
+    }
+
+    internal unsafe static CPropertyPage* GetPage(adp* b)
+    {
+        return (CPropertyPage*)(*(long*)b);
+    }
+
+    internal unsafe static void AddPage(adq* b, CPropertyPage* x)
+    {
+        Module1.erx((LcUVoidPtrVector*)b, (void*)x);
+    }
+
+    internal unsafe static adq* ConstructPageVector(adq* b)
+    {
+        Module1.eoo((LcUVoidPtrVector*)b);
+        return b;
+    }
+
+    internal unsafe static void DestroyMz(std.mz* b)
+    {
+    }
+
+    internal unsafe static void DestroyNd(std.nd* b)
+    {
+    }
+
+    internal unsafe static ATL.adg* ConstructAdg(ATL.adg* b)
+    {
+        *(long*)b = 0L;
+        return b;
+    }
+
+    internal unsafe static std.ads* GetVectorAllocator(std.aaz* b)
+    {
+        return (std.ads*)b;
+    }
+
+    internal unsafe static void DestroyRange(std.aaz* b, std.gy* A_0, std.gy* A_1)
+    {
+    }
+
+    internal unsafe static std.adm* CopyListIterator(std.adn* b, std.adm* c)
+    {
+        *(long*)c = *(long*)b;
+        return c;
+    }
+
+    internal unsafe static adu* IdentityAdu(adu* b)
+    {
+        return b;
+    }
+
+    internal unsafe static std.adt* ConstructAdt(std.adt* b)
+    {
+        *(float*)b = 0f;
+        return b;
+    }
+
+    internal unsafe static void DestroyPages(adq* b)
+    {
+        void** ptr = Module1.eoq((LcUVoidPtrVector*)b);
+        void** ptr2 = Module1.eop((LcUVoidPtrVector*)b);
+        // PagesBegin and PagesEnd read the same pair, so dut receives the begin pointer first and
+        // the end pointer second.
+        Module1.dut(b, (CPropertyPage**)ptr2, (CPropertyPage**)ptr);
+    }
+
+    internal unsafe static std.nh* CastGyToNh(std.gy* b)
+    {
+        return (std.nh*)b;
+    }
+
+    internal unsafe static void DestroyNdBxty(std.nd._Bxty* b)
+    {
+    }
+
+    internal unsafe static std.adm* ConstructListIterator(std.adm* b, std.adx* A_0, std.ady* A_1)
+    {
+        *(long*)b = (long)A_0;
+        return b;
+    }
+
+    internal unsafe static std.adk* ConstructConstListIterator(std.adk* b, std.adx* A_0, std.ady* A_1)
+    {
+        *(long*)b = (long)A_0;
+        return b;
+    }
+
+    internal unsafe static ATL.adi* ConstructAdi(ATL.adi* b)
+    {
+        *(long*)b = 0L;
+        return b;
+    }
+
+    internal unsafe static std.ads* GetListAllocator(std.adz* b)
+    {
+        return (std.ads*)b;
+    }
+
+    internal unsafe static std.aea* ConstructListNodeIterator(std.aea* b, std.adx* _Pnode, std.ady* _Plist)
+    {
+        *(long*)b = (long)_Pnode;
+        return b;
+    }
+
+    internal unsafe static aec* GetBucketAllocator(std.aeb* b)
+    {
+        return (aec*)b;
+    }
+
+    internal unsafe static void DeallocateBuckets(aec* b, std.acs* p, ulong n)
+    {
+        // Frees 8 bytes per bucket. n must match the count given to AllocateBuckets.
+        Module1.eum(p, n * 8UL, LcUMemory.Alignment.Default);
+    }
+
+    internal unsafe static float* GetMaxLoadFactor(std.ade* b)
+    {
+        return (float*)b;
+    }
+
+    internal unsafe static aed* GetNodeAllocator(std.adn* b)
+    {
+        return (aed*)b;
+    }
+
+    internal unsafe static std.acs* CopyBucketIterator(std.adn* b, std.acs* c)
+    {
+        *(long*)c = *(long*)b;
+        return c;
+    }
+
+    internal unsafe static CPropertyPage** PagesEnd(adq* b)
+    {
+        return (CPropertyPage**)Module1.eoq((LcUVoidPtrVector*)b);
+    }
+
+    internal unsafe static CPropertyPage** PagesBegin(adq* b)
+    {
+        return (CPropertyPage**)Module1.eop((LcUVoidPtrVector*)b);
+    }
+
+    internal unsafe static std.nh* CastMzToNh(std.mz* b)
+    {
+        return (std.nh*)b;
+    }
+
+    internal unsafe static void SwapGy(std.gy* b, std.gy* _Right)
+    {
+    }
+
+    internal unsafe static void AssignWideChar(char* _Left, char* _Right)
+    {
+        *(ushort*)_Left = *(ushort*)_Right;
+    }
+
+    internal unsafe static char* MoveWideChars(char* _First1, char* _First2, ulong _Count)
+    {
+        // _Count is in characters, so twice as many bytes are moved. memmove allows the source and
+        // destination to overlap.
+        Module1.memmove(_First1, _First2, _Count * 2UL);
+        return _First1;
+    }
+
+    internal unsafe static std.acs* ConstructBucketIterator(std.acs* b, std.adx* A_0, std.ady* A_1)
+    {
+        *(long*)b = (long)A_0;
+        return b;
+    }
+
+    internal unsafe static std.acs* AllocateBuckets(aec* b, ulong n, void* dont_use)
+    {
+        // Reserves 8 bytes per bucket. For example, 16 buckets take 128 bytes.
+        return (std.acs*)Module1.eog(n * 8UL, LcUMemory.Alignment.Default);
+    }
+
+    internal unsafe static aed* GetNodeAllocatorAlt(std.aeg* b)
+    {
+        return (aed*)b;
+    }
+
+    internal unsafe static float* GetLoadFactor(std.adt* b)
+    {
+        return (float*)b;
+    }
+
+    internal unsafe static std.adx* AllocateNodes(aed* b, ulong n, void* dont_use)
+    {
+        // Reserves 32 bytes per node.
+        return (std.adx*)Module1.eog(n * 32UL, LcUMemory.Alignment.Default);
+    }
+
+    internal unsafe static std.gy* AddressOfGy(std.gy* _Arg)
+    {
+        return _Arg;
+    }
+
+    internal unsafe static std.gy* ForwardGy(std.gy* _Arg)
+    {
+        return _Arg;
+    }
+
+    internal unsafe static std.gy* UnfancyGy(std.gy* _Ptr)
+    {
+        return _Ptr;
+    }
+
+    internal unsafe static std.nh* ForwardNh(std.nh* _Arg)
+    {
+        return _Arg;
+    }
+
+    internal unsafe static void DestroyBucketRange(std.acs* _First, std.acs* _Last)
+    {
+    }
+
+    internal unsafe static void DeallocateNode(aed* _Al, std.adx* _Ptr)
+    {
+        // Frees exactly one 32-byte node, matching AllocateNodes with n of 1.
+        Module1.eum(_Ptr, 32UL, LcUMemory.Alignment.Default);
+    }
+
+    internal unsafe static std.ady* ForwardAdy(std.ady* _Val)
+    {
+        return _Val;
+    }
+
+    internal unsafe static std.aej* ConstructAej(std.aej* b, std._Zero_then_variadic_args_t __unnamed000, std._Zero_then_variadic_args_t* c, float* e)
+    {
+        *(float*)b = *e;
+        return b;
+    }
+
+    internal unsafe static void DestroyWideCharPtr(char** _Obj)
+    {
+    }
+
+    internal unsafe static void ConstructWideCharPtr(char** _Obj, char** b)
+    {
+        *(long*)_Obj = *(long*)b;
+    }
+
+    internal unsafe static std.acs* UnfancyBucket(std.acs** _It)
+    {
+        return *_It;
+    }
+
+    internal unsafe static std.nd* AddressOfNd(std.nd* _Val)
+    {
+        return _Val;
+    }
+
+    internal unsafe static std.nd* ForwardNd(std.nd* _Val)
+    {
+        return _Val;
+    }
+
+    internal unsafe static void CopyNodePtr(std.adx** _Obj, std.adx** b)
+    {
+        *(long*)_Obj = *(long*)b;
+    }
+
+    internal unsafe static void DestroyAek(std.aek* b)
+    {
+    }
+}

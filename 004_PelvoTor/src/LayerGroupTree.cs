@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using DiagnosticsTimer = System.Diagnostics.Stopwatch;
+using Autodesk.Revit.DB;
+
+namespace PelvoTor
+{
+    class LayerGroupTree : GroupTree
+    {
+        /// <summary>
+        /// Sorted so categories and types are walked in name order.
+        /// </summary>
+        private SortedDictionary<string, NativeGroup> m_categories;
+        private SortedDictionary<string, NativeGroup> m_types;
+        private Autodesk.Revit.DB.Document m_doc;
+
+        public LayerGroupTree(Autodesk.Revit.DB.Element element, Autodesk.Revit.DB.Document doc)
+            : base(element, GroupTreeType.ELEMENT_LAYER)
+        {
+            // When member setup throws, the base is released here, because a constructor that
+            // fails never reaches Dispose.
+            bool gotComplete = false;
+            try
+            {
+                m_categories = new SortedDictionary<string, NativeGroup>();
+                m_types = new SortedDictionary<string, NativeGroup>();
+                m_doc = doc;
+
+                gotComplete = true;
+            }
+            finally
+            {
+                if (!gotComplete)
+                    base.Dispose(true);
+            }
+        }
+
+        #region Dispose
+
+        private void Dispose2()
+        {
+            Dispose3();
+        }
+
+        /// <summary>
+        /// Disposes every native group in both maps and clears the fields to null, so a second call
+        /// does nothing.
+        /// </summary>
+        private void Dispose3()
+        {
+            if (m_types != null)
+            {
+                foreach (NativeGroup dptr in m_types.Values)
+                {
+                    if (dptr != null)
+                    {
+                        dptr.Dispose();
+                    }
+                }
+                if (m_types is IDisposable)
+                    (m_types as IDisposable).Dispose();
+                m_types = null;
+            }
+
+            if (m_categories != null)
+            {
+                foreach (NativeGroup dptr in m_categories.Values)
+                {
+                    if (dptr != null)
+                    {
+                        dptr.Dispose();
+                    }
+                }
+                if (m_categories is IDisposable)
+                    (m_categories as IDisposable).Dispose();
+                m_categories = null;
+            }
+
+        }
+        #endregion
+
+
+        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+        protected override void Dispose(bool explicitDispose)
+        {
+            // The finally blocks make sure the base is released even if disposing the groups
+            // throws.
+            if (explicitDispose)
+            {
+                try
+                {
+                    Dispose2();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+            else
+            {
+                try
+                {
+                    Dispose3();
+                }
+                finally
+                {
+                    base.Dispose(false);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,106 @@
+using System;
+
+namespace PelvoTor
+{
+    // auto created shell class
+    class NativeMaterial : IDisposable
+    {
+        private unsafe LcNwcMaterial* m_data;
+
+        #region Shell class support
+        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose(bool explicitDispose)
+        {
+            if (explicitDispose)
+            {
+                Dispose2();
+            }
+            else
+            {
+                Dispose2();
+            }
+        }
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        /// <summary>
+        /// Destroys the attribute reference before freeing the cell that holds it; m_data is
+        /// cleared so this runs once.
+        /// </summary>
+        private unsafe void Dispose2()
+        {
+            LcNwcMaterial* p1;
+
+            LcNwcMaterial* ptr = m_data;
+            if (ptr != null)
+            {
+                p1 = ptr;
+                LcNwc.LiNwcAttributeDestroy(*((long*)p1));
+                LcNwc.delete((void*)p1, 8ul);
+                m_data = null;
+            }
+
+
+            GC.KeepAlive(this);
+        }
+
+        public unsafe bool IsValid()
+        {
+            uint ret;
+            // Reads through m_data without a null check, so it must not be called after Dispose.
+            if ((*((long*)m_data)) != 0)
+
+                ret = 1;
+            else
+                ret = 0;
+            GC.KeepAlive(this);
+            return ret != 0;
+        }
+
+        public unsafe LcNwcMaterial* Instance()
+        {
+            return m_data;
+        }
+
+        /// <summary>
+        /// Takes its own reference to the material attribute; the caller keeps its own.
+        /// </summary>
+        public unsafe NativeMaterial(LcNwcMaterial* obj)
+        {
+            LcNwcMaterial* e1 = (LcNwcMaterial*)LcNwc.@new(8);
+            bool ctor_finished = false;
+            LcNwcMaterial* e2;
+
+            try
+            {
+                if (e1 != null)
+                {
+                    LcNwcAttribute__Handle* h0 = (LcNwcAttribute__Handle*)(*(long*)obj);
+                    *(long*)e1 = (long)LcNwc.LiNwcAttributeCreateRef(h0);
+                    e2 = (LcNwcMaterial*)e1;
+                    ctor_finished = true;
+                }
+                else
+                {
+                    e2 = null;
+                    ctor_finished = true;
+                }
+            }
+
+            finally
+            {
+                if (!ctor_finished)
+                {
+                    LcNwc.delete(e1, 8ul);
+                }
+            }
+
+            m_data = e2;
+
+            GC.KeepAlive(this);
+        }
+        #endregion
+    } // end of class NativeMaterial
+}
