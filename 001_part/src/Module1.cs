@@ -1273,4 +1273,191 @@ internal partial class Module1
 		*_Left = *_Right;
 		*_Right = leftValue;
 	}
+
+	internal static unsafe LcFcOsnapManager* osnapManager;
+
+	internal static bool IsApproximatelyEqual(double d1, double d2, double tolerance)
+	{
+		return System.Math.Abs(d1 - d2) < tolerance;
+	}
+
+	internal static void ThrowBadArrayLength()
+	{
+		throw new System.OverflowException("bad array new length");
+	}
+
+	internal static unsafe void* AllocateLargeBlock(ulong byteCount)
+	{
+		return @new(byteCount);
+	}
+
+	internal static void InvokeModuleCleanup()
+	{
+	}
+
+	internal static void ExitCleanupCallback()
+	{
+	}
+
+	internal static void ExitCleanupCallbackMath()
+	{
+	}
+
+	internal static void ExitCleanupCallbackNi()
+	{
+	}
+
+	internal static void ExitCleanupCallbackNm()
+	{
+	}
+
+	private static unsafe void* CopyPointers(void* _First, void* _Last, void* _Dest)
+	{
+		// A memmove of 8-byte elements: the copy runs backwards when the ranges overlap that way.
+		long* first = (long*)_First, dest = (long*)_Dest;
+		long n = (long*)_Last - first;
+		if (dest > first)
+		{
+			for (long i = n - 1; i >= 0; i--)
+			{
+				dest[i] = first[i];
+			}
+		}
+		else
+		{
+			for (long i = 0; i < n; i++)
+			{
+				dest[i] = first[i];
+			}
+		}
+		return dest + n;
+	}
+
+	internal static unsafe LcFcHeadsUpDisplayEditField** CopyEditFieldPointers(LcFcHeadsUpDisplayEditField** _First, LcFcHeadsUpDisplayEditField** _Last, LcFcHeadsUpDisplayEditField** _Dest, std.EditFieldAllocator* _Al)
+	{
+		return (LcFcHeadsUpDisplayEditField**)CopyPointers(_First, _Last, _Dest);
+	}
+
+	internal static unsafe ulong* CopyUlongPointers(ulong* _First, ulong* _Last, ulong* _Dest, UlongAllocator* _Al)
+	{
+		return (ulong*)CopyPointers(_First, _Last, _Dest);
+	}
+
+	internal static unsafe LcFcOsnapHit** CopyHitPointers(LcFcOsnapHit** _First, LcFcOsnapHit** _Last, LcFcOsnapHit** _Dest, OsnapHitAllocator* _Al)
+	{
+		return (LcFcOsnapHit**)CopyPointers(_First, _Last, _Dest);
+	}
+
+	internal static unsafe LcFcOsnap** CopyOsnapPointers(LcFcOsnap** _First, LcFcOsnap** _Last, LcFcOsnap** _Dest, OsnapAllocator* _Al)
+	{
+		return (LcFcOsnap**)CopyPointers(_First, _Last, _Dest);
+	}
+
+	internal static unsafe LcFcOsnapHit** MoveHitsBackward(LcFcOsnapHit** _First, LcFcOsnapHit** _Last, LcFcOsnapHit** _Dest)
+	{
+		LcFcOsnapHit** destFirst = _Dest - (_Last - _First);
+		CopyPointers(_First, _Last, destFirst);
+		return destFirst;
+	}
+
+	internal static unsafe LcFcOsnapHit** MoveHitsForward(LcFcOsnapHit** _First, LcFcOsnapHit** _Last, LcFcOsnapHit** _Dest)
+	{
+		return (LcFcOsnapHit**)CopyPointers(_First, _Last, _Dest);
+	}
+
+	/// <summary>
+	/// vector::push_back over a {first, last, end} block of 8-byte elements. The value is read
+	/// before any growth, since it may point into the vector; the capacity grows by half.
+	/// </summary>
+	private static unsafe void PushPointerBack(long** block, long value, delegate*<ulong, void*> allocate, delegate*<void*, ulong, void> deallocate)
+	{
+		if (block[1] == block[2])
+		{
+			ulong size = (ulong)(block[1] - block[0]);
+			ulong capacity = (ulong)(block[2] - block[0]);
+			if (size == 2305843009213693951ul)
+			{
+				throw new System.InvalidOperationException("vector too long");
+			}
+			ulong newCapacity = System.Math.Min(System.Math.Max(size + 1ul, capacity + capacity / 2ul), 2305843009213693951ul);
+			long* buffer = (long*)allocate(newCapacity);
+			CopyPointers(block[0], block[1], buffer);
+			if (block[0] != null)
+			{
+				deallocate(block[0], capacity);
+			}
+			block[0] = buffer;
+			block[1] = buffer + size;
+			block[2] = buffer + newCapacity;
+		}
+		*block[1]++ = value;
+	}
+
+	private static unsafe void PopPointerBack(long** block)
+	{
+		if (block[1] != block[0])
+		{
+			block[1]--;
+		}
+	}
+
+	private static unsafe void* AllocateUlongs(ulong n)
+	{
+		return AllocateUlongBuffer(null, n, null);
+	}
+
+	private static unsafe void DeallocateUlongs(void* p, ulong n)
+	{
+		DeallocateUlongBuffer(null, (ulong*)p, n);
+	}
+
+	private static unsafe void* AllocateHits(ulong n)
+	{
+		return AllocateHitBuffer(null, n, null);
+	}
+
+	private static unsafe void DeallocateHits(void* p, ulong n)
+	{
+		DeallocateHitBuffer(null, (LcFcOsnapHit**)p, n);
+	}
+
+	private static unsafe void* AllocateOsnaps(ulong n)
+	{
+		return AllocateOsnapBuffer(null, n, null);
+	}
+
+	private static unsafe void DeallocateOsnaps(void* p, ulong n)
+	{
+		DeallocateOsnapBuffer(null, (LcFcOsnap**)p, n);
+	}
+
+	internal static unsafe void PushUlongBackCore(std.Block24K* self, ulong* _Val)
+	{
+		PushPointerBack((long**)self, *(long*)_Val, &AllocateUlongs, &DeallocateUlongs);
+	}
+
+	internal static unsafe void PushHitBackCore(std.Block24D* self, LcFcOsnapHit** _Val)
+	{
+		PushPointerBack((long**)self, *(long*)_Val, &AllocateHits, &DeallocateHits);
+	}
+
+	internal static unsafe void PushOsnapBackCore(std.Block24C* self, LcFcOsnap** _Val)
+	{
+		PushPointerBack((long**)self, *(long*)_Val, &AllocateOsnaps, &DeallocateOsnaps);
+	}
+
+	internal static unsafe void PopUlongBackCore(std.Block24K* self)
+	{
+		PopPointerBack((long**)self);
+	}
+
+	internal static unsafe void PopHitBackCore(std.Block24D* self)
+	{
+		PopPointerBack((long**)self);
+	}
+
+	internal static unsafe void PopOsnapBackCore(std.Block24C* self)
+	{
+		PopPointerBack((long**)self);
+	}
 }

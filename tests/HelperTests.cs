@@ -1,0 +1,162 @@
+using System;
+using Xunit;
+
+// Part 001: the inline helpers (jobs H1-H4), called as the program's own code calls them.
+public unsafe class HelperTests
+{
+	[Fact]
+	public void ToleranceMath()
+	{
+		Assert.Equal(1.0, Module1.Sign(double.NaN));
+		Assert.Equal(-1.0, Module1.Sign(-2.5));
+		Assert.Equal(2.35, Module1.RoundToDecimalPlaces(2.345, 2), 10);
+		Assert.Equal(15.0, Module1.InterpolateLinear(0.0, 10.0, 1.0, 20.0, 0.5));
+		Assert.Equal(3.0, Module1.AbsoluteDifference(1.0, 4.0));
+		Assert.False(Module1.IsGreaterThanTolerance(1.0000001, 1.0));
+		Assert.True(Module1.IsApproximatelyGreater(1.0, 1.0000001));
+		Assert.False(Module1.IsApproximatelyGreater(1.0, 1.1));
+		Assert.Equal(8.0, Module1.PowerOf(2.0, 3));
+	}
+
+	[Fact]
+	public void MaxAndMinReturnTheLeftPointerOnATie()
+	{
+		int a = 5, b = 5;
+		Assert.True(Module1.MaxIntPointer(&a, &b) == &a);
+		Assert.True(Module1.MaxIntPointerCopy(&a, &b) == &a);
+		long c = 7, d = 7, e = 3;
+		Assert.True(Module1.MinLongPointer(&c, &d) == &c);
+		Assert.True(Module1.MinLongPointer(&c, &e) == &e);
+	}
+
+	[Fact]
+	public void FlagsAndSnapSettings()
+	{
+		LcFcFlagHelper flags = default;
+		Module1.SetFlag(&flags, 3, true);
+		Assert.True(Module1.GetFlag(&flags, 3));
+		Module1.ClearFlag(&flags, 3);
+		Assert.False(Module1.GetFlag(&flags, 3));
+		Module1.SetAllFlags(&flags, true);
+		Assert.True(Module1.GetFlag(&flags, 31));
+		LcFcOsnapSettings settings = default;
+		Module1.SetOsnapEnabled(&settings, true);
+		Assert.True(Module1.GetOsnapEnabled(&settings));
+		LcFcOsnapManager manager = default;
+		Module1.osnapManager = &manager;
+		Assert.True(Module1.GetOsnapManager() == (ILcFcOsnapManager*)&manager);
+		Module1.osnapManager = null;
+	}
+
+	[Fact]
+	public void AnArrayLengthPastTheMaximumThrows()
+	{
+		Assert.Throws<OverflowException>(() => { Module1.AllocateEditFieldArray(null, 2305843009213693952ul); });
+		Assert.True(Module1.AllocateEditFieldArray(null, 0ul) == null);
+	}
+
+	[Fact]
+	public void EditFieldVectorCopiesItsRange()
+	{
+		var fields = Module1.AllocateEditFieldArray(null, 600ul);
+		for (long i = 0; i < 600; i++)
+		{
+			fields[i] = (LcFcHeadsUpDisplayEditField*)(i + 1);
+		}
+		var copy = Module1.AllocateEditFieldArray(null, 600ul);
+		std.Block24A block = default;
+		var end = Module1.CopyRangeToReturning(&block, fields, fields + 600, copy);
+		Assert.True(end == copy + 600);
+		Assert.Equal(600L, (long)copy[599]);
+		Assert.Equal(2305843009213693951ul, Module1.GetMaxSize(&block));
+		Module1.delete(fields);
+		Module1.delete(copy);
+	}
+
+	[Fact]
+	public void PushBackGrowsPastCapacityKeepingOrder()
+	{
+		std.Block24K block = default;
+		for (ulong i = 0; i < 10; i++)
+		{
+			ulong v = i * 3;
+			Module1.PushUlongBack(&block, &v);
+		}
+		// Pushing an element of the vector itself while it grows keeps the value read first.
+		Module1.PushUlongBack(&block, Module1.GetUlongElementAt(&block, 4));
+		Assert.Equal(11L, ((long)block.Last - (long)block.First) / 8);
+		Assert.Equal(13L, ((long)block.End - (long)block.First) / 8);
+		for (ulong i = 0; i < 10; i++)
+		{
+			Assert.Equal(i * 3, *Module1.GetUlongElementAt(&block, i));
+		}
+		Assert.Equal(12ul, *Module1.GetUlongElementAt(&block, 10));
+		Module1.PopUlongBack(&block);
+		Assert.Equal(10L, ((long)block.Last - (long)block.First) / 8);
+		Module1.DeallocateUlongBuffer(null, (ulong*)block.First, 13);
+	}
+
+	[Fact]
+	public void SnapHitsOrderAndMove()
+	{
+		var hits = new LcFcOsnapHit[4];
+		std.Block24D vector = default;
+		fixed (LcFcOsnapHit* h = hits)
+		{
+			for (int i = 0; i < 4; i++)
+			{
+				h[i].Distance = 4 - i;
+				LcFcOsnapHit* p = h + i;
+				Module1.PushHitBack(&vector, &p);
+			}
+			var v = (LcFcOsnapHit**)vector.First;
+			Assert.True(Module1.OsnapHitLess(v[3], v[0]));
+			Assert.False(Module1.OsnapHitLess(v[0], v[0]));
+			Module1.ReverseHitRange(v, v + 4);
+			Assert.Equal(1.0, v[0]->Distance);
+			Assert.Equal(4.0, v[3]->Distance);
+			// The element at mid moves to first, the rest shift right by one.
+			Module1.RotateHitLeft(v, v + 2, v + 3);
+			Assert.Equal(new[] { 3.0, 1.0, 2.0, 4.0 }, new[] { v[0]->Distance, v[1]->Distance, v[2]->Distance, v[3]->Distance });
+			Module1.RotateHitRight(v, v + 1, v + 3);
+			Assert.Equal(new[] { 1.0, 2.0, 3.0, 4.0 }, new[] { v[0]->Distance, v[1]->Distance, v[2]->Distance, v[3]->Distance });
+			Module1.SwapHitValues(v, v + 3);
+			Assert.Equal(4.0, v[0]->Distance);
+			Assert.True(Module1.GetHitElementAt(&vector, 3) == v + 3);
+			Module1.PopHitBack(&vector);
+			Module1.DeallocateHitBuffer(null, v, (ulong)(((long)vector.End - (long)vector.First) / 8));
+		}
+	}
+
+	static int s_exitCalls;
+
+	static void CountExit()
+	{
+		s_exitCalls = s_exitCalls * 10 + 1;
+	}
+
+	static void CountExitSecond()
+	{
+		s_exitCalls = s_exitCalls * 10 + 2;
+	}
+
+	[Fact]
+	public void ExitHandlersRunInReverseAndMemoryPairs()
+	{
+		Module1.RegisterExitHandler();
+		Module1.RunExitCleanup();
+		Module1._atexit_m(&CountExit);
+		Module1._atexit_m(&CountExitSecond);
+		Module1.RunExitList();
+		Assert.Equal(21, s_exitCalls);
+		void* block = Module1.AllocateMemory616(616);
+		Module1.FreeMemory616(block);
+		fixed (char* text = "abc")
+		fixed (char* other = "abd")
+		{
+			ATL.WideStringRef s = new ATL.WideStringRef { Data = text };
+			Assert.True(Module1.StringsEqual(&s, text));
+			Assert.False(Module1.StringsEqual(&s, other));
+		}
+	}
+}
