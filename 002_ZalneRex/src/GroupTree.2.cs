@@ -11,7 +11,7 @@ namespace ZalneRex
     /// Holds one group per category, family and type name; the tree owns these groups and disposes
     /// them.
     /// </summary>
-    public class LayerGroupTree : GroupTree
+    public partial class LayerGroupTree : GroupTree
     {
         private SortedDictionary<string, NwcGroupHandle> m_categories;
         private SortedDictionary<string, NwcGroupHandle> m_families;

@@ -398,7 +398,7 @@ namespace ZalneRex
             // items.
             m_single_item = numItems == 1;
 
-            MaterialData matData = ExporterStates.GetStates().GetLcMaterial(pMaterial);
+            MaterialData matData = ExporterStates.GetStates().GetLcMaterial(pMaterial) ?? ExporterStates.GetStates().CreateLcMaterial(pMaterial, null);
 
             m_material = new NwcMaterialHandle(matData.Material());
             m_adsk_material = new NwcAutodeskMaterialHandle(matData.AdskMaterial());

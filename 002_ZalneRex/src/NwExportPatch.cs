@@ -1091,6 +1091,7 @@ namespace ZalneRex
         #region OnLight
         public virtual void OnLight(LightNode node)
         {
+            m_collectedContext.PeekCurrent()?.SetHasLight();
         }
         #endregion
         #region OnRPC
