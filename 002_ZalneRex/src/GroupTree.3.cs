@@ -13,13 +13,21 @@ namespace ZalneRex
     /// </summary>
     public partial class GroupTree
     {
-        private void ParseSolid(Solid pSolid, Element element, [MarshalAs(UnmanagedType.U1)] Boolean isroomgeom)
+        /// <summary>
+        /// A solid gives one geometry node per material of its faces.
+        /// </summary>
+        private unsafe void ParseSolid(Solid pSolid, Element element, [MarshalAs(UnmanagedType.U1)] Boolean isroomgeom)
         {
-            foreach (Face face in pSolid.Faces)
+            foreach (IGrouping<int, Face> faces in pSolid.Faces.Cast<Face>().GroupBy(f => f.MaterialElementId.IntegerValue))
             {
-                Mesh mesh = face.Triangulate();
-                if (mesh != null)
-                    AddMesh(mesh, face.MaterialElementId, element, isroomgeom);
+                NwGeom* geom = Module1.NwGeomCreate(MaterialOf(faces.First().MaterialElementId, element));
+                foreach (Face face in faces)
+                {
+                    Mesh mesh = face.Triangulate();
+                    if (mesh != null)
+                        ParseMeshCommom(mesh, Module1.NwGeomGetStream(geom));
+                }
+                KeepGeometry(geom, isroomgeom);
             }
         }
 

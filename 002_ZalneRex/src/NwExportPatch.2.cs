@@ -30,9 +30,9 @@ namespace ZalneRex
         /// written as the name of the element they name (the object's own id as a number);
         /// fields that give no value are left out.
         /// </summary>
-        public static unsafe void AddParams(Object obj, Document doc, LcNwcPropertyAttribute* into)
+        public static unsafe void AddParams(Object obj, List<Field> fields, Document doc, LcNwcPropertyAttribute* into)
         {
-            foreach (Field field in ExporterStates.GetStates().GetFields(obj))
+            foreach (Field field in fields)
             {
                 Object value;
                 try
@@ -290,7 +290,7 @@ namespace ZalneRex
             {
                 Module1.LiNwcAttributeSetClassName(data.Properties()->data_object, tab, intern);
             }
-            MaterialParams.AddParams(material, material.Document, data.Properties());
+            MaterialParams.AddParams(material, GetFields(material), material.Document, data.Properties());
             data.SetId(material.Name, material.Id.IntegerValue);
             m_materials_by_id.Add(material, data);
             return data;

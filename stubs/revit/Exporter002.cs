@@ -1,7 +1,7 @@
 // Stand-in for the parts of the CAD program's API only the exporter add-in (part 002) calls, added
 // to the shared stand-ins (DB.cs, Geometry.cs, Export.cs, Namespaces.cs): unique ids, bounding
 // boxes, worksets, solid volumes, the wall a door or window is hosted by, the rooms an instance
-// stands in and the walls bounding a room (from the rooms' boxes), structural types by category,
+// stands in, the walls bounding a room and a room's volume (from the rooms' boxes), structural types by category,
 // and the journal data a command is run with. Written from what the add-in calls.
 using System;
 using System.Collections.Generic;
@@ -172,6 +172,13 @@ namespace Autodesk.Revit.DB.Architecture
 {
 	public partial class Room
 	{
+		// The room's volume: its boxes as solids.
+		public override GeometryElement get_Geometry(Options options)
+		{
+			List<GeometryObject> boxes = m_boxes.Select(b => (GeometryObject)Solid.Box(b[0], b[1], ElementId.InvalidElementId, ElementId.InvalidElementId)).ToList();
+			return boxes.Count == 0 ? null : new GeometryElement(boxes);
+		}
+
 		public double Area { get { return m_boxes.Sum(b => (b[1].X - b[0].X) * (b[1].Y - b[0].Y)); } }
 
 		// One loop per box: the walls whose geometry touches the box's sides.
