@@ -8,7 +8,7 @@ namespace ZalneRex
     /// Owns three 8-byte native cells each holding an attribute handle; all are destroyed together
     /// on release.
     /// </summary>
-    public class MaterialData : IDisposable
+    public partial class MaterialData : IDisposable
     {
         public unsafe MaterialData()
         {

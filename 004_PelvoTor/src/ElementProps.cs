@@ -63,6 +63,11 @@ namespace PelvoTor
             m_props.AddProperty(propData);
         }
 
+        public void AddProperty(string name, string value, BuiltInParameterGroup group)
+        {
+            m_props.AddProperty(NamedData.Create(name, BuiltInParameter.INVALID, group, value));
+        }
+
         public void AddElemId(ElementItem ele)
         {
             m_props.AddElemId(ele);

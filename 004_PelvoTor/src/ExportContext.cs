@@ -4,13 +4,15 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 
+using ZalneRex;
+
 namespace PelvoTor
 {
     /// <summary>
     /// Receives the Revit custom-export callbacks and builds the GroupTree list given to the
     /// constructor. A stack tracks the open element and instance nodes.
     /// </summary>
-    unsafe class ExportContext : IModelExportContext, IDisposable
+    unsafe partial class ExportContext : IModelExportContext, IDisposable
     {
         Document m_document;
         List<GroupTree> m_pGroups;
@@ -425,7 +427,7 @@ namespace PelvoTor
         {
             var nodeStack = m_nodeStack.Peek();
             var material = m_currentMaterial;
-            *(Int64*)(a) = nodeStack.AddGeometry(material);
+            *(Int64*)(a) = (Int64)nodeStack.AddGeometry(material);
             return a;
         }
     }

@@ -4,6 +4,8 @@ using Autodesk.Revit.DB;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 
+using ZalneRex;
+
 namespace PelvoTor
 {
     // Generate geometry representation for the given Revit element

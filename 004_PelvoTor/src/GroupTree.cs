@@ -10,7 +10,7 @@ namespace PelvoTor
 	/// One node of the exported tree: child groups, geometry handles and the native attributes
 	/// built for one element or instance.
 	/// </summary>
-	unsafe class GroupTree : IDisposable
+	unsafe partial class GroupTree : IDisposable
 	{
 		public List<GroupTree> m_groups;
 		public List<NodeHandle> m_geoms;

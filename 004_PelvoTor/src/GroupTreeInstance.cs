@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using DiagnosticsTimer = System.Diagnostics.Stopwatch;
 using Autodesk.Revit.DB;
 
+using ZalneRex;
+
 namespace PelvoTor
 {
     // GroupTreeInstance contains a set of GroupTree objects. A GroupTree can be shared so transform and id cannot be stored in the group

@@ -133,6 +133,13 @@ namespace PelvoTor
                 }
             }
         }
+        public void ResolveParents()
+        {
+            foreach (ConsumerElement item in m_items)
+                if (!item.IsTypeObj())
+                    ResolveParent(item);
+        }
+
         ConsumerElement ResolveParent(ConsumerElement element)
         {
             ConsumerElement parent = element.GetParent();

@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 
 namespace PelvoTor
 {
-    class LayerGroupTree : GroupTree
+    partial class LayerGroupTree : GroupTree
     {
         /// <summary>
         /// Sorted so categories and types are walked in name order.

@@ -5,9 +5,6 @@ namespace PelvoTor
     // auto created shell class
     class NativeUrlAttribute : IDisposable
     {
-        /// <summary>
-        /// Only the dispose path and the accessors are shown; m_data is never set in this class.
-        /// </summary>
         private unsafe LcNwcURLAttribute* m_data;
 
         #region Shell class support
@@ -56,6 +53,28 @@ namespace PelvoTor
         }
 
         public unsafe LcNwcURLAttribute* Instance() { return m_data; }
+
+        /// <summary>
+        /// Holds its own reference to the URL attribute, released in Dispose2.
+        /// </summary>
+        public unsafe NativeUrlAttribute(LcNwcURLAttribute* obj)
+        {
+            LcNwcURLAttribute* e1 = (LcNwcURLAttribute*)LcNwc.@new(8);
+            bool ctor_finished = false;
+            try
+            {
+                if (e1 != null)
+                    *(long*)e1 = (long)LcNwc.LiNwcAttributeCreateRef((LcNwcAttribute__Handle*)(*(long*)obj));
+                ctor_finished = true;
+            }
+            finally
+            {
+                if (!ctor_finished)
+                    LcNwc.delete(e1, 8ul);
+            }
+            m_data = e1;
+            GC.KeepAlive(this);
+        }
         public void Dispose()
         {
             Dispose(true);

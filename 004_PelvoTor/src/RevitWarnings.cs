@@ -13,6 +13,22 @@ namespace PelvoTor
         {
             m_warnings=new List<RevitWarning>();
         }
+        /// <summary>
+        /// A warning with the same message for an element of the same type as an earlier one is
+        /// not added again.
+        /// </summary>
+        public void AddWarning(string warning, Autodesk.Revit.DB.Element element)
+        {
+            foreach (RevitWarning w in m_warnings)
+            {
+                Autodesk.Revit.DB.Element other = w.GetElement();
+                if (element == null ? other == null && w.GetMessage() == warning
+                    : other != null && element.GetType() == other.GetType() && w.GetMessage().StartsWith(warning + " #"))
+                    return;
+            }
+            m_warnings.Add(new RevitWarning(warning, element));
+        }
+
         public IEnumerable<RevitWarning> Warnings()
         {
             return m_warnings.AsReadOnly();

@@ -59,7 +59,7 @@ namespace PelvoTor
         }
     }
 
-    class SelectionSetBuilder
+    partial class SelectionSetBuilder
     {
         IEnumerable<ConsumerElement> m_items;
         HierarchyBuilder m_hierarchy;

@@ -5,6 +5,8 @@ using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.Exceptions;
 
+using ZalneRex;
+
 namespace PelvoTor
 {
     partial class StateDictionary : IDisposable

@@ -78,7 +78,7 @@ namespace PelvoTor
         }
     }
 
-    class Representation : IDisposable
+    partial class Representation : IDisposable
     {
         /// <summary>
         /// This representation owns the group and disposes it in Dispose, so a group shared by
@@ -154,7 +154,7 @@ namespace PelvoTor
         }
     }
 
-    class DocumentProcessor : IDisposable
+    partial class DocumentProcessor : IDisposable
     {
         Autodesk.Revit.DB.Document m_document;
         unsafe LcNwcScene__Handle* m_scene;
