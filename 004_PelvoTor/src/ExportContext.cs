@@ -100,8 +100,8 @@ namespace PelvoTor
         }
 
         /// <summary>
-        /// Maps export scale to a detail level of 8 plus one step per halving: scale 8 gives 10,
-        /// scale 0.25 gives 7, scale 1 stays 8; result is clamped to 0..15.
+        /// Maps export scale to a detail level of 8 plus one step per halving: scale 8 gives 11,
+        /// scale 0.25 gives 6, scale 1 stays 8; result is clamped to 0..15.
         /// </summary>
         public virtual RenderNodeAction OnViewBegin(ViewNode node)
         {

@@ -19,7 +19,9 @@ namespace PelvoTor
             if (material != null)
             {
                 Module1.LiNwcNodeAddAttribute(m_node, *(LcNwcAttribute__Handle**)material.Material());
-                Module1.LiNwcNodeAddAttribute(m_node, *(LcNwcAttribute__Handle**)material.Properties());
+                LcNwcAttribute__Handle* properties = *(LcNwcAttribute__Handle**)material.Properties();
+                if (Module1.LiNwcPropertyAttributeGetNumProperties(properties) > 0)
+                    Module1.LiNwcNodeAddAttribute(m_node, properties);
             }
             m_stream = Module1.LiNwcGeometryOpenStream(m_node);
         }

@@ -36,9 +36,7 @@ namespace PelvoTor
 
         public override int GetHashCode()
         {
-            // The hash comes from the case-sensitive string hash while Equals ignores case. Keys
-            // differing only in case can land in different buckets.
-            int hashCode = this.tabName.GetHashCode();
+            int hashCode = StringComparer.OrdinalIgnoreCase.GetHashCode(this.tabName);
             if (this.adjust_tab_names)
             {
                 // Sets constant bits when the flag is on, so keys with and without

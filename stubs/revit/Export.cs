@@ -2,8 +2,8 @@
 // interfaces, the render nodes, polymesh topology and a CustomExporter that walks a 3D view of a
 // document and calls the context's callbacks in the host's order: view, then per element
 // (element, its own geometry, an instance with its transform and its symbol's geometry, a link
-// with its document and transform and the linked elements), per face (face, material, polymesh),
-// and curves and polylines with their segments.
+// with its document and transform and the linked elements), per face (face, material, polymesh;
+// curved faces finer at a higher level of detail), and curves and polylines with their segments.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -173,6 +173,7 @@ namespace Autodesk.Revit.DB
 		readonly Document m_document;
 		readonly IExportContext m_context;
 		bool m_canceled;
+		int m_levelOfDetail = 8;
 
 		public CustomExporter(Document document, IExportContext context)
 		{
@@ -194,7 +195,10 @@ namespace Autodesk.Revit.DB
 				return;
 			try
 			{
-				if (m_context.OnViewBegin(new ViewNode(view3d)) == RenderNodeAction.Proceed)
+				ViewNode viewNode = new ViewNode(view3d);
+				RenderNodeAction action = m_context.OnViewBegin(viewNode);
+				m_levelOfDetail = Math.Max(0, Math.Min(15, viewNode.LevelOfDetail));
+				if (action == RenderNodeAction.Proceed)
 					WalkDocument(m_document, view3d);
 				m_context.OnViewEnd(view3d.Id);
 			}
@@ -219,7 +223,7 @@ namespace Autodesk.Revit.DB
 				return false;
 			if (view != null && (e.IsHidden(view) || (e.Category != null && view.GetCategoryHidden(e.Category.Id))))
 				return false;
-			return e.m_geometry.Count > 0 || e is FamilyInstance || e is RevitLinkInstance;
+			return e.m_geometry.Count > 0 || e.m_placements.Count > 0 || e is RevitLinkInstance;
 		}
 
 		bool WalkDocument(Document document, View view)
@@ -246,12 +250,11 @@ namespace Autodesk.Revit.DB
 		bool WalkElement(Element e)
 		{
 			WalkGeometry(e.Document, e.m_geometry);
-			FamilyInstance fi = e as FamilyInstance;
-			if (fi != null && fi.m_symbolGeometry != null)
+			foreach (var placement in e.m_placements)
 			{
-				InstanceNode node = new InstanceNode(fi.GetTypeId(), fi.m_transform);
+				InstanceNode node = new InstanceNode(placement.Item1, placement.Item2);
 				if (m_context.OnInstanceBegin(node) == RenderNodeAction.Proceed)
-					WalkGeometry(e.Document, fi.m_symbolGeometry);
+					WalkGeometry(e.Document, placement.Item3);
 				m_context.OnInstanceEnd(node);
 			}
 			RevitLinkInstance link = e as RevitLinkInstance;
@@ -280,7 +283,7 @@ namespace Autodesk.Revit.DB
 						if (m_context.OnFaceBegin(node) == RenderNodeAction.Proceed)
 						{
 							m_context.OnMaterial(new MaterialNode(face.MaterialElementId, document.GetElement(face.MaterialElementId) as Material));
-							m_context.OnPolymesh(new PolymeshTopology(face.Triangulate()));
+							m_context.OnPolymesh(new PolymeshTopology(face.Triangulate(m_levelOfDetail / 15.0)));
 						}
 						m_context.OnFaceEnd(node);
 					}
@@ -313,9 +316,10 @@ namespace Autodesk.Revit.DB
 		public void Dispose() { }
 	}
 
-	public partial class FamilyInstance
+	// A symbol placed in an element: the symbol's id, the transform, and the symbol's geometry,
+	// kept so the placement still renders if the symbol is deleted.
+	public partial class Element
 	{
-		// The symbol's geometry as placed, kept so the instance still renders if the symbol goes.
-		internal List<GeometryObject> m_symbolGeometry;
+		internal readonly List<Tuple<ElementId, Transform, List<GeometryObject>>> m_placements = new List<Tuple<ElementId, Transform, List<GeometryObject>>>();
 	}
 }

@@ -117,10 +117,13 @@ namespace Autodesk.Revit.DB
 		internal readonly List<XYZ[]> m_triangles = new List<XYZ[]>();
 		public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
 		public Mesh Triangulate() { return Triangulate(0.5); }
+		// A curved face is cut into 8 + 24 * levelOfDetail segments (levelOfDetail 0..1).
+		internal Func<int, List<XYZ[]>> m_curved;
 		public Mesh Triangulate(double levelOfDetail)
 		{
 			Mesh mesh = new Mesh { MaterialElementId = MaterialElementId, GraphicsStyleId = GraphicsStyleId };
-			foreach (XYZ[] t in m_triangles)
+			int segments = 8 + (int)Math.Round(Math.Max(0.0, Math.Min(1.0, levelOfDetail)) * 24);
+			foreach (XYZ[] t in m_curved != null ? m_curved(segments) : m_triangles)
 				mesh.AddTriangle(t[0], t[1], t[2]);
 			return mesh;
 		}
@@ -160,6 +163,22 @@ namespace Autodesk.Revit.DB
 				f.m_triangles.Add(new[] { q[0], q[2], q[3] });
 				s.Faces.m_faces.Add(f);
 			}
+			return s;
+		}
+	}
+
+	public partial class Solid
+	{
+		// An upright cylinder on base: a bottom and a top disc and a side, all curved faces.
+		internal static Solid Cylinder(XYZ center, double radius, double height, ElementId material, ElementId style)
+		{
+			Solid s = new Solid { GraphicsStyleId = style };
+			Func<int, int, double, XYZ> P = (i, n, z) => new XYZ(center.X + radius * Math.Cos(2 * Math.PI * i / n), center.Y + radius * Math.Sin(2 * Math.PI * i / n), center.Z + z);
+			Func<int, List<XYZ[]>> bottom = n => Enumerable.Range(0, n).Select(i => new[] { center, P(i + 1, n, 0), P(i, n, 0) }).ToList();
+			Func<int, List<XYZ[]>> top = n => Enumerable.Range(0, n).Select(i => new[] { center.Add(new XYZ(0, 0, height)), P(i, n, height), P(i + 1, n, height) }).ToList();
+			Func<int, List<XYZ[]>> side = n => Enumerable.Range(0, n).SelectMany(i => new[] { new[] { P(i, n, 0), P(i + 1, n, 0), P(i + 1, n, height) }, new[] { P(i, n, 0), P(i + 1, n, height), P(i, n, height) } }).ToList();
+			foreach (var curved in new[] { bottom, top, side })
+				s.Faces.m_faces.Add(new Face { MaterialElementId = material, GraphicsStyleId = style, m_curved = curved });
 			return s;
 		}
 	}

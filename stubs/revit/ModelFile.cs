@@ -170,7 +170,8 @@ namespace Autodesk.Revit.DB
 					case "instance":
 					{
 						FamilySymbol symbol = Find<FamilySymbol>(Opt(w, "type") ?? throw new FormatException("an instance needs a type"), "family type");
-						FamilyInstance fi = new FamilyInstance { m_transform = Place(w), m_symbolGeometry = symbol.m_geometry };
+						FamilyInstance fi = new FamilyInstance { m_transform = Place(w) };
+						fi.m_placements.Add(Tuple.Create(symbol.Id, fi.m_transform, symbol.m_geometry));
 						return Placed(fi, w);
 					}
 				}
@@ -224,6 +225,15 @@ namespace Autodesk.Revit.DB
 						if (e is Room) ((Room)e).m_boxes.Add(new[] { P(1), P(4) });
 						else e.m_geometry.Add(Solid.Box(P(1), P(4), material, style));
 						return null;
+					case "cylinder":
+						e.m_geometry.Add(Solid.Cylinder(P(1), Num(w[4]), Num(w[5]), material, style));
+						return null;
+					case "symbol":
+					{
+						FamilySymbol symbol = Find<FamilySymbol>(w[1], "family type");
+						e.m_placements.Add(Tuple.Create(symbol.Id, Place(w), symbol.m_geometry));
+						return null;
+					}
 					case "triangle":
 					{
 						Mesh m = new Mesh { MaterialElementId = material, GraphicsStyleId = style };
