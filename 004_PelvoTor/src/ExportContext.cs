@@ -4,13 +4,15 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 
+using ZalneRex;
+
 namespace PelvoTor
 {
     /// <summary>
     /// Receives the Revit custom-export callbacks and builds the GroupTree list given to the
     /// constructor. A stack tracks the open element and instance nodes.
     /// </summary>
-    unsafe class ExportContext : IModelExportContext, IDisposable
+    unsafe partial class ExportContext : IModelExportContext, IDisposable
     {
         Document m_document;
         List<GroupTree> m_pGroups;
@@ -98,8 +100,8 @@ namespace PelvoTor
         }
 
         /// <summary>
-        /// Maps export scale to a detail level of 8 plus one step per halving: scale 8 gives 10,
-        /// scale 0.25 gives 7, scale 1 stays 8; result is clamped to 0..15.
+        /// Maps export scale to a detail level of 8 plus one step per halving: scale 8 gives 11,
+        /// scale 0.25 gives 6, scale 1 stays 8; result is clamped to 0..15.
         /// </summary>
         public virtual RenderNodeAction OnViewBegin(ViewNode node)
         {
@@ -425,7 +427,7 @@ namespace PelvoTor
         {
             var nodeStack = m_nodeStack.Peek();
             var material = m_currentMaterial;
-            *(Int64*)(a) = nodeStack.AddGeometry(material);
+            *(Int64*)(a) = (Int64)nodeStack.AddGeometry(material);
             return a;
         }
     }
