@@ -198,7 +198,7 @@ namespace ZalneRex
                 NwProperties refProps = states.GetNwProperties(referenced);
                 List<NamedData> data = refProps.GetTabs().Where(t => t.Key == NwProperties.ElementTab).SelectMany(t => t.Value).ToList();
                 if (data.Count > 0 || item.m_force)
-                    m_sub_ele_properties.Add(NwProperties.BuildTab(item.m_property_name, data));
+                    m_sub_ele_properties.Add(states.CachedTab(Tuple.Create(referenced.Document, referenced.Id.IntegerValue, item.m_property_name), () => NwProperties.BuildTab(item.m_property_name, data)));
             }
             foreach (PropertyAttribute attribute in new[] { m_properties, m_ele_properties }.Concat(m_sub_properties).Concat(m_sub_ele_properties))
             {
@@ -234,9 +234,9 @@ namespace ZalneRex
                         m_room_attributes.Add(new TypeRoomAttribute { name = room.Name, type = RoomRelation.InRoom, attribute = new PropertyAttribute(room.Attributes.Instance()) });
                 }
                 if (instance.FromRoom != null)
-                    m_room_attributes.Add(new TypeRoomAttribute { name = instance.FromRoom.Name, type = RoomRelation.FromRoom, attribute = states.BuildRoomAttribute(instance.FromRoom, "From Room") });
+                    m_room_attributes.Add(new TypeRoomAttribute { name = instance.FromRoom.Name, type = RoomRelation.FromRoom, attribute = RoomTab(states, instance.FromRoom, "From Room") });
                 if (instance.ToRoom != null)
-                    m_room_attributes.Add(new TypeRoomAttribute { name = instance.ToRoom.Name, type = RoomRelation.ToRoom, attribute = states.BuildRoomAttribute(instance.ToRoom, "To Room") });
+                    m_room_attributes.Add(new TypeRoomAttribute { name = instance.ToRoom.Name, type = RoomRelation.ToRoom, attribute = RoomTab(states, instance.ToRoom, "To Room") });
             }
             IEnumerable<RoomAttributes> around = states.GetRoomAttributes(element.Id.IntegerValue);
             if (around != null && element.Document == states.Document)
@@ -246,11 +246,16 @@ namespace ZalneRex
                 {
                     Room roomElement = element.Document.GetElement(new ElementId(states.GetRoomId(room))) as Room;
                     if (roomElement != null)
-                        m_room_attributes.Add(new TypeRoomAttribute { name = room.Name, type = RoomRelation.AroundRoom, attribute = states.BuildRoomAttribute(roomElement, ++n == 1 ? "Around Room" : "Around Room " + n) });
+                        m_room_attributes.Add(new TypeRoomAttribute { name = room.Name, type = RoomRelation.AroundRoom, attribute = RoomTab(states, roomElement, ++n == 1 ? "Around Room" : "Around Room " + n) });
                 }
             }
             foreach (TypeRoomAttribute room in m_room_attributes)
                 Module1.LiNwcNodeAddAttribute(node, room.attribute.Instance()->data_object);
+        }
+
+        private static PropertyAttribute RoomTab(StateDictionary states, Room room, string tab)
+        {
+            return states.CachedTab(Tuple.Create(room.Document, room.Id.IntegerValue, tab), () => states.BuildRoomAttribute(room, tab));
         }
     }
 

@@ -415,6 +415,21 @@ namespace ZalneRex
         }
 
         /// <summary>
+        /// A tab shared by every node that shows it: built once under its key, and handed out as a
+        /// new reference each time.
+        /// </summary>
+        public unsafe PropertyAttribute CachedTab(Object key, Func<PropertyAttribute> build)
+        {
+            PropertyAttribute cached;
+            if (!m_dic_property_attribute.TryGetValue(key, out cached))
+            {
+                cached = build();
+                m_dic_property_attribute.Add(key, cached);
+            }
+            return new PropertyAttribute(cached.Instance());
+        }
+
+        /// <summary>
         /// A tab of the given name with the room's name, number, level and area.
         /// </summary>
         public unsafe PropertyAttribute BuildRoomAttribute(Room room, string tab)
