@@ -291,7 +291,8 @@ namespace ZalneRex
             string family = info.GetFamily() ?? "";
             string type = info.GetTypeName() ?? "";
             LcNwcNode__Handle* parent = BuildLayer();
-            parent = Subgroup(m_categories, category, parent, category, category, "LcRevitCategory");
+            if (category.Length > 0)
+                parent = Subgroup(m_categories, category, parent, category, category, "LcRevitCategory");
             if (family.Length > 0)
                 parent = Subgroup(m_families, category + "\n" + family, parent, family, Module1.JoinNames(category, family), "LcRevitFamily");
             if (type.Length > 0)
