@@ -35,9 +35,15 @@ instance D2 type ""Desk A"" level Ground at 5 2 0 rotate 90
 element Loose category Furniture
   box 0 0 0 1 1 1
 view3d Front eye 0 -20 5 forward 0 1 0 up 0 0 1
+view3d Broken eye 0 0 0 forward 0 0 0 up 0 0 1
 ";
 
 	static string Read(string model, double scale = 1.0, bool box = false, bool axes = false, Action<Document> edit = null, bool cancel = false)
+	{
+		return Read(model, out _, scale, box, axes, edit, cancel);
+	}
+
+	static string Read(string model, out System.Collections.Generic.List<string> warnings, double scale = 1.0, bool box = false, bool axes = false, Action<Document> edit = null, bool cancel = false)
 	{
 		string path = Path.GetTempFileName();
 		File.WriteAllText(path, model);
@@ -50,7 +56,7 @@ view3d Front eye 0 -20 5 forward 0 1 0 up 0 0 1
 		LcNwcProgress__Handle* progress = Module1.LiNwcProgressCreate();
 		if (cancel)
 			Module1.LiNwcProgressSetKeepGoing(progress, false);
-		DocumentProcessor.Process(doc, scene, &parameters, progress);
+		warnings = DocumentProcessor.Process(doc, scene, &parameters, progress);
 		Assert.Null(ExporterStates.GetStates());
 		Assert.Equal(views, new FilteredElementCollector(doc).OfClass(typeof(View)).Count());
 		return NwcStore.SceneText(scene);
@@ -104,7 +110,8 @@ view3d Front eye 0 -20 5 forward 0 1 0 up 0 0 1
 	[Fact]
 	public void ElementDataConnectionsSetsAndViews()
 	{
-		string scene = Read(Office);
+		string scene = Read(Office, out var warnings);
+		Assert.Equal(new[] { "Failed to convert view #1013 (View3D \"Broken\")\n" }, warnings);
 		string w1 = scene.Substring(At(scene, "group \"W1\""));
 		Assert.Contains("properties \"Pset_WallCommon\" class=\"Pset_WallCommon\"/Pset_WallCommon\n", w1);
 		Assert.Contains("IsExternal = 1\n", w1);

@@ -96,8 +96,8 @@ namespace PelvoTor
         public unsafe LcNwcView__Handle* ConvertView3D(View3D view_3d, string created_view_name)
         {
             ViewOrientation3D o = view_3d.GetOrientation();
-            if (o == null)
-                throw new Autodesk.Revit.Exceptions.ArgumentException("the view has no camera");
+            if (o == null || o.ForwardDirection.GetLength() == 0.0 || o.UpDirection.GetLength() == 0.0)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("the view has no camera direction");
             LcNwcView__Handle* view;
             fixed (char* name = created_view_name)
                 view = Module1.LiNwcViewCreate(name);
