@@ -278,7 +278,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	[Fact]
-	public void E8_ProgressAndCancel()
+	public void E8_ProgressWarningsAndCancel()
 	{
 		ExportProgress progress = new ExportProgress();
 		List<string> labels = new List<string>();
@@ -287,6 +287,11 @@ wall ""Glass Wall"" level ""Annex Ground""
 		Assert.Equal(Result.Succeeded, run.result);
 		Assert.Equal("Exporting {3D} 0", labels.First());
 		Assert.Equal(1.0, progress.Value, 6);
+
+		run = Run(House + "view3d Broken eye 0 0 0 forward 0 0 0\n");
+		Assert.Equal(Result.Succeeded, run.result);
+		Assert.Matches("^Failed to convert view \\(View3D #\\d+ \"Broken\"\\)\n$", run.message);
+		Assert.DoesNotContain("Broken", run.scene);
 
 		ExportProgress cancel = new ExportProgress();
 		cancel.Changed += p => p.SetKeepGoing(false);

@@ -297,11 +297,16 @@ namespace ZalneRex
         }
 
         /// <summary>
-        /// A 3D view as a saved viewpoint: its eye, direction and up vector, perspective or not.
+        /// A 3D view as a saved viewpoint: its eye, direction and up vector, perspective or not. A
+        /// view without a direction cannot be converted.
         /// </summary>
         public unsafe LcNwcView__Handle* ConvertView3D(View3D view_3d, String created_view_name)
         {
             ViewOrientation3D orientation = view_3d.GetOrientation();
+            if (orientation == null || orientation.ForwardDirection.GetLength() == 0.0 || orientation.UpDirection.GetLength() == 0.0)
+            {
+                throw new Autodesk.Revit.Exceptions.ArgumentException("the view has no camera direction");
+            }
             XYZ eye = orientation.EyePosition;
             XYZ forward = orientation.ForwardDirection;
             XYZ up = orientation.UpDirection;
