@@ -104,11 +104,6 @@ namespace ZalneRex
             ClearMaterials();
         }
 
-        public Boolean ExportElementIds
-        {
-            get { return m_exportElementIds; }
-        }
-
         /// <summary>
         /// Copies of a family are not shared while the view cuts the model with a section box,
         /// since each copy may be cut differently.
