@@ -14,6 +14,7 @@ level Ground elevation 0
   param IfcName string Ground
   param IfcGUID string 0groundGUID builtin IFC_GUID
 material Concrete color 128 128 128
+material Glass color 200 230 255 transparency 60
 category Walls
 category Furniture
 type Generic category Walls
@@ -25,7 +26,9 @@ wall W1 type Generic level Ground
   param Base id Ground
   param IfcGUID string 0w1GUID builtin IFC_GUID
   param URL string http://example.invalid/w1 builtin ALL_MODEL_URL
+  param ClassificationCode string ""Pr_20: Walls""
   box 0 0 0 10 1 3 material Concrete
+  box 2 0 1 4 1 2 material Glass
 wall W2 type Generic level Upper
   box 0 0 12 10 1 15 material Concrete
 instance D1 type ""Desk A"" level Ground at 1 2 0
@@ -37,6 +40,8 @@ element Loose category Furniture
 view3d Front eye 0 -20 5 forward 0 1 0 up 0 0 1
 view3d Broken eye 0 0 0 forward 0 0 0 up 0 0 1
 ";
+
+	static LcNwcProgress__Handle* s_progress;
 
 	static string Read(string model, double scale = 1.0, bool box = false, bool axes = false, Action<Document> edit = null, bool cancel = false)
 	{
@@ -53,7 +58,7 @@ view3d Broken eye 0 0 0 forward 0 0 0 up 0 0 1
 		int views = new FilteredElementCollector(doc).OfClass(typeof(View)).Count();
 		LcNwcScene__Handle* scene = Module1.LiNwcSceneCreate();
 		LcIFCRCEParameters parameters = new LcIFCRCEParameters { BoundingBox = box, Axes = axes, ExportScale = scale };
-		LcNwcProgress__Handle* progress = Module1.LiNwcProgressCreate();
+		LcNwcProgress__Handle* progress = s_progress = Module1.LiNwcProgressCreate();
 		if (cancel)
 			Module1.LiNwcProgressSetKeepGoing(progress, false);
 		warnings = DocumentProcessor.Process(doc, scene, &parameters, progress);
@@ -99,6 +104,8 @@ view3d Broken eye 0 0 0 forward 0 0 0 up 0 0 1
 		Assert.True(At(groundLayer, "group \"Generic\"") < At(groundLayer, "group \"W1\""));
 		Assert.True(At(groundLayer, "group \"Furniture\"") < At(groundLayer, "group \"Desk A\" class=\"Type\""));
 		Assert.Contains("material \"Concrete\" color=0.501961,0.501961,0.501961", groundLayer);
+		Assert.Contains("material \"Glass\" color=0.784314,0.901961,1 transparency=0.6", groundLayer);
+		Assert.Equal(1.0, Module1.LiNwcProgressGetProgress(s_progress));
 		Assert.Contains("triangles 12\n", groundLayer);
 		// Each desk has its transform; the second shares the first one's geometry.
 		Assert.Contains("transform matrix=1,0,0,0,0,1,0,0,0,0,1,0,1,2,0,1", groundLayer);
@@ -111,10 +118,12 @@ view3d Broken eye 0 0 0 forward 0 0 0 up 0 0 1
 	public void ElementDataConnectionsSetsAndViews()
 	{
 		string scene = Read(Office, out var warnings);
-		Assert.Equal(new[] { "Failed to convert view #1013 (View3D \"Broken\")\n" }, warnings);
+		Assert.Equal(new[] { "Failed to convert view #1014 (View3D \"Broken\")\n" }, warnings);
 		string w1 = scene.Substring(At(scene, "group \"W1\""));
 		Assert.Contains("properties \"Pset_WallCommon\" class=\"Pset_WallCommon\"/Pset_WallCommon\n", w1);
 		Assert.Contains("IsExternal = 1\n", w1);
+		Assert.True(At(w1, "properties \"Classification\"") < At(w1, "ClassificationCode = \"Pr_20: Walls\""));
+		Assert.Single(w1.Split('\n'), l => l.Contains("ClassificationCode"));
 		Assert.Contains("Base = \"Ground\"\n", w1);
 		Assert.Contains("url \"URL\" = http://example.invalid/w1\n", w1);
 		// The level gives W1 its container; D1 takes its host's.

@@ -161,8 +161,8 @@ namespace Autodesk.Revit.DB
 
 	public partial class Element
 	{
-		internal readonly List<Parameter> m_params = new List<Parameter>();
-		internal readonly List<GeometryObject> m_geometry = new List<GeometryObject>();
+		internal List<Parameter> m_params = new List<Parameter>();
+		internal List<GeometryObject> m_geometry = new List<GeometryObject>();
 		internal ElementId m_typeId = ElementId.InvalidElementId;
 		internal string m_name = "";
 
@@ -194,6 +194,8 @@ namespace Autodesk.Revit.DB
 				throw new Autodesk.Revit.Exceptions.ArgumentException("name \"" + name + "\" is already in use");
 			ElementType copy = (ElementType)MemberwiseClone();
 			copy.m_name = name;
+			copy.m_params = m_params.Select(p => new Parameter { Element = copy, Definition = p.Definition, StorageType = p.StorageType, m_value = p.m_value }).ToList();
+			copy.m_geometry = new List<GeometryObject>(m_geometry);
 			Document.AddElement(copy);
 			return copy;
 		}

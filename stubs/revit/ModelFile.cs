@@ -32,7 +32,7 @@ namespace Autodesk.Revit.DB
 			return doc;
 		}
 
-		sealed class Loader
+		sealed partial class Loader
 		{
 			readonly Document m_doc;
 			readonly string m_dir;
