@@ -1,5 +1,6 @@
 using System;
 using Autodesk.Pelvotor.OdViewDll;
+using Autodesk.Pelvotor.Gui.ToolkitWrappers;
 using DialogButtonID = Autodesk.Pelvotor.Gui.Interface.DialogButtonID;
 using DialogButtons = Autodesk.Pelvotor.Gui.Interface.DialogButtons;
 using NWMessageBox = Autodesk.Pelvotor.Gui.NWMessageBox;
@@ -15,6 +16,18 @@ partial class Module1
 	/// </summary>
 	private const int WsExAppWindow = 0x40000;
 	private const Autodesk.Pelvotor.Api.Interop.LcUCIPExecutionContext ToggleCommandContext = (Autodesk.Pelvotor.Api.Interop.LcUCIPExecutionContext)64;
+	/// <summary>
+	/// The main window was marked hidden and has not been shown since.
+	/// </summary>
+	private static bool ckx;
+	/// <summary>
+	/// GCHandle (as a pointer) of the one global static object; null when none is stored.
+	/// </summary>
+	private static unsafe void* gsoHandle;
+	/// <summary>
+	/// Page-out status of each observer, by its address.
+	/// </summary>
+	private static readonly System.Collections.Generic.Dictionary<IntPtr, LcUPage.PageOutStatus> s_pageOutStatus = new System.Collections.Generic.Dictionary<IntPtr, LcUPage.PageOutStatus>();
 
 	internal static bool GetFullScreen()
 	{
@@ -136,11 +149,14 @@ partial class Module1
 
 	internal static unsafe LcUPage.PageOutStatus GetPageOutStatus(u.GCPageOutObserver* observer)
 	{
-		return default(LcUPage.PageOutStatus);
+		LcUPage.PageOutStatus status;
+		s_pageOutStatus.TryGetValue((IntPtr)observer, out status);
+		return status;
 	}
 
 	internal static unsafe void SetPageOutStatus(u.GCPageOutObserver* observer, LcUPage.PageOutStatus status)
 	{
+		s_pageOutStatus[(IntPtr)observer] = status;
 	}
 
 	internal static unsafe void EnableHelpRequests(IFrameworkImpl* framework)
@@ -414,5 +430,15 @@ partial class Module1
 	{
 		gsoHandle = null;
 		RAWsaveToGSO(value);
+	}
+
+	[System.Diagnostics.DebuggerStepThrough]
+	[System.Security.SecurityCritical]
+	internal static unsafe void RAWsaveToGSO(object value)
+	{
+		if (value != null)
+		{
+			gsoHandle = System.Runtime.InteropServices.GCHandle.ToIntPtr(System.Runtime.InteropServices.GCHandle.Alloc(value)).ToPointer();
+		}
 	}
 }

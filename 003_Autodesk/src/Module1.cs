@@ -646,8 +646,8 @@ internal partial class Module1
     internal unsafe static int AtlAddInt(int* ptResult, int tLeft, int tRight)
     {
         // The output is written only when the check passes. On failure the error HRESULT is
-        // returned instead.
-        if (int.MaxValue - tLeft < tRight)
+        // returned instead. The test depends on the sign of tRight so that it never overflows.
+        if (tRight > 0 ? tLeft > int.MaxValue - tRight : tLeft < int.MinValue - tRight)
         {
             return Module1.HRESULT_FROM_WIN32(534U);
         }

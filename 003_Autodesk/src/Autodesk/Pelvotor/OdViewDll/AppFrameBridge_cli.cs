@@ -45,6 +45,15 @@ namespace Autodesk.Pelvotor.OdViewDll
         {
         }
 
+        /// <summary>
+        /// Attaches the native app frame to the main window and keeps both for the bridge.
+        /// </summary>
+        internal static unsafe void AppFrameInitialize(HWND__* hWndMainFrame)
+        {
+            AppFrameBridgeGlobals.hWndMainFrame = hWndMainFrame;
+            AppFrameBridgeGlobals.appFrame = NativeMethods.AdApplicationFrameCreate(hWndMainFrame);
+        }
+
         public static unsafe void AppFrameTerminate()
         {
             // The login observer is terminated before the web-services version state, so the
@@ -228,13 +237,13 @@ namespace Autodesk.Pelvotor.OdViewDll
         }
 
         /// <summary>
-        /// The service name is copied into COM task memory only for the duration of the native
-        /// call. An exception in that call would skip FreeCoTaskMem.
+        /// The service name is copied into COM task memory as UTF-16 only for the duration of the
+        /// native call. An exception in that call would skip FreeCoTaskMem.
         /// </summary>
         public static unsafe bool CheckServiceEntitlement(string serviceName)
         {
             bool result;
-            IntPtr m_s = Marshal.StringToCoTaskMemAuto(serviceName);
+            IntPtr m_s = Marshal.StringToCoTaskMemUni(serviceName);
             result = NativeMethods.LcWebServicesManagerCheckServiceEntitlement(NativeMethods.LcWebServicesManagerGetInstance(), (char*)m_s.ToPointer());
             Marshal.FreeCoTaskMem(m_s);
             return result;
@@ -292,8 +301,9 @@ namespace Autodesk.Pelvotor.OdViewDll
     }
 
     /// <summary>
-    /// Native frame and main-window handles shared by the bridge. Both stay null until set
-    /// elsewhere, and every caller in AppFrameBridge checks appFrame first.
+    /// Native frame and main-window handles shared by the bridge. Both stay null until
+    /// AppFrameBridge.AppFrameInitialize sets them, and every caller in AppFrameBridge checks
+    /// appFrame first.
     /// </summary>
     internal static class AppFrameBridgeGlobals
     {

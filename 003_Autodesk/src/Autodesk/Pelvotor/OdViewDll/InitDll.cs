@@ -1,4 +1,7 @@
 using System.Runtime.InteropServices;
+using System.Threading;
+using Autodesk.Pelvotor.Gui.Command;
+using Autodesk.Pelvotor.Gui.ToolkitWrappers;
 
 
 namespace Autodesk.Pelvotor.OdViewDll
@@ -7,6 +10,64 @@ namespace Autodesk.Pelvotor.OdViewDll
     {
         public static void DummyInit()
         {
+        }
+
+        /// <summary>
+        /// Brings the bridge up: creates the main form with its status-bar panes, hands it to
+        /// OdViewFrame, StatusBar and MainWindowBridge, attaches the recent-files list, sets the
+        /// app-frame globals and runs the start-up routine, if one is set.
+        /// </summary>
+        public static unsafe NWForm Init()
+        {
+            NWForm form = new NWForm();
+            OdViewFrame.MainForm = form;
+            StatusBar.Create(form);
+            MainWindowBridge.InitMainWindow(form);
+            MruState.Init(new MRUFileList(), MruNumFilesSetOption, MruNumFilesOption);
+            AppFrameBridge.AppFrameInitialize((HWND__*)form.Handle.ToPointer());
+            s_top_frame = (CWnd*)Native.GetMainFrame();
+
+            StackOverflowProtectedStartup startup = StackOverflowProtectedStartup.m_startup;
+            if (startup != null)
+            {
+                // The routine runs on a thread with a large stack; the caller waits for it and
+                // gets its exception, if any.
+                System.Exception failure = null;
+                Thread thread = new Thread(() =>
+                {
+                    try { startup.Run(); }
+                    catch (System.Exception e) { failure = e; }
+                }, StartupStackSize);
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                thread.Join();
+                if (failure != null)
+                    throw new System.InvalidOperationException("The start-up routine failed.", failure);
+            }
+
+            s_init = true;
+            return form;
+        }
+
+        /// <summary>
+        /// The end of Init: the app frame is terminated, the globals are cleared and the main form
+        /// is closed.
+        /// </summary>
+        public static unsafe void Term()
+        {
+            if (!s_init)
+                return;
+            s_init = false;
+            AppFrameBridge.AppFrameTerminate();
+            AppFrameBridgeGlobals.appFrame = null;
+            AppFrameBridgeGlobals.hWndMainFrame = null;
+            s_top_frame = null;
+            System.Windows.Forms.Form form = OdViewFrame.MainForm;
+            MainWindowBridge.InitMainWindow(null);
+            StatusBar.Create(null);
+            OdViewFrame.MainForm = null;
+            if (form != null)
+                form.Dispose();
         }
 
         // Methods
@@ -26,12 +87,15 @@ namespace Autodesk.Pelvotor.OdViewDll
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool IsInit()
         {
-            // Reports s_init, which nothing shown here ever sets to true.
+            // True between Init and Term.
             return s_init;
         }
 
         // Fields
         public static int create_count = 1;
+        private const int StartupStackSize = 16 * 1024 * 1024;
+        private const string MruNumFilesSetOption = "Interface.RecentFiles.NumberSet";
+        private const string MruNumFilesOption = "Interface.RecentFiles.Number";
         private static unsafe CWnd* s_top_frame = null;
         private static bool s_init = false;
     }

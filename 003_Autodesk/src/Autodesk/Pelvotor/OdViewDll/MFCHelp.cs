@@ -15,10 +15,13 @@ namespace Autodesk.Pelvotor.OdViewDll
     public class MFCHelp : IHelp
     {
         /// <summary>
-        /// This event is separate from the add and remove methods, which change the private handler
-        /// ShowHelp actually calls.
+        /// Handlers attached here or through add and remove are the ones ShowHelp calls.
         /// </summary>
-        public virtual event OverrideHelpHandler OverrideHelpEvent;
+        public virtual event OverrideHelpHandler OverrideHelpEvent
+        {
+            add { m_overrideHelpHandler += value; }
+            remove { m_overrideHelpHandler -= value; }
+        }
 
         public void add(OverrideHelpHandler handler)
         {

@@ -21,6 +21,20 @@ namespace Autodesk.Pelvotor.OdViewDll
         }
 
         /// <summary>
+        /// Attaches the list and the names of its options (whether the number of files is set, and
+        /// the number). The names stay allocated for the life of the process.
+        /// </summary>
+        internal static unsafe void Init(Autodesk.Pelvotor.Gui.Command.MRUFileList list, string numFilesSetOption, string numFilesOption)
+        {
+            m_mru_file_list = list;
+            if (s_num_mru_files == null)
+            {
+                s_num_mru_file_set = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(numFilesSetOption).ToPointer();
+                s_num_mru_files = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(numFilesOption).ToPointer();
+            }
+        }
+
+        /// <summary>
         /// Reads the option each time. This value can differ from the list's MaxLength until
         /// ReadOption runs again.
         /// </summary>

@@ -65,6 +65,28 @@ namespace Autodesk.Pelvotor.OdViewDll
             ms_optionalbar_bits |= 1 << pane;
         }
 
+        /// <summary>
+        /// Binds the status bar to the main form and makes one control per pane: a ProgressCustom
+        /// for the statistics panes, a label for the others. A null form unbinds it.
+        /// </summary>
+        internal static void Create(NWForm form)
+        {
+            ms_form = form;
+            ms_controls = null;
+            if (form == null)
+                return;
+
+            LcOmFrame.Pane[] panes = (LcOmFrame.Pane[])Enum.GetValues(typeof(LcOmFrame.Pane));
+            ms_controls = new Control[panes.Length];
+            foreach (LcOmFrame.Pane pane in panes)
+            {
+                bool progress = pane == LcOmFrame.Pane.scenestatspane || pane == LcOmFrame.Pane.glstatspane || pane == LcOmFrame.Pane.memstatspane;
+                Control control = progress ? (Control)new ProgressCustom() : new Label { Width = 100 };
+                control.Name = pane.ToString();
+                ms_controls[(int)pane] = control;
+            }
+        }
+
         // Implementation
         static private void AddBar(LcOmFrame.Pane pane)
         {

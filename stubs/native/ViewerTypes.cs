@@ -1,0 +1,190 @@
+// Stand-in for the viewer application's native types as the bridge (part 003) sees them: window,
+// frame, document and MFC objects, COM/ATL objects and the C++ runtime's container types. Most
+// are opaque; where the bridge reads or writes through a pointer, the layout it assumes is given.
+using System.Runtime.InteropServices;
+
+// Window, frame and application.
+public unsafe struct HWND__ { }
+public unsafe struct AdApplicationFrame { }
+public unsafe struct CWnd { }
+public unsafe struct LcOmResizableControlBar { public int Id; public int Destroyed; public HWND__* Window; }
+public unsafe struct Frame { }
+public unsafe struct App { }
+public unsafe struct IFrameworkImpl { }
+public struct LcOmFrame
+{
+	public enum Pane { msgpane, infopane, modepane, scenestatspane, glstatspane, memstatspane, modelsourcepane, rightbutton1pane }
+}
+// The docking control bars of the main frame, by their native id.
+public enum ToolbarEnum { SelectionTree = 59500, Properties, FindItems, SavedViewpoints, Measure }
+
+// Document, view and model.
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct Doc { public int Constructed; }
+public unsafe struct DocState { }
+public unsafe struct View { }
+public unsafe struct LcOmViewer { }
+public unsafe struct LcOmDoc { }
+public unsafe struct LcOmView { }
+public unsafe struct LcOaPartition { }
+public unsafe struct LcOpKernel { }
+public unsafe struct LcOpKernelEx { }
+public unsafe struct LcOaFragment { }
+public unsafe struct LcOaFragPath { }
+public unsafe struct LcOglAppearance { }
+public unsafe struct LcOglMaterial { }
+public unsafe struct LcOmStateSelectionTreeCtrl { }
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct MoveObject { [MarshalAs(UnmanagedType.U1)] public bool Moving; }
+public enum WhichName { Display, Internal }
+// Linear units of a model partition: a name and the length of one unit in metres.
+public unsafe struct Units
+{
+	public string Name;
+	public double Metres;
+}
+
+// MFC.
+public unsafe struct CObject { }
+public unsafe struct CArchive { }
+public unsafe struct CDocument { }
+public unsafe struct CDataExchange { }
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct CDialog { public uint TemplateId; public HWND__* Window; }
+public unsafe struct CPropertySheet { }
+public unsafe struct CPropertyPage { public int Id; }
+public unsafe struct COleDispatchDriver { public void* Dispatch; public int AutoRelease; }
+public unsafe struct DispatchDriver { public void* Dispatch; public int AutoRelease; }
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct CRuntimeClass { public sbyte* ClassName; public int ObjectSize; public delegate*<CObject*> CreateObject; }
+public unsafe struct AFX_MSGMAP { public void* BaseMap; public void* Entries; }
+public unsafe struct CDumpContext { }
+
+// COM, Win32 and framework.
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct tagVARIANT { public ushort vt; public ushort r1, r2, r3; public long Value; public long Extra; }
+public unsafe struct _RTL_CRITICAL_SECTION { public void* Lock; public long r1, r2, r3, r4; }
+public unsafe struct LcUAnonWeakReference { public void* Target; }
+public unsafe struct LcUBaseWeakReference { public void* Target; }
+// A vector of pointers {first, last, end}.
+public unsafe struct LcUVoidPtrVector { public void** First, Last, End; }
+public unsafe struct LcUPageOutProgress { }
+public unsafe struct WebServicesLoader { }
+public unsafe struct WebServicesObserver { }
+public static class LcWebServicesManagerObserver
+{
+	public enum ChangeType { SignedIn, SignedOut, SigningOut, ServerTypeChanged }
+}
+public static class LcUPage
+{
+	public enum Context { Default }
+	public enum Action { Collect }
+	public enum Priority { Low, High }
+	public enum PageOutStatus { Idle, Active, Done }
+}
+public static class IFramework
+{
+	public enum eOptionsMode { eNORMAL, eADVANCED, eADVANCED_IF_SHIFT }
+	public enum IDialogResult { None, OK, Cancel, Abort, Retry, Ignore, Yes, No }
+	public enum IDialogButtons { OK, OKCancel, AbortRetryIgnore, YesNoCancel, YesNo, RetryCancel }
+	public enum IMessageBoxIcon { None = 0, Error = 16, Question = 32, Warning = 48, Information = 64 }
+}
+
+// Page holders and allocators of the bridge's own translation unit.
+public unsafe struct adb { }
+public unsafe struct adp { public CPropertyPage* Page; }
+public unsafe struct adq { public void** First, Last, End; }
+public unsafe struct adu { }
+public unsafe struct aec { }
+public unsafe struct aed { }
+
+namespace u
+{
+	public unsafe struct GCPageOut { }
+	public unsafe struct GCPageOutObserver { public int Id; }
+}
+
+namespace Gdiplus
+{
+	public unsafe struct GraphicsPath { public GpPath* Native; }
+	public unsafe struct GpPath { }
+}
+
+// One placement-new tag per translation unit; each stays its own type.
+namespace j { public unsafe struct __clr_placement_new_t { } }
+namespace k { public unsafe struct __clr_placement_new_t { } }
+namespace o { public unsafe struct __clr_placement_new_t { } }
+namespace aa { public unsafe struct __clr_placement_new_t { } }
+namespace cli { internal static class Empty { } }
+namespace Pelvotor.Glue.Rest.Interop { internal static class Empty { } }
+
+namespace std
+{
+	public unsafe struct ni { }
+	// A 32-byte vector element.
+	public unsafe struct gy { public long A, B, C, D; }
+	// A vector of 32-byte elements {first, last, end}.
+	public unsafe struct aaz { public gy* First, Last, End; }
+	public unsafe struct acs { public void* Ptr; }
+	public unsafe struct ne { public unsafe struct _Bxty { public void* Ptr; public long r1, r2; } }
+	public unsafe struct nd { public unsafe struct _Bxty { public void* Ptr; public long r1, r2; } }
+	public unsafe struct adx { public long A, B, C, D; }
+	public unsafe struct ady { }
+	public unsafe struct gx { public void* A, B, C; }
+	public unsafe struct nh { }
+	public unsafe struct exception_ptr { public void* Data, Rep; }
+	public unsafe struct adn { public void* Ptr; public long Size; }
+	public unsafe struct adm { public void* Ptr; }
+	public unsafe struct adk { public void* Ptr; }
+	public unsafe struct na { public void* Ptr; }
+	public unsafe struct gw { public void* Ptr; }
+	public unsafe struct adt { public float Factor; }
+	public unsafe struct _Fake_proxy_ptr_impl { }
+	public unsafe struct _Fake_allocator { }
+	public unsafe struct mz { }
+	public unsafe struct aej { public float Factor; }
+	public unsafe struct aea { public void* Ptr; }
+	public unsafe struct ads { }
+	public unsafe struct _Zero_then_variadic_args_t { }
+	public unsafe struct aek { }
+	public unsafe struct aeg { }
+	public unsafe struct aeb { }
+	public unsafe struct adz { }
+	public unsafe struct ado { public uint Value; }
+	public unsafe struct adl { public void* Ptr; public long Size; }
+	public unsafe struct ade { public float Factor; }
+	public unsafe struct _Iterator_base12 { public void* Proxy; }
+	public unsafe struct _Iterator_base0 { }
+	public unsafe struct _Container_base12 { public void* Proxy; }
+}
+
+namespace ATL
+{
+	public unsafe struct CComBSTR { public char* Str; }
+	public unsafe struct CComVariant { public tagVARIANT Var; }
+	public unsafe struct CHandle { public void* Handle; }
+	public unsafe struct CComCriticalSection { public _RTL_CRITICAL_SECTION Section; }
+	public unsafe struct CFileTimeSpan { public long Span; }
+	public unsafe struct CNilStringData { public void* Mgr; public long r1, r2, r3; }
+	public unsafe struct IAtlStringMgr { }
+	public unsafe struct CAtlStringMgr { public void* Heap; }
+	public unsafe struct CAtlReleaseManagedClassFactories { }
+	public unsafe struct CString { public char* Data; }
+	public unsafe struct CImage { public unsafe struct CInitGDIPlus { public ulong Token; public int Refs; } }
+	public unsafe struct mn { public void* Ptr; public long r1; }
+	// A list of file names {items, count}.
+	public unsafe struct et { public char** Items; public long Count; }
+	public unsafe struct adg { public void* Ptr; }
+	public unsafe struct adi { public adj* Ptr; }
+	public unsafe struct adj { }
+	public unsafe struct ob { } public unsafe struct od { } public unsafe struct of { } public unsafe struct oh { } public unsafe struct oj { }
+	public unsafe struct ol { } public unsafe struct oo { } public unsafe struct oq { } public unsafe struct ot { } public unsafe struct ov { }
+	public unsafe struct ox { } public unsafe struct oz { } public unsafe struct pb { } public unsafe struct pd { } public unsafe struct pf { }
+	public unsafe struct ph { } public unsafe struct pj { } public unsafe struct pl { } public unsafe struct pn { } public unsafe struct pp { }
+	public unsafe struct pr { } public unsafe struct pt { } public unsafe struct pw { }
+	namespace ATLImplementationDetails
+	{
+		public unsafe struct CAtlStringMgrStaticInitializer { }
+		public unsafe struct CImageStaticInitializer { }
+	}
+}
