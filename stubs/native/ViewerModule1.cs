@@ -487,7 +487,7 @@ internal partial class Module1
 			ViewerModel.s_docClass = (CRuntimeClass*)Native.Block(sizeof(CRuntimeClass));
 			ViewerModel.s_docClass->ClassName = (sbyte*)Marshal.StringToHGlobalAnsi("Doc");
 			ViewerModel.s_docClass->ObjectSize = 648;
-			ViewerModel.s_docClass->CreateObject = &CreateDocObject;
+			ViewerModel.s_docClass->CreateObject = (void*)(delegate*<CObject*>)&CreateDocObject;
 		}
 		return ViewerModel.s_docClass;
 	}

@@ -56,7 +56,7 @@ public unsafe struct CPropertyPage { public int Id; }
 public unsafe struct COleDispatchDriver { public void* Dispatch; public int AutoRelease; }
 public unsafe struct DispatchDriver { public void* Dispatch; public int AutoRelease; }
 [StructLayout(LayoutKind.Sequential)]
-public unsafe struct CRuntimeClass { public sbyte* ClassName; public int ObjectSize; public delegate*<CObject*> CreateObject; }
+public unsafe struct CRuntimeClass { public sbyte* ClassName; public int ObjectSize; public void* CreateObject; }
 public unsafe struct AFX_MSGMAP { public void* BaseMap; public void* Entries; }
 public unsafe struct CDumpContext { }
 

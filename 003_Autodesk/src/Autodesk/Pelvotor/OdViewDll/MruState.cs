@@ -1,8 +1,8 @@
 namespace Autodesk.Pelvotor.OdViewDll
 {
     /// <summary>
-    /// Static state for the recent-files list. m_mru_file_list must be set before Add, Count, GetAt
-    /// or pinning are used, or those calls throw NullReferenceException.
+    /// Static state for the recent-files list. Init (run by InitDll.Init) must attach the list before
+    /// Add, Count, GetAt or pinning are used, or those calls throw NullReferenceException.
     /// </summary>
     public class MruState
     {
