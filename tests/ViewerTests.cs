@@ -80,15 +80,15 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 		NativeMethods.AdUIWriteIntOption((sbyte*)name, 2);
 		Assert.Equal(2, MruState.MaxFiles);
 		MruState.ReadOption();
-		foreach (string file in new[] { "/tmp/v3/a.nwd", "/tmp/v3/b.nwd" })
+		foreach (string file in new[] { "/tmp/v3/a.ifc", "/tmp/v3/b.ifc" })
 		{
 			Module1.AddRecentFile((char*)Chars(file));
 		}
-		Assert.Equal("file:///tmp/v3/b.nwd", MruState.GetAt(0));
-		MruState.SetIsPinned("file:///tmp/v3/a.nwd", true);
-		Module1.AddRecentFile((char*)Chars("/tmp/v3/c.nwd"));
+		Assert.Equal("file:///tmp/v3/b.ifc", MruState.GetAt(0));
+		MruState.SetIsPinned("file:///tmp/v3/a.ifc", true);
+		Module1.AddRecentFile((char*)Chars("/tmp/v3/c.ifc"));
 		Assert.Equal(2u, Module1.GetRecentFileCount(null));
-		Assert.Equal("file:///tmp/v3/c.nwd", MruState.GetAt(0));
+		Assert.Equal("file:///tmp/v3/c.ifc", MruState.GetAt(0));
 		Assert.True(MruState.GetIsPinned(MruState.GetAt(1)));
 		NativeMethods.AdUIWriteIntOption((sbyte*)name, 10);
 		MruState.ReadOption();
@@ -97,24 +97,24 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	[Fact]
 	public void V3_RecentFilesDisableNests()
 	{
-		Module1.AddRecentFile((char*)Chars("/tmp/v3/first.nwd"));
+		Module1.AddRecentFile((char*)Chars("/tmp/v3/first.ifc"));
 		Module1.DisableRecentFiles();
 		Module1.DisableRecentFiles();
 		Module1.EnableRecentFiles();
-		Module1.AddRecentFile((char*)Chars("/tmp/v3/skipped.nwd"));
+		Module1.AddRecentFile((char*)Chars("/tmp/v3/skipped.ifc"));
 		Assert.True(Module1.IsRecentFilesDisabled());
-		Assert.Equal("file:///tmp/v3/first.nwd", MruState.GetAt(0));
+		Assert.Equal("file:///tmp/v3/first.ifc", MruState.GetAt(0));
 		Module1.EnableRecentFiles();
-		Module1.AddRecentFile((char*)Chars("/tmp/v3/added.nwd"));
+		Module1.AddRecentFile((char*)Chars("/tmp/v3/added.ifc"));
 		Assert.False(Module1.IsRecentFilesDisabled());
-		Assert.Equal("file:///tmp/v3/added.nwd", MruState.GetAt(0));
+		Assert.Equal("file:///tmp/v3/added.ifc", MruState.GetAt(0));
 	}
 
 	[Fact]
 	public void V4_StatusTextAndOptionalPane()
 	{
-		Module1.SetStatusBarText(null, (char*)Chars("Loading site.nwd"));
-		Assert.Equal("Loading site.nwd", m_bridge.Form.StatusBarText);
+		Module1.SetStatusBarText(null, (char*)Chars("Loading site.ifc"));
+		Assert.Equal("Loading site.ifc", m_bridge.Form.StatusBarText);
 		Control pane = StatusBar.GetControl((int)LcOmFrame.Pane.glstatspane);
 		Assert.Null(pane.Parent);
 		Module1.CreateOptionalBar(null, (int)LcOmFrame.Pane.glstatspane);
@@ -283,12 +283,12 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	public void V13_HelpOverrideHandlersAttachedWithPlusEqualsAreCalled()
 	{
 		Module1.EnableHelpRequests(null);
-		MFCHelp help = new MFCHelp("Timeliner");
+		MFCHelp help = new MFCHelp("Schedule");
 		int called = 0;
 		help.OverrideHelpEvent += (s, e) => { called++; e.Handled = true; };
 		help.ShowHelp();
 		Assert.Equal(1, called);
-		Assert.NotEqual("placeholder.hlp::Timeliner", NWHelp.LastShown);
+		Assert.NotEqual("placeholder.hlp::Schedule", NWHelp.LastShown);
 		new MFCHelp("Clash").ShowHelp();
 		Assert.Equal("placeholder.hlp::Clash", NWHelp.LastShown);
 	}

@@ -40,7 +40,7 @@ internal static unsafe class Program
 		Module1.SetProgress(null, pane, 0.375, 1, 1);
 		Console.WriteLine("SetProgress(scenestatspane, 0.375) -> bar {0} of {1}", StatusBar.GetBar(pane).Value, StatusBar.GetBar(pane).Maximum);
 
-		foreach (string file in new[] { "/tmp/models/site.nwd", "/tmp/models/tower.ifc", "/tmp/models/bridge.rvt" })
+		foreach (string file in new[] { "/tmp/models/site.ifc", "/tmp/models/tower.ifc", "/tmp/models/bridge.ifc" })
 		{
 			fixed (char* p = file)
 			{
@@ -61,7 +61,7 @@ internal static unsafe class Program
 		AppFrameBridge.ApplyAIRLookTheme(AppFrameBridge.ColorTheme.eDark);
 		Console.WriteLine("ApplyAIRLookTheme(eDark) -> theme {0}", Autodesk.Windows.ComponentManager.CurrentTheme.Name);
 
-		fixed (char* message = "Save changes to site.nwd?")
+		fixed (char* message = "Save changes to site.ifc?")
 		fixed (char* caption = "Viewer")
 		fixed (char* details = "The model has unsaved viewpoints.")
 		fixed (char* help = "SaveChanges")

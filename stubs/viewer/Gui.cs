@@ -81,8 +81,9 @@ namespace Autodesk.Pelvotor.Gui
 		// Values as MessageBoxIcon.
 		public enum Icon { None = 0, Error = 16, Question = 32, Warning = 48, Information = 64 }
 
-		// When nobody can click, the box is not shown and the default button answers.
-		public static bool Unattended = !Environment.UserInteractive || Environment.GetEnvironmentVariable("VIEWER_UNATTENDED") == "1";
+		// When nobody can click (the host says so, or VIEWER_UNATTENDED=1), the box is not shown and
+		// the default button answers.
+		public static bool Unattended = Environment.GetEnvironmentVariable("VIEWER_UNATTENDED") == "1";
 
 		public static DialogResult Show(string message, string caption)
 		{
@@ -114,11 +115,11 @@ namespace Autodesk.Pelvotor.Gui
 				box.FormBorderStyle = FormBorderStyle.FixedDialog;
 				box.StartPosition = FormStartPosition.CenterParent;
 				box.ClientSize = new Size(360, string.IsNullOrEmpty(details) ? 120 : 200);
-				box.Controls.Add(new Label { Text = message, Dock = DockStyle.Top, Height = 60, Padding = new Padding(8) });
 				if (!string.IsNullOrEmpty(details))
 				{
 					box.Controls.Add(new TextBox { Text = details, Multiline = true, ReadOnly = true, Dock = DockStyle.Fill });
 				}
+				box.Controls.Add(new Label { Text = message, Dock = DockStyle.Top, Height = 60, Padding = new Padding(8) });
 				FlowLayoutPanel row = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft };
 				for (int i = results.Length - 1; i >= 0; i--)
 				{
