@@ -6,6 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Autodesk.Pelvotor.OdViewDll;
+using View = Autodesk.Pelvotor.OdViewDll.View;
 
 internal static unsafe class Native
 {

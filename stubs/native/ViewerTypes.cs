@@ -22,7 +22,6 @@ public enum ToolbarEnum { SelectionTree = 59500, Properties, FindItems, SavedVie
 [StructLayout(LayoutKind.Sequential)]
 public unsafe struct Doc { public int Constructed; }
 public unsafe struct DocState { }
-public unsafe struct View { }
 public unsafe struct LcOmViewer { }
 public unsafe struct LcOmDoc { }
 public unsafe struct LcOmView { }
@@ -37,11 +36,19 @@ public unsafe struct LcOmStateSelectionTreeCtrl { }
 [StructLayout(LayoutKind.Sequential)]
 public unsafe struct MoveObject { [MarshalAs(UnmanagedType.U1)] public bool Moving; }
 public enum WhichName { Display, Internal }
-// Linear units of a model partition: a name and the length of one unit in metres.
-public unsafe struct Units
+
+// View and Units stay out of the global namespace, where they would hide the CAD API's View and
+// Units that other parts import; the bridge's files see them through its own namespace.
+namespace Autodesk.Pelvotor.OdViewDll
 {
-	public string Name;
-	public double Metres;
+	public unsafe struct View { }
+
+	// Linear units of a model partition: a name and the length of one unit in metres.
+	public struct Units
+	{
+		public string Name;
+		public double Metres;
+	}
 }
 
 // MFC.

@@ -54,7 +54,6 @@ namespace Autodesk.Pelvotor.Gui.Interface
 
 	public interface ITooltipCB
 	{
-		void ShowTooltip(string text);
 	}
 }
 

@@ -25,7 +25,6 @@ namespace Autodesk.Pelvotor.OdViewDll
             MainWindowBridge.InitMainWindow(form);
             MruState.Init(new MRUFileList(), MruNumFilesSetOption, MruNumFilesOption);
             AppFrameBridge.AppFrameInitialize((HWND__*)form.Handle.ToPointer());
-            s_top_frame = (CWnd*)Native.GetMainFrame();
 
             StackOverflowProtectedStartup startup = StackOverflowProtectedStartup.m_startup;
             if (startup != null)
@@ -61,7 +60,6 @@ namespace Autodesk.Pelvotor.OdViewDll
             AppFrameBridge.AppFrameTerminate();
             AppFrameBridgeGlobals.appFrame = null;
             AppFrameBridgeGlobals.hWndMainFrame = null;
-            s_top_frame = null;
             System.Windows.Forms.Form form = OdViewFrame.MainForm;
             MainWindowBridge.InitMainWindow(null);
             StatusBar.Create(null);

@@ -5,22 +5,22 @@ namespace Autodesk.Pelvotor.OdViewDll
 {
     /// <summary>
     /// For its scope the main frame is modal: the main form and the app frame take no input. Nested
-    /// scopes share one modal state, which ends when the outermost scope is disposed.
+    /// scopes share one modal state, which ends when the last open scope is disposed.
     /// </summary>
     public partial class MakeFrameModal : IDisposable
     {
         private static int s_depth;
+        private static Form s_form;
         private bool m_active;
-        private Form m_form;
 
         public unsafe MakeFrameModal()
         {
             m_active = true;
             if (s_depth++ == 0)
             {
-                m_form = OdViewFrame.MainForm;
-                if (m_form != null)
-                    m_form.Enabled = false;
+                s_form = OdViewFrame.MainForm;
+                if (s_form != null)
+                    s_form.Enabled = false;
                 Module1.DisableAppFrame(null);
             }
         }
@@ -35,10 +35,12 @@ namespace Autodesk.Pelvotor.OdViewDll
             {
                 Module1.EnableAppFrame(null);
                 // From the finalizer the form is re-enabled on its own thread.
-                if (m_form != null && disposing)
-                    m_form.Enabled = true;
-                else if (m_form != null && m_form.IsHandleCreated)
-                    m_form.BeginInvoke((MethodInvoker)(() => m_form.Enabled = true));
+                Form form = s_form;
+                s_form = null;
+                if (form != null && disposing)
+                    form.Enabled = true;
+                else if (form != null && form.IsHandleCreated)
+                    form.BeginInvoke((MethodInvoker)(() => form.Enabled = true));
             }
         }
 
