@@ -1,8 +1,8 @@
 namespace Autodesk.Pelvotor.OdViewDll
 {
     /// <summary>
-    /// Static state for the recent-files list. m_mru_file_list must be set before Add, Count, GetAt
-    /// or pinning are used, or those calls throw NullReferenceException.
+    /// Static state for the recent-files list. Init (run by InitDll.Init) must attach the list before
+    /// Add, Count, GetAt or pinning are used, or those calls throw NullReferenceException.
     /// </summary>
     public class MruState
     {
@@ -18,6 +18,20 @@ namespace Autodesk.Pelvotor.OdViewDll
         public MruState()
         {
             //empty
+        }
+
+        /// <summary>
+        /// Attaches the list and the names of its options (whether the number of files is set, and
+        /// the number). The names stay allocated for the life of the process.
+        /// </summary>
+        internal static unsafe void Init(Autodesk.Pelvotor.Gui.Command.MRUFileList list, string numFilesSetOption, string numFilesOption)
+        {
+            m_mru_file_list = list;
+            if (s_num_mru_files == null)
+            {
+                s_num_mru_file_set = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(numFilesSetOption).ToPointer();
+                s_num_mru_files = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(numFilesOption).ToPointer();
+            }
         }
 
         /// <summary>
