@@ -72,6 +72,49 @@ namespace PelvoTor
             foreach (ConsumerElement item in items)
                 if (!item.IsTypeObj() && item.GetParent() == null)
                     item.AddToScene(scene);
+            SelectionSetBuilder sets = new SelectionSetBuilder(this, hierarchy, items);
+            if (sets.AddItems())
+                sets.WriteSets(scene);
+        }
+
+        /// <summary>
+        /// A length, area or volume given in unitsTypeId, converted to the scene's units and shown
+        /// with their symbol, e.g. "12.5 m²".
+        /// </summary>
+        public string FormatInSceneUnits(double value, Autodesk.Revit.DB.ForgeTypeId specTypeId, Autodesk.Revit.DB.ForgeTypeId unitsTypeId)
+        {
+            Autodesk.Revit.DB.ForgeTypeId target = specTypeId == Autodesk.Revit.DB.SpecTypeId.Area ? _forgeAreaUnits :
+                specTypeId == Autodesk.Revit.DB.SpecTypeId.Volume ? _forgeVolumeUnits : _forgeLengthUnits;
+            return FormatValue(ConvertValue(value, unitsTypeId, target), specTypeId, target);
+        }
+    }
+
+    partial class SelectionSetBuilder
+    {
+        /// <summary>
+        /// Puts each element into the "IFC" sets of its spatial container (by name, or found by
+        /// its GUID), presentation layer and system. False when no element is in any set.
+        /// </summary>
+        public bool AddItems()
+        {
+            foreach (ConsumerElement item in m_items)
+            {
+                if (item.IsTypeObj())
+                    continue;
+                string value = item.GetPropertyString("IfcSpatialContainer");
+                string guid = item.GetPropertyString("IfcSpatialContainer GUID");
+                if (value == null && guid != null)
+                    value = m_hierarchy.GetContainerByGuid(guid, true)?.GetName();
+                if (value != null)
+                    AddToSelectionSet(item, ElementSet.SetType.Container, value, "Container");
+                value = item.GetPropertyString("IfcPresentationLayer");
+                if (value != null)
+                    AddToSelectionSet(item, ElementSet.SetType.Layer, value, "Layer");
+                value = item.GetPropertyString("IfcSystem");
+                if (value != null)
+                    AddToSelectionSet(item, ElementSet.SetType.System, value, "System");
+            }
+            return m_sets.Count > 0;
         }
     }
 }

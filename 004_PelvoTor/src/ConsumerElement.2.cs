@@ -32,7 +32,8 @@ namespace PelvoTor
       }
 
       /// <summary>
-      /// Lengths, areas and volumes are converted into the scene units; lengths stay linear data.
+      /// Lengths, areas and volumes are converted into the scene units; lengths stay linear data,
+      /// areas and volumes become text with their unit symbol.
       /// </summary>
       unsafe public virtual void AddParameter(int parameterSetId, string parameterName, double parameterValue, ForgeTypeId specTypeId, ForgeTypeId unitsTypeId)
       {
@@ -40,10 +41,11 @@ namespace PelvoTor
          Consumer consumer = Consumer.GetConsumer();
          if (specTypeId == SpecTypeId.Length)
             Module1.LiNwcDataSetLinearFloat(data.Handle(), consumer.ConvertLength(parameterValue, unitsTypeId));
-         else if (specTypeId == SpecTypeId.Area)
-            Module1.LiNwcDataSetFloat(data.Handle(), consumer.ConvertArea(parameterValue, unitsTypeId));
-         else if (specTypeId == SpecTypeId.Volume)
-            Module1.LiNwcDataSetFloat(data.Handle(), consumer.ConvertVolume(parameterValue, unitsTypeId));
+         else if (specTypeId == SpecTypeId.Area || specTypeId == SpecTypeId.Volume)
+         {
+            fixed (char* text = consumer.FormatInSceneUnits(parameterValue, specTypeId, unitsTypeId))
+               Module1.LiNwcDataSetWideString(data.Handle(), text);
+         }
          else
             Module1.LiNwcDataSetFloat(data.Handle(), parameterValue);
          _props.AddProperty(data);
@@ -124,7 +126,7 @@ namespace PelvoTor
          LcNwcNode__Handle* geometry = _geometry?.Build();
          if (geometry == null)
             return;
-         NwTransforms.Add((LcNwcNode__Handle*)node, Combined(transform));
+         NwTransforms.Add((LcNwcNode__Handle*)node, Scaled(Combined(transform)));
          Module1.LiNwcGroupAddNode(node, geometry);
       }
 
@@ -137,7 +139,7 @@ namespace PelvoTor
          if (geometry == null)
             return;
          LcNwcNode__Handle* child = Module1.LiNwcGroupCreate();
-         NwTransforms.Add(child, Combined(transform));
+         NwTransforms.Add(child, Scaled(Combined(transform)));
          Module1.LiNwcGroupAddNode((LcNwcGroup__Handle*)child, geometry);
          Module1.LiNwcGroupAddNode(node, child);
          Module1.LiNwcNodeDestroy(child);
@@ -148,6 +150,18 @@ namespace PelvoTor
          if (element == null)
             return _transform;
          return _transform == null ? element : element.Multiply(_transform);
+      }
+
+      /// <summary>
+      /// The CAD geometry is in feet; its placement moves by as much in the scene's units.
+      /// </summary>
+      static Transform Scaled(Transform transform)
+      {
+         if (transform == null)
+            return null;
+         Transform scaled = new Transform(transform);
+         scaled.Origin = transform.Origin.Multiply(Consumer.GetConsumer().ScaleLengthFromFeet(1.0));
+         return scaled;
       }
    }
 

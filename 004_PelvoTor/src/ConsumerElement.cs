@@ -560,6 +560,15 @@ namespace PelvoTor
       }
 
       /// <summary>
+      /// Children are sorted by elevation before the base build, so storeys go up in order.
+      /// </summary>
+      unsafe public override LcNwcGroup__Handle* Build()
+      {
+         SortChildren(CompareByElevation);
+         return base.Build();
+      }
+
+      /// <summary>
       /// Levels sort before other elements, by elevation then id; non-levels sort by id.
       /// </summary>
       private static Int32 CompareByElevation(ConsumerElement a, ConsumerElement b)

@@ -9,7 +9,13 @@ namespace PelvoTor
     internal partial class GeometryProcessor
     {
         /// <summary>
-        /// Triangles go to the stream of their material; an unknown or missing material is white.
+        /// The CAD geometry is in feet; the scene is in the units the IFC file reported.
+        /// </summary>
+        double m_scale = Consumer.GetConsumer().ScaleLengthFromFeet(1.0);
+
+        /// <summary>
+        /// Triangles go to the stream of their material, in scene units; an unknown or missing
+        /// material is white.
         /// </summary>
         unsafe void ProcessMesh(Mesh mesh, ElementId materialId, ElementId styleId, GeometrySet geomSet)
         {
@@ -21,7 +27,7 @@ namespace PelvoTor
                 for (int v = 0; v < 3; v++)
                 {
                     XYZ p = triangle.get_Vertex(v);
-                    Module1.LiNwcGeometryStreamTriangleVertex(stream, p.X, p.Y, p.Z);
+                    Module1.LiNwcGeometryStreamTriangleVertex(stream, p.X * m_scale, p.Y * m_scale, p.Z * m_scale);
                 }
             }
             Module1.LiNwcGeometryStreamEnd(stream);
@@ -61,8 +67,8 @@ namespace PelvoTor
             Module1.LiNwcGeometryStreamBegin(stream, 1u);
             for (int i = 0; i + 1 < points.Count; i++)
             {
-                Module1.LiNwcGeometryStreamLineVertex(stream, points[i].X, points[i].Y, points[i].Z);
-                Module1.LiNwcGeometryStreamLineVertex(stream, points[i + 1].X, points[i + 1].Y, points[i + 1].Z);
+                Module1.LiNwcGeometryStreamLineVertex(stream, points[i].X * m_scale, points[i].Y * m_scale, points[i].Z * m_scale);
+                Module1.LiNwcGeometryStreamLineVertex(stream, points[i + 1].X * m_scale, points[i + 1].Y * m_scale, points[i + 1].Z * m_scale);
             }
             Module1.LiNwcGeometryStreamEnd(stream);
         }

@@ -104,12 +104,12 @@ namespace PelvoTor
         }
 
         /// <summary>
-        /// Reads without refilling the buffer, so the result is only meaningful while unread
-        /// characters remain in it.
+        /// The next character without consuming it, refilling the buffer first; '\0' at end of
+        /// input.
         /// </summary>
         private char PeekChar()
         {
-            return m_buff[m_buffReadPos];
+            return CheckBuffer() ? m_buff[m_buffReadPos] : '\0';
         }
 
         private char NextCharConsumeComments()
@@ -127,7 +127,7 @@ namespace PelvoTor
                 if (c == '/')
                 {
                     // Check next character to see whether this is a comment
-                    if (m_buff[m_buffReadPos] == '*')
+                    if (PeekChar() == '*')
                     {
                         // Consume comment, reset to next non-consumed character
                         if (!ConsumeComments())
@@ -135,9 +135,9 @@ namespace PelvoTor
                             return '\0';
                         }
 
-                        // After a comment the next character is peeked, not consumed. The loop
-                        // repeats so that whitespace or another comment is skipped too.
-                        c = m_buff[m_buffReadPos];
+                        // The loop repeats with the character after the comment, so that
+                        // whitespace or another comment is skipped too.
+                        c = NextChar();
                         continue;
                     }
                 }
@@ -363,14 +363,13 @@ namespace PelvoTor
                 {
                     if (ch == '\'')
                     {
-                        int i = m_buffReadPos;
-                        char nch = m_buff[i];
+                        char nch = PeekChar();
                         if (nch != '\'')
                         {
                             return sb.ToString().Replace("\\\\", "\\");
                         }
                         // If we're here, consume new char (second quote). Otherwise, only consume first quote.
-                        m_buffReadPos = i + 1;
+                        m_buffReadPos++;
                     }
 
                     sb.Append(ch);

@@ -75,11 +75,12 @@ namespace PelvoTor
             // Sets are keyed by their full path name, so the same path always reuses one set. The
             // sorted dictionary keeps lookups ordered by that name.
             m_sets = new SortedDictionary<string, ElementSet>();
+            m_rootSet = new ElementSet(ElementSet.SetType.None, null);
         }
 
         /// <summary>
         /// The native saved set is destroyed right after it is added, so the scene must not depend
-        /// on pSet staying alive. The root set must have been assigned before this call.
+        /// on pSet staying alive.
         /// </summary>
         unsafe public void WriteSets(LcNwcScene__Handle* scene_handle)
         {

@@ -1,6 +1,7 @@
 // The viewer's part of reading a CAD model, and no more: open the model file, make a scene and the
-// reader parameters, call the reader's entry, save the scene and print it.
-// Usage: Reader.exe MODEL.txt [--box] [--axes] [--scale N] [--out SCENE.txt]
+// reader parameters, call the reader's entry, save the scene and print it. An .ifc file is read by
+// the IFC reader instead: make a scene, call its entry on the file, save the scene and print it.
+// Usage: Reader.exe MODEL.txt|FILE.ifc [--box] [--axes] [--scale N] [--out SCENE.txt]
 using System;
 using System.IO;
 using Autodesk.Revit.DB;
@@ -11,7 +12,7 @@ static unsafe class Program
 	{
 		if (args.Length == 0)
 		{
-			Console.Error.WriteLine("usage: Reader.exe MODEL.txt [--box] [--axes] [--scale N] [--out SCENE.txt]");
+			Console.Error.WriteLine("usage: Reader.exe MODEL.txt|FILE.ifc [--box] [--axes] [--scale N] [--out SCENE.txt]");
 			return 2;
 		}
 		LcIFCRCEParameters parameters = new LcIFCRCEParameters { ExportScale = 1.0 };
@@ -23,11 +24,16 @@ static unsafe class Program
 			else if (args[i] == "--scale") parameters.ExportScale = double.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
 			else if (args[i] == "--out") output = args[++i];
 		}
-		Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(args[0]);
 		LcNwcScene__Handle* scene = Module1.LiNwcSceneCreate();
 		LcNwcProgress__Handle* progress = Module1.LiNwcProgressCreate();
-		foreach (string warning in PelvoTor.DocumentProcessor.Process(doc, scene, &parameters, progress))
-			Console.Error.Write("warning: " + warning);
+		if (args[0].EndsWith(".ifc", StringComparison.OrdinalIgnoreCase))
+			PelvoTor.ConsumerProcessor.Read(new FileInfo(args[0]), new Document(), scene, progress);
+		else
+		{
+			Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(args[0]);
+			foreach (string warning in PelvoTor.DocumentProcessor.Process(doc, scene, &parameters, progress))
+				Console.Error.Write("warning: " + warning);
+		}
 		fixed (char* path = output)
 			Module1.LiNwcSceneWrite(scene, path);
 		Console.Write(File.ReadAllText(output));

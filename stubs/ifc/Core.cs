@@ -1,6 +1,6 @@
-// Stand-in (bare types only) for the IFC import core (Revit.IFC.Import.Core): the processor a
-// reader derives from, which the import reports each entity to, and the element interface it
-// fills. The importer that reads a file and calls these is not here yet.
+// Stand-in for the IFC import core (Revit.IFC.Import.Core): the processor a reader derives from,
+// which the import reports each entity to, and the element interface it fills. The importer that
+// reads a file and calls these is in Importer.cs.
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 

@@ -20,6 +20,7 @@ internal unsafe partial class Module1
 	internal static LtNwcLinearUnits__tag LiNwcSceneGetLinearUnits(LcNwcScene__Handle* scene) { return Get<SceneObj>(scene).Units; }
 	internal static void LiNwcSceneAddAutodeskEnvironment(LcNwcScene__Handle* scene, LcNwcAutodeskAsset__Handle* asset) { Get<SceneObj>(scene).Environment = Get<AttrObj>(asset); }
 	internal static LcNwcAutodeskAsset__Handle* LiNwcAutodeskAssetCreate(char* name) { return (LcNwcAutodeskAsset__Handle*)Add(new AttrObj { Kind = "environment", Name = Str(name) }); }
+	internal static void LiNwcSceneAddAttribute(LcNwcScene__Handle* scene, LcNwcAttribute__Handle* attribute) { Get<SceneObj>(scene).Attrs.Add(Get<AttrObj>(attribute)); }
 	internal static void LiNwcSceneWrite(LcNwcScene__Handle* scene, char* path) { WriteFile(Get<SceneObj>(scene), Str(path)); }
 
 	// Nodes

@@ -1,6 +1,7 @@
 // Stand-in for the viewer's native scene library: the in-memory objects behind the handles
-// (scenes, groups and geometry nodes, attributes, data, GUIDs, views, saved sets, progress) and the
-// readable indented text file a scene is written to on save. The LiNwc* functions are in Scene.cs.
+// (scenes with attributes, groups and geometry nodes, attributes, data, GUIDs, views, saved sets,
+// progress) and the readable indented text file a scene is written to on save. The LiNwc*
+// functions are in Scene.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,6 +19,7 @@ public static unsafe partial class NwcStore
 		public List<ViewObj> Views = new List<ViewObj>();
 		public LtNwcLinearUnits__tag Units = LtNwcLinearUnits__tag.LcNwcLengthUnitType_Feet;
 		public AttrObj Environment;
+		public List<AttrObj> Attrs = new List<AttrObj>();
 	}
 
 	public partial class NodeObj : Obj
@@ -164,6 +166,8 @@ public static unsafe partial class NwcStore
 		sb.Append("scene units=").Append(scene.Units.ToString().Replace("LcNwcLengthUnitType_", "")).Append('\n');
 		if (scene.Environment != null)
 			WriteAttr(sb, scene.Environment, 1);
+		foreach (AttrObj a in scene.Attrs)
+			WriteAttr(sb, a, 1);
 		HashSet<NodeObj> seen = new HashSet<NodeObj>();
 		foreach (NodeObj n in scene.Nodes)
 			WriteNode(sb, n, 1, seen);
