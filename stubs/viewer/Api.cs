@@ -3,6 +3,7 @@
 // conversion, the API implementation's automation flag, the ribbon's component manager and
 // themes, and the web-services server ids.
 using System;
+using System.Linq;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -93,14 +94,19 @@ namespace Autodesk.Windows
 	{
 		private static Autodesk.Internal.Windows.Theme s_theme = Autodesk.Internal.Windows.Themes.Light;
 
-		// Setting the theme recolours the open forms.
+		// Setting the theme recolours the main form and the open forms.
 		public static Autodesk.Internal.Windows.Theme CurrentTheme
 		{
 			get { return s_theme; }
 			set
 			{
 				s_theme = value;
-				foreach (Form form in System.Windows.Forms.Application.OpenForms)
+				System.Collections.Generic.List<Form> forms = new System.Collections.Generic.List<Form>(System.Windows.Forms.Application.OpenForms.Cast<Form>());
+				if (Autodesk.Pelvotor.Gui.ToolkitWrappers.NWForm.ApplicationMainWnd != null && !forms.Contains(Autodesk.Pelvotor.Gui.ToolkitWrappers.NWForm.ApplicationMainWnd))
+				{
+					forms.Add(Autodesk.Pelvotor.Gui.ToolkitWrappers.NWForm.ApplicationMainWnd);
+				}
+				foreach (Form form in forms)
 				{
 					form.BackColor = value.BackColor;
 					form.ForeColor = value.ForeColor;

@@ -18,6 +18,7 @@ namespace Autodesk.Pelvotor.Gui.ToolkitWrappers
 		private readonly Dictionary<string, DockWindow> m_docks = new Dictionary<string, DockWindow>();
 		private FormBorderStyle m_restoreBorder;
 		private FormWindowState m_restoreState;
+		private Rectangle m_restoreBounds;
 		private bool m_fullScreen;
 
 		public NWForm()
@@ -93,13 +94,16 @@ namespace Autodesk.Pelvotor.Gui.ToolkitWrappers
 				{
 					m_restoreBorder = FormBorderStyle;
 					m_restoreState = WindowState;
+					m_restoreBounds = Bounds;
 					FormBorderStyle = FormBorderStyle.None;
 					WindowState = FormWindowState.Maximized;
+					Bounds = Screen.FromControl(this).Bounds;
 				}
 				else
 				{
 					FormBorderStyle = m_restoreBorder;
 					WindowState = m_restoreState;
+					Bounds = m_restoreBounds;
 				}
 			}
 		}
