@@ -74,7 +74,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	// its result, its message and the scene file it wrote (null when none).
 	static (Result result, string message, string scene) Run(string text, string[] select = null, ExportProgress progress = null, params string[] options)
 	{
-		Document doc = new Application().OpenDocumentFile(Model(text));
+		Document doc = new Application().OpenDocumentFile(File.Exists(text) ? text : Model(text));
 		UIDocument uidoc = new UIDocument(doc);
 		uidoc.ActiveView = new FilteredElementCollector(doc).OfClass(typeof(View3D)).Cast<View3D>().First();
 		uidoc.Selection.SetElementIds(new FilteredElementCollector(doc).Where(e => select != null && select.Contains(e.Name)).Select(e => e.Id).ToList());
@@ -163,6 +163,17 @@ wall ""Glass Wall"" level ""Annex Ground""
 		}
 		Assert.NotSame(groups[0].m_groups[0].m_groups[0], groups[1].m_groups[0].m_groups[0]);
 		ExporterStates.Reset();
+	}
+
+	// A linked model's ids name its own elements: its styles decide which of its faces are boxes.
+	[Fact]
+	public void ALinkedModelIsReadByItsOwnIds()
+	{
+		string host = "style Box\nlevel L\nroom Hall level L\n  box 0 0 0 10 10 3\nwall W level L\n  box 0 0 0 1 1 1 style Box\nlink annex.txt\nview3d V\n";
+		string annex = "style Hatch\nlevel A\nroom Annex level A\n  box 0 0 0 10 10 3\nstyle Box\nfamily Chair category Furniture\n  type Std\n"
+			+ "    box 0 0 0 1 1 1 style Hatch\n    box 0 0 1 1 1 2 style Box\ninstance C type Std level A at 2 2 0\n";
+		string chair = Node(Run(Model(host, annex)).scene, "C");
+		Assert.Single(Regex.Matches(chair, "triangles 12"));
 	}
 
 	[Fact]

@@ -1077,6 +1077,7 @@ namespace ZalneRex
         public virtual RenderNodeAction OnLinkBegin(LinkNode node)
         {
             this.m_linkDocument = node.GetDocument();
+            m_stylesToSkip.Clear();
             Transform transform = node.GetTransform();
             m_nodeStack.Peek().SetTransform(transform);
             return RenderNodeAction.Proceed;
@@ -1086,6 +1087,7 @@ namespace ZalneRex
         public virtual void OnLinkEnd(LinkNode node)
         {
             this.m_linkDocument = null;
+            m_stylesToSkip.Clear();
         }
         #endregion
         #region OnLight
@@ -1203,15 +1205,16 @@ namespace ZalneRex
         #endregion
         #region TestGraphicsStyle
         /// <summary>
-        /// The result is cached per style id, including ids that resolve to no style, which are
-        /// cached as not hidden. Later faces with the same style skip the document lookup.
+        /// The result is cached per style id of the document walked (host or link), including ids
+        /// that resolve to no style, which are cached as not hidden. Later faces with the same
+        /// style skip the document lookup.
         /// </summary>
         private RenderNodeAction TestGraphicsStyle(ElementId graphicsStyleId)
         {
             Boolean hidden = false;
             if(m_stylesToSkip.TryGetValue(graphicsStyleId, out hidden) == false)
             {
-                GraphicsStyle style = (GraphicsStyle)m_document.GetElement(graphicsStyleId);
+                GraphicsStyle style = GetElement(graphicsStyleId) as GraphicsStyle;
                 if(style != null)
                 {
                 hidden = hidden || style.GraphicsStyleCategory.Name == "Box";
