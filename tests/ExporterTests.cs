@@ -165,7 +165,8 @@ wall ""Glass Wall"" level ""Annex Ground""
 		ExporterStates.Reset();
 	}
 
-	// A linked model's ids name its own elements: its styles decide which of its faces are boxes.
+	// A linked model's ids name its own elements: its styles decide which of its faces are boxes,
+	// and an instance in it shows the linked room it stands in, not a host room of the same id.
 	[Fact]
 	public void ALinkedModelIsReadByItsOwnIds()
 	{
@@ -174,6 +175,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 			+ "    box 0 0 0 1 1 1 style Hatch\n    box 0 0 1 1 1 2 style Box\ninstance C type Std level A at 2 2 0\n";
 		string chair = Node(Run(Model(host, annex)).scene, "C");
 		Assert.Single(Regex.Matches(chair, "triangles 12"));
+		Assert.Matches("properties class=\"Room\"/LcRevitRoom\n *Name = \"Annex\"", chair);
 	}
 
 	[Fact]

@@ -227,7 +227,10 @@ namespace ZalneRex
             FamilyInstance instance = element as FamilyInstance;
             if (instance != null)
             {
-                if (instance.Room != null)
+                // The rooms read up front are the host's; an instance in a linked model shows its own.
+                if (instance.Room != null && element.Document != states.Document)
+                    m_room_attributes.Add(new TypeRoomAttribute { name = instance.Room.Name, type = RoomRelation.InRoom, attribute = RoomTab(states, instance.Room, "Room") });
+                else if (instance.Room != null)
                 {
                     RoomAttributes room = states.GetRoomAttribute(instance.Room.Id.IntegerValue);
                     if (room != null && room.Attributes != null)
