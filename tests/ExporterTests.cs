@@ -166,16 +166,21 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	// A linked model's ids name its own elements: its styles decide which of its faces are boxes,
-	// and an instance in it shows the linked room it stands in, not a host room of the same id.
+	// an instance in it shows the linked room it stands in, not a host room of the same id, and
+	// after a link nested in it its own elements follow.
 	[Fact]
 	public void ALinkedModelIsReadByItsOwnIds()
 	{
 		string host = "style Box\nlevel L\nroom Hall level L\n  box 0 0 0 10 10 3\nwall W level L\n  box 0 0 0 1 1 1 style Box\nlink annex.txt\nview3d V\n";
-		string annex = "style Hatch\nlevel A\nroom Annex level A\n  box 0 0 0 10 10 3\nstyle Box\nfamily Chair category Furniture\n  type Std\n"
+		string annex = "style Hatch\nlevel A\nroom Annex level A\n  box 0 0 0 10 10 3\nstyle Box\nlink inner.txt\nfamily Chair category Furniture\n  type Std\n"
 			+ "    box 0 0 0 1 1 1 style Hatch\n    box 0 0 1 1 1 2 style Box\ninstance C type Std level A at 2 2 0\n";
-		string chair = Node(Run(Model(host, annex)).scene, "C");
+		string path = Model(host, annex);
+		File.WriteAllText(Path.Combine(Path.GetDirectoryName(path), "inner.txt"), "wall Inner\n  box 0 0 0 1 1 1\n");
+		string scene = Run(path).scene;
+		string chair = Node(scene, "C");
 		Assert.Single(Regex.Matches(chair, "triangles 12"));
 		Assert.Matches("properties class=\"Room\"/LcRevitRoom\n *Name = \"Annex\"", chair);
+		Assert.Contains("group \"Inner\"", Node(scene, "inner"));
 	}
 
 	[Fact]

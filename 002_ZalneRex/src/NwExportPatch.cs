@@ -1086,7 +1086,9 @@ namespace ZalneRex
         #region OnLinkEnd
         public virtual void OnLinkEnd(LinkNode node)
         {
-            this.m_linkDocument = null;
+            // Back in the document holding the link: the host, or the linked model of a nested link.
+            Document outer = m_nodeStack.Peek().Group().GetElementInfo().GetDocument();
+            this.m_linkDocument = outer == m_document ? null : outer;
             m_stylesToSkip.Clear();
         }
         #endregion
