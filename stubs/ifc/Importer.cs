@@ -178,8 +178,10 @@ namespace Revit.IFC.Import.Core
 			List<GeometryObject> geometry = new List<GeometryObject>();
 			foreach (StepEntity map in List(e[6]).Select(Get).Where(m => m != null))
 			{
-				m_mapToType[map.Id] = e.Id;
+				int before = geometry.Count;
 				geometry.AddRange(Items(Get(map[1])));
+				if (geometry.Count > before)
+					m_mapToType[map.Id] = e.Id;
 			}
 			if (geometry.Count > 0)
 				element.SetGeometry(geometry);
