@@ -250,13 +250,7 @@ namespace Autodesk.Revit.DB
 		bool WalkElement(Element e)
 		{
 			WalkGeometry(e.Document, e.m_geometry);
-			foreach (var placement in e.m_placements)
-			{
-				InstanceNode node = new InstanceNode(placement.Item1, placement.Item2);
-				if (m_context.OnInstanceBegin(node) == RenderNodeAction.Proceed)
-					WalkGeometry(e.Document, placement.Item3);
-				m_context.OnInstanceEnd(node);
-			}
+			WalkPlacements(e.Document, e.m_placements);
 			RevitLinkInstance link = e as RevitLinkInstance;
 			if (link != null && link.m_link != null)
 			{
@@ -268,6 +262,23 @@ namespace Autodesk.Revit.DB
 				return go;
 			}
 			return true;
+		}
+
+		// Each placed symbol with its geometry and, nested inside it, the symbols placed in it.
+		void WalkPlacements(Document document, IEnumerable<Tuple<ElementId, Transform, List<GeometryObject>>> placements)
+		{
+			foreach (var placement in placements)
+			{
+				InstanceNode node = new InstanceNode(placement.Item1, placement.Item2);
+				if (m_context.OnInstanceBegin(node) == RenderNodeAction.Proceed)
+				{
+					WalkGeometry(document, placement.Item3);
+					Element symbol = document.GetElement(placement.Item1);
+					if (symbol != null)
+						WalkPlacements(document, symbol.m_placements);
+				}
+				m_context.OnInstanceEnd(node);
+			}
 		}
 
 		void WalkGeometry(Document document, IEnumerable<GeometryObject> geometry)
