@@ -194,6 +194,27 @@ element Mixed category Columns level L
 		Assert.Contains("(2, 2, 2)", scene);
 	}
 
+	// A family type holding another type twice is still shared by its next instance.
+	[Fact]
+	public void NestedSymbolsKeepTheirTypeShared()
+	{
+		string scene = Read(@"
+level L elevation 0
+family Chair category Furniture
+  type C
+    box 0 0 0 1 1 1
+family Set category Furniture
+  type S
+    box 0 0 0 4 2 1
+    symbol C at 0 -1 0
+    symbol C at 3 -1 0
+instance S1 type S level L
+instance S2 type S level L at 10 0 0
+");
+		Assert.Contains("transform matrix=1,0,0,0,0,1,0,0,0,0,1,0,3,-1,0,1", scene);
+		Assert.Equal(2, scene.Split('\n').Count(l => l.Trim().StartsWith("triangles")));
+	}
+
 	[Fact]
 	public void CancelLeavesTheSceneEmpty()
 	{

@@ -265,6 +265,8 @@ namespace PelvoTor
             {
                 ginstance.CleanUp();
             }
+            // The enclosing instance, if any, is being walked, not reused.
+            m_usingExisting = false;
         }
 
         /// <summary>
