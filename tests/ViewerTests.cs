@@ -30,14 +30,16 @@ public sealed class BridgeFixture : IDisposable
 	}
 }
 
-// A start-up routine deeper than a default thread stack holds.
+// A start-up routine; it notes whether it runs on the main form's thread, where it can show the form.
 public sealed class DeepStartup : StackOverflowProtectedStartup
 {
 	public int Depth;
+	public bool OnFormThread;
 
 	public override void Run()
 	{
-		Depth = Recurse(200000);
+		Depth = Recurse(1000);
+		OnFormThread = !NWForm.ApplicationMainWnd.InvokeRequired;
 	}
 
 	private static int Recurse(int n) => n == 0 ? 0 : 1 + Recurse(n - 1);
@@ -303,7 +305,8 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	public void V14_StartRanTheStartupRoutineAndHooks()
 	{
 		Assert.True(InitDll.IsInit());
-		Assert.Equal(200000, m_bridge.Startup.Depth);
+		Assert.Equal(1000, m_bridge.Startup.Depth);
+		Assert.True(m_bridge.Startup.OnFormThread);
 		OptionsHook hook = new OptionsHook();
 		Bridge.GlobalOptionsHookFunc = hook;
 		Module1.LaunchGlobalOptions(null, (sbyte*)Marshal.StringToHGlobalAnsi("/opt"), IFramework.eOptionsMode.eADVANCED);

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using System.Threading;
 using Autodesk.Pelvotor.Gui.Command;
 using Autodesk.Pelvotor.Gui.ToolkitWrappers;
 
@@ -27,22 +26,9 @@ namespace Autodesk.Pelvotor.OdViewDll
             AppFrameBridge.AppFrameInitialize((HWND__*)form.Handle.ToPointer());
 
             StackOverflowProtectedStartup startup = StackOverflowProtectedStartup.m_startup;
+            // The routine runs on the caller's thread, the main form's, so it can show the form.
             if (startup != null)
-            {
-                // The routine runs on a thread with a large stack; the caller waits for it and
-                // gets its exception, if any.
-                System.Exception failure = null;
-                Thread thread = new Thread(() =>
-                {
-                    try { startup.Run(); }
-                    catch (System.Exception e) { failure = e; }
-                }, StartupStackSize);
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                thread.Join();
-                if (failure != null)
-                    throw new System.InvalidOperationException("The start-up routine failed.", failure);
-            }
+                startup.Run();
 
             s_init = true;
             return form;
@@ -91,7 +77,6 @@ namespace Autodesk.Pelvotor.OdViewDll
 
         // Fields
         public static int create_count = 1;
-        private const int StartupStackSize = 16 * 1024 * 1024;
         private const string MruNumFilesSetOption = "Interface.RecentFiles.NumberSet";
         private const string MruNumFilesOption = "Interface.RecentFiles.Number";
         private static unsafe CWnd* s_top_frame = null;
