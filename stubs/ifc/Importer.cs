@@ -351,32 +351,28 @@ namespace Revit.IFC.Import.Core
 		// IFCAXIS2PLACEMENT3D(location, axis (z), reference direction (x)).
 		Transform Axes(StepEntity axes)
 		{
-			Transform t = Transform.Identity;
-			if (axes == null)
-				return t;
-			XYZ z = Direction(Get(axes[1]), XYZ.BasisZ);
-			XYZ x = Direction(Get(axes[2]), XYZ.BasisX);
-			x = x.Subtract(z.Multiply(x.DotProduct(z))).Normalize();
-			t.BasisX = x;
-			t.BasisY = z.CrossProduct(x);
-			t.BasisZ = z;
-			t.Origin = Point(List(Get(axes[0])?[0]));
-			return t;
+			return Frame(axes, 1, 2, 0);
 		}
 
 		// IFCCARTESIANTRANSFORMATIONOPERATOR3D(axis1 (x), axis2, origin, scale, axis3 (z)).
 		Transform Operator(StepEntity op)
 		{
+			return Frame(op, 4, 0, 2);
+		}
+
+		// The frame of z and x directions and an origin at the entity's given arguments.
+		Transform Frame(StepEntity entity, int zAt, int xAt, int originAt)
+		{
 			Transform t = Transform.Identity;
-			if (op == null)
+			if (entity == null)
 				return t;
-			XYZ z = Direction(Get(op[4]), XYZ.BasisZ);
-			XYZ x = Direction(Get(op[0]), XYZ.BasisX);
+			XYZ z = Direction(Get(entity[zAt]), XYZ.BasisZ);
+			XYZ x = Direction(Get(entity[xAt]), XYZ.BasisX);
 			x = x.Subtract(z.Multiply(x.DotProduct(z))).Normalize();
 			t.BasisX = x;
 			t.BasisY = z.CrossProduct(x);
 			t.BasisZ = z;
-			t.Origin = Point(List(Get(op[2])?[0]));
+			t.Origin = Point(List(Get(entity[originAt])?[0]));
 			return t;
 		}
 
