@@ -128,9 +128,13 @@ wall ""Glass Wall"" level ""Annex Ground""
 	[Fact]
 	public void CopiesOfOneSymbolShareGeometryExceptUnderASectionBox()
 	{
-		string scene = Run(House).scene;
-		Assert.Contains("group (shared, as above)", Node(scene, "Chair 3"));
-		Assert.DoesNotContain("shared", Node(scene, "Front Door"));
+		// A valve already cached, then placed inside each pump: the pump is still shared.
+		string plant = "level L\nfamily Valve category Valves\n  type Valve\n    box 0 0 0 1 1 1\nfamily Pump category Pumps\n  type Pump\n"
+			+ "    box 0 0 0 3 2 2\n    symbol Valve at 3 0 0\ninstance Loose type Valve level L\ninstance P1 type Pump level L\ninstance P2 type Pump level L at 9 0 0\nview3d V\n";
+		string scene = Run(plant).scene;
+		Assert.Contains("triangles 12", Node(scene, "P1"));
+		Assert.Contains("group (shared, as above)", Node(scene, "P2"));
+		Assert.DoesNotContain("triangles", Node(scene, "P2"));
 
 		scene = Run(House.Replace("view3d \"{3D}\"", "view3d \"{3D}\" sectionbox")).scene;
 		Assert.DoesNotContain("shared", Node(scene, "Chair 2"));

@@ -1067,6 +1067,8 @@ namespace ZalneRex
             {
                 gti.CleanUp();
             }
+            // The enclosing instance, if any, is being walked, not reused.
+            m_usingExisting = false;
         }
         #endregion
         #region OnLinkBegin
