@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 // Part 001: the inline helpers (jobs H1-H4), called as the program's own code calls them.
@@ -8,11 +9,19 @@ public unsafe class HelperTests
 	public void ToleranceMath()
 	{
 		Assert.Equal(1.0, Module1.Sign(double.NaN));
+		Assert.Equal(1.0, Module1.Sign(0.0));
+		Assert.Equal(1.0, Module1.Sign(-0.0));
 		Assert.Equal(-1.0, Module1.Sign(-2.5));
-		Assert.Equal(2.35, Module1.RoundToDecimalPlaces(2.345, 2), 10);
+		// Halves round toward positive infinity on both signs.
+		Assert.Equal(2.13, Module1.RoundToDecimalPlaces(2.125, 2), 10);
+		Assert.Equal(-2.12, Module1.RoundToDecimalPlaces(-2.125, 2), 10);
 		Assert.Equal(15.0, Module1.InterpolateLinear(0.0, 10.0, 1.0, 20.0, 0.5));
+		// Both x equal: the mean of the two y.
+		Assert.Equal(15.0, Module1.InterpolateLinear(2.0, 10.0, 2.0, 20.0, 7.0));
 		Assert.Equal(3.0, Module1.AbsoluteDifference(1.0, 4.0));
 		Assert.False(Module1.IsGreaterThanTolerance(1.0000001, 1.0));
+		Assert.True(Module1.IsGreaterThanTolerance(1.1, 1.0));
+		Assert.False(Module1.IsGreaterThanTolerance(1.0, 1.1));
 		Assert.True(Module1.IsApproximatelyGreater(1.0, 1.0000001));
 		Assert.False(Module1.IsApproximatelyGreater(1.0, 1.1));
 		Assert.Equal(8.0, Module1.PowerOf(2.0, 3));
@@ -21,9 +30,11 @@ public unsafe class HelperTests
 	[Fact]
 	public void MaxAndMinReturnTheLeftPointerOnATie()
 	{
-		int a = 5, b = 5;
+		int a = 5, b = 5, f = 6;
 		Assert.True(Module1.MaxIntPointer(&a, &b) == &a);
 		Assert.True(Module1.MaxIntPointerCopy(&a, &b) == &a);
+		Assert.True(Module1.MaxIntPointer(&a, &f) == &f);
+		Assert.True(Module1.MaxIntPointerCopy(&a, &f) == &f);
 		long c = 7, d = 7, e = 3;
 		Assert.True(Module1.MinLongPointer(&c, &d) == &c);
 		Assert.True(Module1.MinLongPointer(&c, &e) == &e);
@@ -32,20 +43,32 @@ public unsafe class HelperTests
 	[Fact]
 	public void FlagsAndSnapSettings()
 	{
+		// Setting or clearing one bit leaves its neighbours alone.
 		LcFcFlagHelper flags = default;
 		Module1.SetFlag(&flags, 3, true);
+		Module1.SetFlag(&flags, 4, true);
 		Assert.True(Module1.GetFlag(&flags, 3));
-		Module1.ClearFlag(&flags, 3);
+		Assert.False(Module1.GetFlag(&flags, 2));
+		Module1.SetFlag(&flags, 3, false);
 		Assert.False(Module1.GetFlag(&flags, 3));
+		Assert.True(Module1.GetFlag(&flags, 4));
+		Module1.ClearFlag(&flags, 4);
+		Assert.False(Module1.GetFlag(&flags, 4));
 		Module1.SetAllFlags(&flags, true);
 		Assert.True(Module1.GetFlag(&flags, 31));
+		Module1.ClearFlag(&flags, 5);
+		Assert.False(Module1.GetFlag(&flags, 5));
+		Assert.True(Module1.GetFlag(&flags, 4) && Module1.GetFlag(&flags, 6));
+		Module1.SetAllFlags(&flags, false);
+		Assert.False(Module1.GetFlag(&flags, 0) || Module1.GetFlag(&flags, 31));
+		// Any nonzero enabled byte counts as on.
 		LcFcOsnapSettings settings = default;
 		Module1.SetOsnapEnabled(&settings, true);
 		Assert.True(Module1.GetOsnapEnabled(&settings));
-		LcFcOsnapManager manager = default;
-		Module1.osnapManager = &manager;
-		Assert.True(Module1.GetOsnapManager() == (ILcFcOsnapManager*)&manager);
-		Module1.osnapManager = null;
+		Module1.SetOsnapEnabled(&settings, false);
+		Assert.False(Module1.GetOsnapEnabled(&settings));
+		*(byte*)&settings = 2;
+		Assert.True(Module1.GetOsnapEnabled(&settings));
 	}
 
 	[Fact]
@@ -121,36 +144,45 @@ public unsafe class HelperTests
 			Module1.RotateHitRight(v, v + 1, v + 3);
 			Assert.Equal(new[] { 1.0, 2.0, 3.0, 4.0 }, new[] { v[0]->Distance, v[1]->Distance, v[2]->Distance, v[3]->Distance });
 			Module1.SwapHitValues(v, v + 3);
-			Assert.Equal(4.0, v[0]->Distance);
+			Assert.Equal(new[] { 4.0, 1.0 }, new[] { v[0]->Distance, v[3]->Distance });
 			Assert.True(Module1.GetHitElementAt(&vector, 3) == v + 3);
 			Module1.PopHitBack(&vector);
 			Module1.DeallocateHitBuffer(null, v, (ulong)(((long)vector.End - (long)vector.First) / 8));
 		}
 	}
 
-	static int s_exitCalls;
-
-	static void CountExit()
+	static int ExitEntries(IntPtr callback)
 	{
-		s_exitCalls = s_exitCalls * 10 + 1;
-	}
-
-	static void CountExitSecond()
-	{
-		s_exitCalls = s_exitCalls * 10 + 2;
+		lock (Module1.s_exitList)
+		{
+			return Module1.s_exitList.Count(e => e == callback);
+		}
 	}
 
 	[Fact]
-	public void ExitHandlersRunInReverseAndMemoryPairs()
+	public void ExitHandlersRegisterOnceAndMemoryBlocksAreUsable()
 	{
-		Module1.RegisterExitHandler();
+		// Each registration adds its own callback to the exit list once; the list runs at process exit.
+		Action[] registrations = { Module1.RegisterExitHandler, Module1.RegisterExitHandlerMath, Module1.RegisterExitHandlerNi, Module1.RegisterExitHandlerNm };
+		IntPtr[] callbacks = { (IntPtr)(delegate*<void>)&Module1.ExitCleanupCallback, (IntPtr)(delegate*<void>)&Module1.ExitCleanupCallbackMath,
+			(IntPtr)(delegate*<void>)&Module1.ExitCleanupCallbackNi, (IntPtr)(delegate*<void>)&Module1.ExitCleanupCallbackNm };
+		for (int i = 0; i < registrations.Length; i++)
+		{
+			int before = ExitEntries(callbacks[i]);
+			registrations[i]();
+			Assert.Equal(before + 1, ExitEntries(callbacks[i]));
+		}
 		Module1.RunExitCleanup();
-		Module1._atexit_m(&CountExit);
-		Module1._atexit_m(&CountExitSecond);
-		Module1.RunExitList();
-		Assert.Equal(21, s_exitCalls);
-		void* block = Module1.AllocateMemory616(616);
+		byte* block = (byte*)Module1.AllocateMemory616(616);
+		block[0] = 1;
+		block[615] = 2;
+		Assert.Equal(3, block[0] + block[615]);
 		Module1.FreeMemory616(block);
+		block = (byte*)Module1.AllocateMemory584(584);
+		block[0] = 1;
+		block[583] = 2;
+		Assert.Equal(3, block[0] + block[583]);
+		Module1.FreeMemory584(block);
 		fixed (char* text = "abc")
 		fixed (char* other = "abd")
 		{

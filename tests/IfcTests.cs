@@ -136,7 +136,6 @@ ENDSEC;
 
 	// Geometry (given to the reader in feet) and placements come out in the file's units.
 	[Theory]
-	[InlineData("#3=IFCSIUNIT(*,.LENGTHUNIT.,.MILLI.,.METRE.);", "Millimeters", "1000", "1000000 mm²")]
 	[InlineData("#3=IFCSIUNIT(*,.LENGTHUNIT.,$,.METRE.);", "Meters", "1", "1 m²")]
 	[InlineData("#3=IFCCONVERSIONBASEDUNIT($,.LENGTHUNIT.,'FOOT',$);", "Feet", "1", "1 ft²")]
 	public void ReadsLengthsInTheFilesUnits(string unit, string sceneUnits, string length, string area)

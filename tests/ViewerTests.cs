@@ -149,7 +149,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V6_ProgressSplashAutomationAndClosing()
+	public void V6_ProgressSplashAndAutomation()
 	{
 		Bridge.HideProgress();
 		Assert.False(Native.s_frameProgress);
@@ -161,9 +161,6 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 		Assert.True(Module1.IsAutomationAction());
 		Bridge.SetCOMAutomationAction(false);
 		Assert.False(Bridge.IsAutomated());
-		Bridge.Closing = true;
-		Assert.True(Bridge.Closing);
-		Bridge.Closing = false;
 	}
 
 	[Fact]

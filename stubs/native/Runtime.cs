@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-	private static readonly List<IntPtr> s_exitList = new List<IntPtr>();
+	internal static readonly List<IntPtr> s_exitList = new List<IntPtr>();
 
 	internal static unsafe void* @new(ulong size)
 	{
