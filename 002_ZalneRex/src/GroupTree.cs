@@ -400,10 +400,16 @@ namespace ZalneRex
 
             MaterialData matData = ExporterStates.GetStates().GetLcMaterial(pMaterial) ?? ExporterStates.GetStates().CreateLcMaterial(pMaterial, null);
 
+            // Handles from an earlier call (a tree parsed twice, or a nested geometry element)
+            // are released before they are replaced.
+            if (m_material != null)
+                m_material.Dispose();
+            if (m_adsk_material != null)
+                m_adsk_material.Dispose();
+            if (m_material_prop != null)
+                m_material_prop.Dispose();
             m_material = new NwcMaterialHandle(matData.Material());
             m_adsk_material = new NwcAutodeskMaterialHandle(matData.AdskMaterial());
-            // Every call overwrites these handles without disposing earlier ones, so parsing a
-            // tree twice leaks the previous set.
             m_material_prop = new PropertyAttribute(matData.Properties());
 
             foreach (var geom in geomList)

@@ -852,11 +852,14 @@ namespace ZalneRex
         /// </summary>
         public virtual void Finish()
         {
-            IDisposable disposable = m_instanceData as IDisposable;
-            if(disposable != null)
+            foreach(IDisposable disposable in m_instanceData.Values)
             {
-                disposable.Dispose();
+                if(disposable != null)
+                {
+                    disposable.Dispose();
+                }
             }
+            m_instanceData.Clear();
         }
         #endregion
         #region IsCanceled
