@@ -312,12 +312,14 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V15_DialogHandleIsReusedById()
+	public void V15_DialogHandleIsReusedByIdUntilDestroyed()
 	{
 		DialogHandle bar = DialogHandle.GetById(ToolbarEnum.FindItems);
 		Assert.NotNull(bar);
 		Assert.Same(bar, DialogHandle.GetById(ToolbarEnum.FindItems));
 		Assert.Null(DialogHandle.GetById((ToolbarEnum)7));
+		bar.Destroy();
+		Assert.NotSame(bar, DialogHandle.GetById(ToolbarEnum.FindItems));
 	}
 
 	[Fact]

@@ -33,8 +33,9 @@ namespace Autodesk.Pelvotor.OdViewDll
 
         public unsafe void Destroy()
         {
-            // The bar is destroyed before its original window handle is put back; the registry
-            // entry remains afterwards.
+            // The registry entry goes first, so a later GetById wraps the id anew; the bar is
+            // destroyed before its original window handle is put back.
+            DialogHandlesById.Remove(Native.GetControlBarId(m_bar));
             Native.DestroyControlBar((CWnd*)m_bar);
             Native.RestoreControlBarWindow((CWnd*)m_bar, m_old_hwnd);
             GC.KeepAlive(this);
