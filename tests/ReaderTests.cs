@@ -160,9 +160,10 @@ element Column category Columns level L
 	[Fact]
 	public void LevelOfDetailFollowsTheExportScale()
 	{
-		Assert.Contains("triangles 104\n", Read(Styled, scale: 8));
+		Assert.Contains("triangles 96\n", Read(Styled, scale: 8));
 		Assert.Contains("triangles 84\n", Read(Styled, scale: 1));
-		Assert.Contains("triangles 72\n", Read(Styled, scale: 0.25));
+		Assert.Contains("triangles 76\n", Read(Styled, scale: 0.25));
+		Assert.Contains("triangles 32\n", Read(Styled, scale: 0));
 	}
 
 	[Fact]

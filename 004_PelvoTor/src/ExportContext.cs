@@ -100,30 +100,31 @@ namespace PelvoTor
         }
 
         /// <summary>
-        /// Maps export scale to a detail level of 8 plus one step per halving: scale 8 gives 11,
-        /// scale 0.25 gives 6, scale 1 stays 8; result is clamped to 0..15.
+        /// Maps export scale to a detail level of 8 plus one step per halving: scale 8 gives 10,
+        /// scale 0.25 gives 7, scale 1 stays 8; result is clamped to 0..15, a scale of 0 or less
+        /// giving 0.
         /// </summary>
         public virtual RenderNodeAction OnViewBegin(ViewNode node)
         {
             int index = 8;
             double scale = Module1.ExportScale(ExporterStates.GetParameters());
 
-            if (scale >= 2.0)
+            if (scale > 2.0)
             {
                 do
                 {
                     scale *= 0.5;
                     ++index;
-                } while (scale >= 2.0);
+                } while (scale > 2.0);
             }
 
-            if (scale <= 0.5)
+            if (scale < 0.5)
             {
                 do
                 {
                     scale *= 2.0;
                     --index;
-                } while (scale <= 0.5);
+                } while (scale < 0.5 && index >= 0);
             }
 
             if (index < 0)

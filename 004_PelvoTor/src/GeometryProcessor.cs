@@ -40,9 +40,9 @@ namespace PelvoTor
                 level += 1;
             }
             // Values in (0.5, 2.0) leave the level at 8, so an lod of 1.0 gives a factor of 0.5. A
-            // non-positive lod also ends at 8, because doubling never lifts it above 0.5 and the
-            // loop ends only once the level goes out of range.
-            while (lod <= 0.5)
+            // non-positive lod never rises above 0.5 by doubling, so the loop also ends once the
+            // level goes out of range, and the clamp below gives 0.
+            while (lod <= 0.5 && level >= 0)
             {
                 lod *= 2.0;
                 level += -1;
