@@ -223,6 +223,21 @@ instance S2 type S level L at 10 0 0
 	}
 
 	[Fact]
+	public void ASavedSetHolderDisposedTwiceDestroysItsSetOnce()
+	{
+		fixed (char* name = "Set")
+		{
+			LcNwcSavedSet__Handle* set = Module1.LiNwcSelectionSetCreate(name);
+			NwcStore.AddRef((long)set);
+			SavedSetHolder holder = new SavedSetHolder(set, "Set");
+			holder.Dispose();
+			holder.Dispose();
+			Assert.Equal(1, NwcStore.Get<NwcStore.Obj>((long)set).Refs);
+			Module1.LiNwcSavedSetDestroy(set);
+		}
+	}
+
+	[Fact]
 	public void PropertyTabKeysIgnoreCase()
 	{
 		fixed (char* a = "Identity Data", b = "IDENTITY DATA")

@@ -26,11 +26,13 @@ namespace PelvoTor {
 #pragma warning disable CS3002, CS3005
 
         /// <summary>
-        /// Both branches destroy the handle, and nothing clears it, so disposing twice calls
-        /// destroy twice on the same handle.
+        /// Both branches destroy the handle and then clear it, so a second Dispose destroys
+        /// nothing.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing) {
+            if (m_set_handle == null)
+                return;
             if (disposing) {
                 //dispose managed state(managed objects).
                 Module1.LiNwcSavedSetDestroy(m_set_handle);
@@ -39,6 +41,7 @@ namespace PelvoTor {
                 //clean up unmanaged state(unmanaged objects).
                 FinalizeHandle();
             }
+            m_set_handle = null;
         }
 
         public void Dispose() {
