@@ -155,9 +155,8 @@ namespace PelvoTor
                 _scaleFeetToLengthUnits = 304.8;
                 _forgeAreaUnits = UnitTypeId.SquareMillimeters;
                 _forgeVolumeUnits = UnitTypeId.CubicMillimeters;
-                // Metric scene units get an Imperial Units object and feet get a Metric one.
-                // FormatValue reads its format options from this object.
-                _rvtUnits = new Units(UnitSystem.Imperial);
+                // FormatValue reads its format options from this object, in the scene's system.
+                _rvtUnits = new Units(UnitSystem.Metric);
             }
             else if (_forgeLengthUnits == UnitTypeId.Centimeters)
             {
@@ -165,7 +164,7 @@ namespace PelvoTor
                 _scaleFeetToLengthUnits = 30.48;
                 _forgeAreaUnits = UnitTypeId.SquareCentimeters;
                 _forgeVolumeUnits = UnitTypeId.CubicCentimeters;
-                _rvtUnits = new Units(UnitSystem.Imperial);
+                _rvtUnits = new Units(UnitSystem.Metric);
             }
             else if (_forgeLengthUnits == UnitTypeId.Meters)
             {
@@ -173,7 +172,7 @@ namespace PelvoTor
                 _scaleFeetToLengthUnits = 0.3048;
                 _forgeAreaUnits = UnitTypeId.SquareMeters;
                 _forgeVolumeUnits = UnitTypeId.CubicMeters;
-                _rvtUnits = new Units(UnitSystem.Imperial);
+                _rvtUnits = new Units(UnitSystem.Metric);
             }
             else if (_forgeLengthUnits == UnitTypeId.Feet || _forgeLengthUnits == UnitTypeId.FeetFractionalInches)
             {
@@ -182,7 +181,7 @@ namespace PelvoTor
                 _forgeAreaUnits = UnitTypeId.SquareFeet;
                 _forgeVolumeUnits = UnitTypeId.CubicFeet;
                 // FeetFractionalInches is treated the same as plain feet here.
-                _rvtUnits = new Units(UnitSystem.Metric);
+                _rvtUnits = new Units(UnitSystem.Imperial);
             }
             else
             {
