@@ -235,6 +235,8 @@ namespace PelvoTor
             for (int i = 0; i < prefixList.Length; i++)
             {
                 string prefix = prefixList[i].Trim();
+                if (prefix.Length == 0)
+                    continue;
                 List<string> prop = new List<string>(setHier);
                 prop.Add(prefix);
 

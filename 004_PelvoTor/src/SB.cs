@@ -115,9 +115,10 @@ namespace PelvoTor
             }
             for (int j = 0; j < tokens.Length; ++j)
             {
-                // Whitespace-only tokens are skipped in the name, so they map to the container set
-                // itself.
+                // Whitespace-only tokens name no set and are skipped.
                 String pr = tokens[j].Trim();
+                if (pr.Length == 0)
+                    continue;
                 String selSetName;
                 {
                     List<String> setPath = new List<String>(setHier);
