@@ -72,7 +72,7 @@ namespace PelvoTor
       /// <summary>
       /// Built-in parameters are keyed by their numeric id alone, so two names for the same
       /// built-in parameter share one private name; otherwise the group suffix separates equal
-      /// names in different groups.
+      /// names in different groups, and a name in no group stays bare, as for a Definition.
       /// </summary>
       public void SetName(string publicName, BuiltInParameter param, BuiltInParameterGroup group)
       {
@@ -81,9 +81,13 @@ namespace PelvoTor
         {
             m_private_name = BuildInternalName(param);
         }
-        else
+        else if (group != BuiltInParameterGroup.INVALID)
         {
             m_private_name = BuildInternalName(publicName, group);
+        }
+        else
+        {
+            m_private_name = BuildInternalName(publicName);
         }
         m_param = param;
         m_paramGroup = group;
