@@ -1,5 +1,5 @@
 // Stand-in for the viewer's native C++ runtime types (MSVC std:: containers, allocators,
-// iterators and ATL strings) as the parts see them: layouts only, no behaviour.
+// iterators and ATL strings) as the code sees them: layouts only, no behaviour.
 using System.Runtime.InteropServices;
 
 namespace std

@@ -1,4 +1,4 @@
-// Stand-in for the viewer application's native side as the bridge (part 003) reaches it through
+// Stand-in for the viewer application's native side as the bridge reaches it through
 // Native and NativeMethods: one application with one frame (over the bridge's main window), one
 // document with one view, splash and progress state, control bars, options, the app frame and a
 // web-services manager. Sign-in is plain; the service-entitlement and authorisation checks refuse.

@@ -1,4 +1,4 @@
-// Stand-in for the viewer application's native types as the bridge (part 003) sees them: window,
+// Stand-in for the viewer application's native types as the bridge sees them: window,
 // frame, document and MFC objects, COM/ATL objects and the C++ runtime's container types. Most
 // are opaque; where the bridge reads or writes through a pointer, the layout it assumes is given.
 using System.Runtime.InteropServices;
@@ -38,7 +38,7 @@ public unsafe struct MoveObject { [MarshalAs(UnmanagedType.U1)] public bool Movi
 public enum WhichName { Display, Internal }
 
 // View and Units stay out of the global namespace, where they would hide the CAD API's View and
-// Units that other parts import; the bridge's files see them through its own namespace.
+// Units that the readers import; the bridge's files see them through its own namespace.
 namespace Autodesk.Pelvotor.OdViewDll
 {
 	public unsafe struct View { }

@@ -1,7 +1,7 @@
-// Stand-in for the CAD program's database API (Autodesk.Revit.DB and the namespaces the parts
+// Stand-in for the CAD program's database API (Autodesk.Revit.DB and the namespaces the code
 // import): ids, elements and their subclasses, documents opened from a model text file
 // (ModelFile.cs), categories, parameters, transactions, collectors and 3D views. Written from what
-// the parts call; plain working behaviour, no canned answers.
+// the code calls; plain working behaviour, no canned answers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -350,7 +350,7 @@ namespace Autodesk.Revit.DB
 		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 	}
 
-	// Shared-parameter bindings of a document, as the parts walk them.
+	// Shared-parameter bindings of a document, as the code walks them.
 	public partial class BindingMap
 	{
 		internal readonly List<Definition> m_definitions = new List<Definition>();

@@ -1,4 +1,4 @@
-// Stand-in for the rest of the CAD program's API the parts import: appearance assets
+// Stand-in for the rest of the CAD program's API the code imports: appearance assets
 // (DB.Visual), rooms (DB.Architecture), the other DB namespaces, the API exceptions, the
 // application that opens a model file, and the add-in command interface (UI, Attributes).
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the other names the parts reach the viewer's native scene library and C++ runtime
+// Stand-in for the other names the code reaches the viewer's native scene library and C++ runtime
 // by (LcNwc, NativeMethods, NativeModule, NwcNative): each forwards to the one body in Module1.
 using System.Runtime.InteropServices;
 

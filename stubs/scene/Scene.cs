@@ -1,7 +1,7 @@
 // Stand-in for the viewer's native scene library functions (LiNwc*), one body each, as members of
 // Module1: scenes, group and geometry nodes, geometry streams, materials, property attributes,
 // data, transforms, URLs, GUIDs, views, saved sets and progress, kept in memory (Store.cs) and
-// written on save as a readable indented text file. Other names the parts reach them by
+// written on save as a readable indented text file. Other names the code reaches them by
 // (LcNwc, NativeMethods, NativeModule, NwcNative) forward here from Names.cs.
 using System;
 using System.Collections.Generic;

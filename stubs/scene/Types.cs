@@ -1,6 +1,6 @@
 // Stand-in for the viewer's native scene library types: the opaque handle types (LcNwc*__Handle),
 // the 8-byte cells that hold one handle (LcNwcGroup, LcNwcMaterial, ...), the enums, the reader
-// parameters (LcIFCRCEParameters) as a plain settings struct, and the std containers the parts
+// parameters (LcIFCRCEParameters) as a plain settings struct, and the std containers the code
 // keep native lists in. Behaviour lives in Scene.cs.
 using System.Runtime.InteropServices;
 

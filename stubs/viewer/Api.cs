@@ -1,4 +1,4 @@
-// Stand-in for the viewer application's managed API and services as the bridge (part 003) calls
+// Stand-in for the viewer application's managed API and services as the bridge calls
 // them: the API application object, server types, the graphics interface's path to URI
 // conversion, the API implementation's automation flag, the ribbon's component manager and
 // themes, and the web-services server ids.

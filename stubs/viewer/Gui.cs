@@ -1,4 +1,4 @@
-// Stand-in for the viewer application's managed GUI toolkit as the bridge (part 003) calls it:
+// Stand-in for the viewer application's managed GUI toolkit as the bridge calls it:
 // help, message boxes, recent files, commands and the interfaces they share, on real Windows Forms.
 using System;
 using System.Collections.Generic;

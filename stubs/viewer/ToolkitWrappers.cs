@@ -1,4 +1,4 @@
-// Stand-in for the viewer application's Windows Forms toolkit as the bridge (part 003) calls it:
+// Stand-in for the viewer application's Windows Forms toolkit as the bridge calls it:
 // the main form with its status bar, application button and dock windows, and the status-bar
 // progress control.
 using System;

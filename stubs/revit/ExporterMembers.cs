@@ -1,4 +1,4 @@
-// Stand-in for the parts of the CAD program's API only the exporter add-in (part 002) calls, added
+// Stand-in for the parts of the CAD program's API only the exporter add-in calls, added
 // to the shared stand-ins (DB.cs, Geometry.cs, Export.cs, Namespaces.cs): unique ids, bounding
 // boxes, worksets, solid volumes, the wall a door or window is hosted by, the rooms an instance
 // stands in, the walls bounding a room and a room's volume (from the rooms' boxes), structural types by category,
