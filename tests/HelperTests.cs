@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-// Part 001: the inline helpers (jobs H1-H4), called as the program's own code calls them.
+// The inline helpers of Module1, called as the program's own code calls them.
 public unsafe class HelperTests
 {
 	[Fact]
