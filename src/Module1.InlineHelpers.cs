@@ -6,16 +6,16 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe std.EditFieldAllocator* CastToBgkPointer(std.Block24A* self)
+	internal static unsafe std.EditFieldAllocator* CastToBgkPointer(std.EditFieldVector* self)
 	{
 		return (std.EditFieldAllocator*)self;
 	}
 
-	internal static unsafe void ReserveRangeUnused(std.Block24A* self, LcFcHeadsUpDisplayEditField** first, LcFcHeadsUpDisplayEditField** last)
+	internal static unsafe void ReserveRangeUnused(std.EditFieldVector* self, LcFcHeadsUpDisplayEditField** first, LcFcHeadsUpDisplayEditField** last)
 	{
 	}
 
-	internal static unsafe void ValidateRange(std.Block24A* self, LcFcHeadsUpDisplayEditField** _First, LcFcHeadsUpDisplayEditField** _Last)
+	internal static unsafe void ValidateRange(std.EditFieldVector* self, LcFcHeadsUpDisplayEditField** _First, LcFcHeadsUpDisplayEditField** _Last)
 	{
 	}
 
@@ -91,18 +91,18 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe void CopyRangeTo(std.Block24A* self, LcFcHeadsUpDisplayEditField** _First, LcFcHeadsUpDisplayEditField** _Last, LcFcHeadsUpDisplayEditField** _Dest)
+	internal static unsafe void CopyRangeTo(std.EditFieldVector* self, LcFcHeadsUpDisplayEditField** _First, LcFcHeadsUpDisplayEditField** _Last, LcFcHeadsUpDisplayEditField** _Dest)
 	{
 		// The block itself is reinterpreted as the allocator passed to the copy.
 		CopyEditFieldPointers(_First, _Last, _Dest, (std.EditFieldAllocator*)self);
 	}
 
-	internal static unsafe LcFcHeadsUpDisplayEditField** CopyRangeToReturning(std.Block24A* self, LcFcHeadsUpDisplayEditField** _First, LcFcHeadsUpDisplayEditField** _Last, LcFcHeadsUpDisplayEditField** _Dest)
+	internal static unsafe LcFcHeadsUpDisplayEditField** CopyRangeToReturning(std.EditFieldVector* self, LcFcHeadsUpDisplayEditField** _First, LcFcHeadsUpDisplayEditField** _Last, LcFcHeadsUpDisplayEditField** _Dest)
 	{
 		return CopyEditFieldPointers(_First, _Last, _Dest, (std.EditFieldAllocator*)self);
 	}
 
-	internal static unsafe ulong GetMaxSize(std.Block24A* self)
+	internal static unsafe ulong GetMaxSize(std.EditFieldVector* self)
 	{
 		// 2305843009213693951 is 2^61 - 1, the largest element count whose byte size (count * 8)
 		// still fits in a ulong. The other max-size getters return the same limit for their 8-byte
@@ -145,12 +145,12 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe std.EditFieldAllocator* CastToBgkFromBgj(std.Block24A* self)
+	internal static unsafe std.EditFieldAllocator* CastToBgkFromBgj(std.EditFieldVector* self)
 	{
 		return (std.EditFieldAllocator*)self;
 	}
 
-	internal static unsafe void CopyRangeToWithAllocator(std.Block24A* self, LcFcHeadsUpDisplayEditField** _First, LcFcHeadsUpDisplayEditField** _Last, LcFcHeadsUpDisplayEditField** _Dest, std.IntegralTag tag)
+	internal static unsafe void CopyRangeToWithAllocator(std.EditFieldVector* self, LcFcHeadsUpDisplayEditField** _First, LcFcHeadsUpDisplayEditField** _Last, LcFcHeadsUpDisplayEditField** _Dest, std.IntegralTag tag)
 	{
 		CopyEditFieldPointers(_First, _Last, _Dest, (std.EditFieldAllocator*)self);
 	}
@@ -570,62 +570,62 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe ulong* GetUlongElementAt(std.Block24K* self, ulong _Pos)
+	internal static unsafe ulong* GetUlongElementAt(std.UlongVector* self, ulong _Pos)
 	{
 		// The element address is the buffer base plus 8 bytes per position. _Pos is not checked
 		// against the size.
 		return (ulong*)((long)(_Pos * 8ul) + *(long*)self);
 	}
 
-	internal static unsafe void PushUlongBack(std.Block24K* self, ulong* _Val)
+	internal static unsafe void PushUlongBack(std.UlongVector* self, ulong* _Val)
 	{
 		PushUlongBackCore(self, _Val);
 	}
 
-	internal static unsafe void PopUlongBack(std.Block24K* self)
+	internal static unsafe void PopUlongBack(std.UlongVector* self)
 	{
 		PopUlongBackCore(self);
 	}
 
-	internal static unsafe LcFcOsnapHit** GetHitElementAt(std.Block24D* self, ulong _Pos)
+	internal static unsafe LcFcOsnapHit** GetHitElementAt(std.OsnapHitVector* self, ulong _Pos)
 	{
 		// The element address is the base plus 8 bytes per position, with no range check on _Pos.
 		return (LcFcOsnapHit**)((long)(_Pos * 8ul) + *(long*)self);
 	}
 
-	internal static unsafe std.OsnapHitIterator* CopyHitIterator(std.Block24D* self, std.OsnapHitIterator* result)
+	internal static unsafe std.OsnapHitIterator* CopyHitIterator(std.OsnapHitVector* self, std.OsnapHitIterator* result)
 	{
 		*(long*)result = *(long*)self;
 		return result;
 	}
 
-	internal static unsafe void PushHitBack(std.Block24D* self, LcFcOsnapHit** _Val)
+	internal static unsafe void PushHitBack(std.OsnapHitVector* self, LcFcOsnapHit** _Val)
 	{
 		PushHitBackCore(self, _Val);
 	}
 
-	internal static unsafe void PopHitBack(std.Block24D* self)
+	internal static unsafe void PopHitBack(std.OsnapHitVector* self)
 	{
 		PopHitBackCore(self);
 	}
 
-	internal static unsafe LcFcOsnap** GetOsnapElementAt(std.Block24C* self, ulong _Pos)
+	internal static unsafe LcFcOsnap** GetOsnapElementAt(std.OsnapVector* self, ulong _Pos)
 	{
 		return (LcFcOsnap**)((long)(_Pos * 8ul) + *(long*)self);
 	}
 
-	internal static unsafe std.OsnapIterator* CopyOsnapIterator(std.Block24C* self, std.OsnapIterator* result)
+	internal static unsafe std.OsnapIterator* CopyOsnapIterator(std.OsnapVector* self, std.OsnapIterator* result)
 	{
 		*(long*)result = *(long*)self;
 		return result;
 	}
 
-	internal static unsafe void PushOsnapBack(std.Block24C* self, LcFcOsnap** _Val)
+	internal static unsafe void PushOsnapBack(std.OsnapVector* self, LcFcOsnap** _Val)
 	{
 		PushOsnapBackCore(self, _Val);
 	}
 
-	internal static unsafe void PopOsnapBack(std.Block24C* self)
+	internal static unsafe void PopOsnapBack(std.OsnapVector* self)
 	{
 		PopOsnapBackCore(self);
 	}
@@ -690,38 +690,38 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe UlongAllocator* CastToBmjFromBmh(std.Block24K* self)
+	internal static unsafe UlongAllocator* CastToBmjFromBmh(std.UlongVector* self)
 	{
 		return (UlongAllocator*)self;
 	}
 
-	internal static unsafe void NoOpBmhFill(std.Block24K* self, ulong* first, ulong* last)
+	internal static unsafe void NoOpBmhFill(std.UlongVector* self, ulong* first, ulong* last)
 	{
 	}
 
-	internal static unsafe void NoOpBmhRange(std.Block24K* self, ulong* _First, ulong* _Last)
+	internal static unsafe void NoOpBmhRange(std.UlongVector* self, ulong* _First, ulong* _Last)
 	{
 	}
 
-	internal static unsafe OsnapHitAllocator* CastToBmlFromBmi(std.Block24D* self)
+	internal static unsafe OsnapHitAllocator* CastToBmlFromBmi(std.OsnapHitVector* self)
 	{
 		return (OsnapHitAllocator*)self;
 	}
 
-	internal static unsafe void NoOpBmiFill(std.Block24D* self, LcFcOsnapHit** first, LcFcOsnapHit** last)
+	internal static unsafe void NoOpBmiFill(std.OsnapHitVector* self, LcFcOsnapHit** first, LcFcOsnapHit** last)
 	{
 	}
 
-	internal static unsafe void NoOpBmiRange(std.Block24D* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last)
+	internal static unsafe void NoOpBmiRange(std.OsnapHitVector* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last)
 	{
 	}
 
-	internal static unsafe OsnapAllocator* CastToBmnFromBme(std.Block24C* self)
+	internal static unsafe OsnapAllocator* CastToBmnFromBme(std.OsnapVector* self)
 	{
 		return (OsnapAllocator*)self;
 	}
 
-	internal static unsafe void NoOpBmeFill(std.Block24C* self, LcFcOsnap** first, LcFcOsnap** last)
+	internal static unsafe void NoOpBmeFill(std.OsnapVector* self, LcFcOsnap** first, LcFcOsnap** last)
 	{
 	}
 
@@ -758,7 +758,7 @@ internal partial class Module1
 		return (OsnapAllocator*)self;
 	}
 
-	internal static unsafe void NoOpBmeRange(std.Block24C* self, LcFcOsnap** _First, LcFcOsnap** _Last)
+	internal static unsafe void NoOpBmeRange(std.OsnapVector* self, LcFcOsnap** _First, LcFcOsnap** _Last)
 	{
 	}
 
@@ -881,17 +881,17 @@ internal partial class Module1
 		return *(LcFcOsnap***)self;
 	}
 
-	internal static unsafe void CopyUlongRangeTo(std.Block24K* self, ulong* _First, ulong* _Last, ulong* _Dest)
+	internal static unsafe void CopyUlongRangeTo(std.UlongVector* self, ulong* _First, ulong* _Last, ulong* _Dest)
 	{
 		CopyUlongPointers(_First, _Last, _Dest, (UlongAllocator*)self);
 	}
 
-	internal static unsafe ulong* CopyUlongRangeToReturning(std.Block24K* self, ulong* _First, ulong* _Last, ulong* _Dest)
+	internal static unsafe ulong* CopyUlongRangeToReturning(std.UlongVector* self, ulong* _First, ulong* _Last, ulong* _Dest)
 	{
 		return CopyUlongPointers(_First, _Last, _Dest, (UlongAllocator*)self);
 	}
 
-	internal static unsafe ulong GetUlongMaxSize(std.Block24K* self)
+	internal static unsafe ulong GetUlongMaxSize(std.UlongVector* self)
 	{
 		return 2305843009213693951ul;
 	}
@@ -913,17 +913,17 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe void CopyHitRangeTo(std.Block24D* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last, LcFcOsnapHit** _Dest)
+	internal static unsafe void CopyHitRangeTo(std.OsnapHitVector* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last, LcFcOsnapHit** _Dest)
 	{
 		CopyHitPointers(_First, _Last, _Dest, (OsnapHitAllocator*)self);
 	}
 
-	internal static unsafe LcFcOsnapHit** CopyHitRangeToReturning(std.Block24D* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last, LcFcOsnapHit** _Dest)
+	internal static unsafe LcFcOsnapHit** CopyHitRangeToReturning(std.OsnapHitVector* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last, LcFcOsnapHit** _Dest)
 	{
 		return CopyHitPointers(_First, _Last, _Dest, (OsnapHitAllocator*)self);
 	}
 
-	internal static unsafe ulong GetHitMaxSize(std.Block24D* self)
+	internal static unsafe ulong GetHitMaxSize(std.OsnapHitVector* self)
 	{
 		return 2305843009213693951ul;
 	}
@@ -945,17 +945,17 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe void CopyOsnapRangeTo(std.Block24C* self, LcFcOsnap** _First, LcFcOsnap** _Last, LcFcOsnap** _Dest)
+	internal static unsafe void CopyOsnapRangeTo(std.OsnapVector* self, LcFcOsnap** _First, LcFcOsnap** _Last, LcFcOsnap** _Dest)
 	{
 		CopyOsnapPointers(_First, _Last, _Dest, (OsnapAllocator*)self);
 	}
 
-	internal static unsafe LcFcOsnap** CopyOsnapRangeToReturning(std.Block24C* self, LcFcOsnap** _First, LcFcOsnap** _Last, LcFcOsnap** _Dest)
+	internal static unsafe LcFcOsnap** CopyOsnapRangeToReturning(std.OsnapVector* self, LcFcOsnap** _First, LcFcOsnap** _Last, LcFcOsnap** _Dest)
 	{
 		return CopyOsnapPointers(_First, _Last, _Dest, (OsnapAllocator*)self);
 	}
 
-	internal static unsafe ulong GetOsnapMaxSize(std.Block24C* self)
+	internal static unsafe ulong GetOsnapMaxSize(std.OsnapVector* self)
 	{
 		return 2305843009213693951ul;
 	}
@@ -977,12 +977,12 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe UlongAllocator* CastToBmjFromBmhAlt(std.Block24K* self)
+	internal static unsafe UlongAllocator* CastToBmjFromBmhAlt(std.UlongVector* self)
 	{
 		return (UlongAllocator*)self;
 	}
 
-	internal static unsafe void CopyUlongRangeToWithAllocator(std.Block24K* self, ulong* _First, ulong* _Last, ulong* _Dest, std.IntegralTag tag)
+	internal static unsafe void CopyUlongRangeToWithAllocator(std.UlongVector* self, ulong* _First, ulong* _Last, ulong* _Dest, std.IntegralTag tag)
 	{
 		CopyUlongPointers(_First, _Last, _Dest, (UlongAllocator*)self);
 	}
@@ -992,12 +992,12 @@ internal partial class Module1
 		return 2305843009213693951ul;
 	}
 
-	internal static unsafe OsnapHitAllocator* CastToBmlFromBmiAlt(std.Block24D* self)
+	internal static unsafe OsnapHitAllocator* CastToBmlFromBmiAlt(std.OsnapHitVector* self)
 	{
 		return (OsnapHitAllocator*)self;
 	}
 
-	internal static unsafe void CopyHitRangeToWithAllocator(std.Block24D* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last, LcFcOsnapHit** _Dest, std.IntegralTag tag)
+	internal static unsafe void CopyHitRangeToWithAllocator(std.OsnapHitVector* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last, LcFcOsnapHit** _Dest, std.IntegralTag tag)
 	{
 		CopyHitPointers(_First, _Last, _Dest, (OsnapHitAllocator*)self);
 	}
@@ -1007,12 +1007,12 @@ internal partial class Module1
 		return 2305843009213693951ul;
 	}
 
-	internal static unsafe OsnapAllocator* CastToBmnFromBmeAlt(std.Block24C* self)
+	internal static unsafe OsnapAllocator* CastToBmnFromBmeAlt(std.OsnapVector* self)
 	{
 		return (OsnapAllocator*)self;
 	}
 
-	internal static unsafe void CopyOsnapRangeToWithAllocator(std.Block24C* self, LcFcOsnap** _First, LcFcOsnap** _Last, LcFcOsnap** _Dest, std.IntegralTag tag)
+	internal static unsafe void CopyOsnapRangeToWithAllocator(std.OsnapVector* self, LcFcOsnap** _First, LcFcOsnap** _Last, LcFcOsnap** _Dest, std.IntegralTag tag)
 	{
 		CopyOsnapPointers(_First, _Last, _Dest, (OsnapAllocator*)self);
 	}
@@ -1431,32 +1431,32 @@ internal partial class Module1
 		DeallocateOsnapBuffer(null, (LcFcOsnap**)p, n);
 	}
 
-	internal static unsafe void PushUlongBackCore(std.Block24K* self, ulong* _Val)
+	internal static unsafe void PushUlongBackCore(std.UlongVector* self, ulong* _Val)
 	{
 		PushPointerBack((long**)self, *(long*)_Val, &AllocateUlongs, &DeallocateUlongs);
 	}
 
-	internal static unsafe void PushHitBackCore(std.Block24D* self, LcFcOsnapHit** _Val)
+	internal static unsafe void PushHitBackCore(std.OsnapHitVector* self, LcFcOsnapHit** _Val)
 	{
 		PushPointerBack((long**)self, *(long*)_Val, &AllocateHits, &DeallocateHits);
 	}
 
-	internal static unsafe void PushOsnapBackCore(std.Block24C* self, LcFcOsnap** _Val)
+	internal static unsafe void PushOsnapBackCore(std.OsnapVector* self, LcFcOsnap** _Val)
 	{
 		PushPointerBack((long**)self, *(long*)_Val, &AllocateOsnaps, &DeallocateOsnaps);
 	}
 
-	internal static unsafe void PopUlongBackCore(std.Block24K* self)
+	internal static unsafe void PopUlongBackCore(std.UlongVector* self)
 	{
 		PopPointerBack((long**)self);
 	}
 
-	internal static unsafe void PopHitBackCore(std.Block24D* self)
+	internal static unsafe void PopHitBackCore(std.OsnapHitVector* self)
 	{
 		PopPointerBack((long**)self);
 	}
 
-	internal static unsafe void PopOsnapBackCore(std.Block24C* self)
+	internal static unsafe void PopOsnapBackCore(std.OsnapVector* self)
 	{
 		PopPointerBack((long**)self);
 	}

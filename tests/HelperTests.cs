@@ -87,7 +87,7 @@ public unsafe class HelperTests
 			fields[i] = (LcFcHeadsUpDisplayEditField*)(i + 1);
 		}
 		var copy = Module1.AllocateEditFieldArray(null, 600ul);
-		std.Block24A block = default;
+		std.EditFieldVector block = default;
 		var end = Module1.CopyRangeToReturning(&block, fields, fields + 600, copy);
 		Assert.True(end == copy + 600);
 		Assert.Equal(600L, (long)copy[599]);
@@ -99,7 +99,7 @@ public unsafe class HelperTests
 	[Fact]
 	public void PushBackGrowsPastCapacityKeepingOrder()
 	{
-		std.Block24K block = default;
+		std.UlongVector block = default;
 		for (ulong i = 0; i < 10; i++)
 		{
 			ulong v = i * 3;
@@ -123,7 +123,7 @@ public unsafe class HelperTests
 	public void SnapHitsOrderAndMove()
 	{
 		var hits = new LcFcOsnapHit[4];
-		std.Block24D vector = default;
+		std.OsnapHitVector vector = default;
 		fixed (LcFcOsnapHit* h = hits)
 		{
 			for (int i = 0; i < 4; i++)

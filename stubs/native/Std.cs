@@ -6,13 +6,13 @@ namespace std
 {
 	// A vector block {first, last, end}; the allocator sits at offset 0.
 	[StructLayout(LayoutKind.Sequential)]
-	internal unsafe struct Block24A { public void* First, Last, End; }
+	internal unsafe struct EditFieldVector { public void* First, Last, End; }
 	[StructLayout(LayoutKind.Sequential)]
-	internal unsafe struct Block24C { public void* First, Last, End; }
+	internal unsafe struct OsnapVector { public void* First, Last, End; }
 	[StructLayout(LayoutKind.Sequential)]
-	internal unsafe struct Block24D { public void* First, Last, End; }
+	internal unsafe struct OsnapHitVector { public void* First, Last, End; }
 	[StructLayout(LayoutKind.Sequential)]
-	internal unsafe struct Block24K { public void* First, Last, End; }
+	internal unsafe struct UlongVector { public void* First, Last, End; }
 	[StructLayout(LayoutKind.Sequential)]
 	internal unsafe struct EditFieldCompressedPair { public void* First, Last, End; }
 	[StructLayout(LayoutKind.Sequential)]
