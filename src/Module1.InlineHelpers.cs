@@ -6,7 +6,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe std.EditFieldAllocator* CastToBgkPointer(std.EditFieldVector* self)
+	internal static unsafe std.EditFieldAllocator* CastToEditFieldAllocator(std.EditFieldVector* self)
 	{
 		return (std.EditFieldAllocator*)self;
 	}
@@ -27,7 +27,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe std.EditFieldAllocator* CastToBgkPointerFromBgl(std.EditFieldCompressedPair* self)
+	internal static unsafe std.EditFieldAllocator* CastToEditFieldAllocator(std.EditFieldCompressedPair* self)
 	{
 		return (std.EditFieldAllocator*)self;
 	}
@@ -140,12 +140,12 @@ internal partial class Module1
 		return (LcFcHeadsUpDisplayEditField**)memory;
 	}
 
-	internal static unsafe std.EditFieldAllocator* ReturnSameBgk(std.EditFieldAllocator* self)
+	internal static unsafe std.EditFieldAllocator* ReturnSameEditFieldAllocator(std.EditFieldAllocator* self)
 	{
 		return self;
 	}
 
-	internal static unsafe std.EditFieldAllocator* CastToBgkFromBgj(std.EditFieldVector* self)
+	internal static unsafe std.EditFieldAllocator* CastToEditFieldAllocatorAlt(std.EditFieldVector* self)
 	{
 		return (std.EditFieldAllocator*)self;
 	}
@@ -160,7 +160,7 @@ internal partial class Module1
 		return 2305843009213693951ul;
 	}
 
-	internal static unsafe std.EditFieldAllocator* CastToBgkFromBgl(std.EditFieldCompressedPair* self)
+	internal static unsafe std.EditFieldAllocator* CastToEditFieldAllocatorAlt(std.EditFieldCompressedPair* self)
 	{
 		return (std.EditFieldAllocator*)self;
 	}
@@ -690,7 +690,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe UlongAllocator* CastToBmjFromBmh(std.UlongVector* self)
+	internal static unsafe UlongAllocator* CastToUlongAllocator(std.UlongVector* self)
 	{
 		return (UlongAllocator*)self;
 	}
@@ -703,7 +703,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe OsnapHitAllocator* CastToBmlFromBmi(std.OsnapHitVector* self)
+	internal static unsafe OsnapHitAllocator* CastToOsnapHitAllocator(std.OsnapHitVector* self)
 	{
 		return (OsnapHitAllocator*)self;
 	}
@@ -716,7 +716,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe OsnapAllocator* CastToBmnFromBme(std.OsnapVector* self)
+	internal static unsafe OsnapAllocator* CastToOsnapAllocator(std.OsnapVector* self)
 	{
 		return (OsnapAllocator*)self;
 	}
@@ -729,7 +729,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe UlongAllocator* CastToBmjFromBmp(std.UlongCompressedPair* self)
+	internal static unsafe UlongAllocator* CastToUlongAllocator(std.UlongCompressedPair* self)
 	{
 		return (UlongAllocator*)self;
 	}
@@ -741,7 +741,7 @@ internal partial class Module1
 		MemoryFree((void*)p, n * 8ul, LcUMemory.Alignment.Default);
 	}
 
-	internal static unsafe OsnapHitAllocator* CastToBmlFromBmq(std.OsnapHitCompressedPair* self)
+	internal static unsafe OsnapHitAllocator* CastToOsnapHitAllocator(std.OsnapHitCompressedPair* self)
 	{
 		return (OsnapHitAllocator*)self;
 	}
@@ -753,7 +753,7 @@ internal partial class Module1
 		MemoryFree((void*)p, n * 8ul, LcUMemory.Alignment.Default);
 	}
 
-	internal static unsafe OsnapAllocator* CastToBmnFromBmr(std.OsnapCompressedPair* self)
+	internal static unsafe OsnapAllocator* CastToOsnapAllocator(std.OsnapCompressedPair* self)
 	{
 		return (OsnapAllocator*)self;
 	}
@@ -908,7 +908,7 @@ internal partial class Module1
 		*(long*)p = *(long*)val;
 	}
 
-	internal static unsafe UlongAllocator* ReturnSameBmj(UlongAllocator* self)
+	internal static unsafe UlongAllocator* ReturnSameUlongAllocator(UlongAllocator* self)
 	{
 		return self;
 	}
@@ -940,7 +940,7 @@ internal partial class Module1
 		*(long*)p = *(long*)val;
 	}
 
-	internal static unsafe OsnapHitAllocator* ReturnSameBml(OsnapHitAllocator* self)
+	internal static unsafe OsnapHitAllocator* ReturnSameOsnapHitAllocator(OsnapHitAllocator* self)
 	{
 		return self;
 	}
@@ -972,12 +972,12 @@ internal partial class Module1
 		*(long*)p = *(long*)val;
 	}
 
-	internal static unsafe OsnapAllocator* ReturnSameBmn(OsnapAllocator* self)
+	internal static unsafe OsnapAllocator* ReturnSameOsnapAllocator(OsnapAllocator* self)
 	{
 		return self;
 	}
 
-	internal static unsafe UlongAllocator* CastToBmjFromBmhAlt(std.UlongVector* self)
+	internal static unsafe UlongAllocator* CastToUlongAllocatorAlt(std.UlongVector* self)
 	{
 		return (UlongAllocator*)self;
 	}
@@ -992,7 +992,7 @@ internal partial class Module1
 		return 2305843009213693951ul;
 	}
 
-	internal static unsafe OsnapHitAllocator* CastToBmlFromBmiAlt(std.OsnapHitVector* self)
+	internal static unsafe OsnapHitAllocator* CastToOsnapHitAllocatorAlt(std.OsnapHitVector* self)
 	{
 		return (OsnapHitAllocator*)self;
 	}
@@ -1007,7 +1007,7 @@ internal partial class Module1
 		return 2305843009213693951ul;
 	}
 
-	internal static unsafe OsnapAllocator* CastToBmnFromBmeAlt(std.OsnapVector* self)
+	internal static unsafe OsnapAllocator* CastToOsnapAllocatorAlt(std.OsnapVector* self)
 	{
 		return (OsnapAllocator*)self;
 	}
@@ -1022,7 +1022,7 @@ internal partial class Module1
 		return 2305843009213693951ul;
 	}
 
-	internal static unsafe UlongAllocator* CastToBmjFromBmpAlt(std.UlongCompressedPair* self)
+	internal static unsafe UlongAllocator* CastToUlongAllocatorAlt(std.UlongCompressedPair* self)
 	{
 		return (UlongAllocator*)self;
 	}
@@ -1032,7 +1032,7 @@ internal partial class Module1
 		return 2305843009213693951ul;
 	}
 
-	internal static unsafe OsnapHitAllocator* CastToBmlFromBmqAlt(std.OsnapHitCompressedPair* self)
+	internal static unsafe OsnapHitAllocator* CastToOsnapHitAllocatorAlt(std.OsnapHitCompressedPair* self)
 	{
 		return (OsnapHitAllocator*)self;
 	}
@@ -1042,7 +1042,7 @@ internal partial class Module1
 		return 2305843009213693951ul;
 	}
 
-	internal static unsafe OsnapAllocator* CastToBmnFromBmrAlt(std.OsnapCompressedPair* self)
+	internal static unsafe OsnapAllocator* CastToOsnapAllocatorAlt(std.OsnapCompressedPair* self)
 	{
 		return (OsnapAllocator*)self;
 	}
