@@ -534,7 +534,7 @@ internal partial class Module1
 		return *(long*)self != *(long*)_Right;
 	}
 
-	internal static unsafe std.OsnapHitConstIterator* ResetBmfIterator(std.OsnapHitConstIterator* self)
+	internal static unsafe std.OsnapHitConstIterator* ResetHitConstIteratorToNull(std.OsnapHitConstIterator* self)
 	{
 		*(long*)self = 0L;
 		return self;
@@ -551,7 +551,7 @@ internal partial class Module1
 		return *(LcFcOsnap***)self;
 	}
 
-	internal static unsafe bool IteratorNotEqualBmg(std.OsnapConstIterator* self, std.OsnapConstIterator* _Right)
+	internal static unsafe bool IteratorNotEqual(std.OsnapConstIterator* self, std.OsnapConstIterator* _Right)
 	{
 		return *(long*)self != *(long*)_Right;
 	}
@@ -564,7 +564,7 @@ internal partial class Module1
 		return *(long*)self - *(long*)_Right >> 3;
 	}
 
-	internal static unsafe std.OsnapConstIterator* ResetBmgIterator(std.OsnapConstIterator* self)
+	internal static unsafe std.OsnapConstIterator* ResetOsnapConstIteratorToNull(std.OsnapConstIterator* self)
 	{
 		*(long*)self = 0L;
 		return self;
@@ -642,49 +642,49 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe bool IteratorEqualsBmf(std.OsnapHitConstIterator* self, std.OsnapHitConstIterator* _Right)
+	internal static unsafe bool IteratorEquals(std.OsnapHitConstIterator* self, std.OsnapHitConstIterator* _Right)
 	{
 		return *(long*)self == *(long*)_Right;
 	}
 
-	internal static unsafe std.OsnapHitConstIterator* IncrementBmf(std.OsnapHitConstIterator* self)
+	internal static unsafe std.OsnapHitConstIterator* IncrementHitConstIterator(std.OsnapHitConstIterator* self)
 	{
 		*(long*)self = *(long*)self + 8L;
 		return self;
 	}
 
-	internal static unsafe LcFcOsnapHit** DereferenceBmf(std.OsnapHitConstIterator* self)
+	internal static unsafe LcFcOsnapHit** DereferenceHitConstIterator(std.OsnapHitConstIterator* self)
 	{
 		return *(LcFcOsnapHit***)self;
 	}
 
-	internal static unsafe std.OsnapHitConstIterator* ConstructBmfIterator(std.OsnapHitConstIterator* self, LcFcOsnapHit** _Parg, std._Container_base0* _Pvector)
+	internal static unsafe std.OsnapHitConstIterator* ConstructHitConstIterator(std.OsnapHitConstIterator* self, LcFcOsnapHit** _Parg, std._Container_base0* _Pvector)
 	{
 		*(long*)self = (long)_Parg;
 		return self;
 	}
 
-	internal static unsafe void NoOpBmgAssign(std.OsnapConstIterator* self, std.OsnapConstIterator* _Right)
+	internal static unsafe void NoOpOsnapConstIteratorAssign(std.OsnapConstIterator* self, std.OsnapConstIterator* _Right)
 	{
 	}
 
-	internal static unsafe bool IteratorEqualsBmg(std.OsnapConstIterator* self, std.OsnapConstIterator* _Right)
+	internal static unsafe bool IteratorEquals(std.OsnapConstIterator* self, std.OsnapConstIterator* _Right)
 	{
 		return *(long*)self == *(long*)_Right;
 	}
 
-	internal static unsafe std.OsnapConstIterator* IncrementBmg(std.OsnapConstIterator* self)
+	internal static unsafe std.OsnapConstIterator* IncrementOsnapConstIterator(std.OsnapConstIterator* self)
 	{
 		*(long*)self = *(long*)self + 8L;
 		return self;
 	}
 
-	internal static unsafe LcFcOsnap** DereferenceBmg(std.OsnapConstIterator* self)
+	internal static unsafe LcFcOsnap** DereferenceOsnapConstIterator(std.OsnapConstIterator* self)
 	{
 		return *(LcFcOsnap***)self;
 	}
 
-	internal static unsafe std.OsnapConstIterator* ConstructBmgIterator(std.OsnapConstIterator* self, LcFcOsnap** _Parg, std._Container_base0* _Pvector)
+	internal static unsafe std.OsnapConstIterator* ConstructOsnapConstIterator(std.OsnapConstIterator* self, LcFcOsnap** _Parg, std._Container_base0* _Pvector)
 	{
 		*(long*)self = (long)_Parg;
 		return self;
@@ -725,7 +725,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe void NoOpBmfAssign(std.OsnapHitConstIterator* self, std.OsnapHitConstIterator* _Right)
+	internal static unsafe void NoOpHitConstIteratorAssign(std.OsnapHitConstIterator* self, std.OsnapHitConstIterator* _Right)
 	{
 	}
 
@@ -1109,7 +1109,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe void AssignBmgIterator(std.OsnapConstIterator* self, LcFcOsnap** _It)
+	internal static unsafe void AssignOsnapConstIterator(std.OsnapConstIterator* self, LcFcOsnap** _It)
 	{
 		*(long*)self = (long)_It;
 	}
