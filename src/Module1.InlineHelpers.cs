@@ -695,11 +695,11 @@ internal partial class Module1
 		return (UlongAllocator*)self;
 	}
 
-	internal static unsafe void NoOpBmhFill(std.UlongVector* self, ulong* first, ulong* last)
+	internal static unsafe void ReserveUlongRangeUnused(std.UlongVector* self, ulong* first, ulong* last)
 	{
 	}
 
-	internal static unsafe void NoOpBmhRange(std.UlongVector* self, ulong* _First, ulong* _Last)
+	internal static unsafe void ValidateUlongRange(std.UlongVector* self, ulong* _First, ulong* _Last)
 	{
 	}
 
@@ -708,11 +708,11 @@ internal partial class Module1
 		return (OsnapHitAllocator*)self;
 	}
 
-	internal static unsafe void NoOpBmiFill(std.OsnapHitVector* self, LcFcOsnapHit** first, LcFcOsnapHit** last)
+	internal static unsafe void ReserveHitRangeUnused(std.OsnapHitVector* self, LcFcOsnapHit** first, LcFcOsnapHit** last)
 	{
 	}
 
-	internal static unsafe void NoOpBmiRange(std.OsnapHitVector* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last)
+	internal static unsafe void ValidateHitRange(std.OsnapHitVector* self, LcFcOsnapHit** _First, LcFcOsnapHit** _Last)
 	{
 	}
 
@@ -721,7 +721,7 @@ internal partial class Module1
 		return (OsnapAllocator*)self;
 	}
 
-	internal static unsafe void NoOpBmeFill(std.OsnapVector* self, LcFcOsnap** first, LcFcOsnap** last)
+	internal static unsafe void ReserveOsnapRangeUnused(std.OsnapVector* self, LcFcOsnap** first, LcFcOsnap** last)
 	{
 	}
 
@@ -758,7 +758,7 @@ internal partial class Module1
 		return (OsnapAllocator*)self;
 	}
 
-	internal static unsafe void NoOpBmeRange(std.OsnapVector* self, LcFcOsnap** _First, LcFcOsnap** _Last)
+	internal static unsafe void ValidateOsnapRange(std.OsnapVector* self, LcFcOsnap** _First, LcFcOsnap** _Last)
 	{
 	}
 
