@@ -175,7 +175,7 @@ internal partial class Module1
 		return *_It;
 	}
 
-	internal static unsafe void NoOpBgp(std.EditFieldContainerProxy* self)
+	internal static unsafe void NoOpEditFieldContainerProxy(std.EditFieldContainerProxy* self)
 	{
 	}
 
@@ -1097,15 +1097,15 @@ internal partial class Module1
 		return *_It;
 	}
 
-	internal static unsafe void NoOpBmz(std.UlongContainerProxy* self)
+	internal static unsafe void NoOpUlongContainerProxy(std.UlongContainerProxy* self)
 	{
 	}
 
-	internal static unsafe void NoOpBna(std.OsnapHitContainerProxy* self)
+	internal static unsafe void NoOpOsnapHitContainerProxy(std.OsnapHitContainerProxy* self)
 	{
 	}
 
-	internal static unsafe void NoOpBnb(std.OsnapContainerProxy* self)
+	internal static unsafe void NoOpOsnapContainerProxy(std.OsnapContainerProxy* self)
 	{
 	}
 
@@ -1114,15 +1114,15 @@ internal partial class Module1
 		*(long*)self = (long)_It;
 	}
 
-	internal static unsafe void NoOpBmnSet(OsnapAllocator* self, LcFcOsnap** p)
+	internal static unsafe void NoOpOsnapAllocatorSet(OsnapAllocator* self, LcFcOsnap** p)
 	{
 	}
 
-	internal static unsafe void NoOpBmlSet(OsnapHitAllocator* self, LcFcOsnapHit** p)
+	internal static unsafe void NoOpOsnapHitAllocatorSet(OsnapHitAllocator* self, LcFcOsnapHit** p)
 	{
 	}
 
-	internal static unsafe void NoOpBmjSet(UlongAllocator* self, ulong* p)
+	internal static unsafe void NoOpUlongAllocatorSet(UlongAllocator* self, ulong* p)
 	{
 	}
 
@@ -1146,7 +1146,7 @@ internal partial class Module1
 		return _Ptr;
 	}
 
-	internal static unsafe void NoOpBnd(std.OsnapIteratorProxy* self)
+	internal static unsafe void NoOpOsnapIteratorProxy(std.OsnapIteratorProxy* self)
 	{
 	}
 
