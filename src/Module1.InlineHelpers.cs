@@ -62,12 +62,12 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe std.ForwardedValueA* ReturnSameAqe(std.ForwardedValueA* _Val)
+	internal static unsafe std.ForwardedValueA* ReturnSameForwardedValueA(std.ForwardedValueA* _Val)
 	{
 		return _Val;
 	}
 
-	internal static unsafe std.ForwardedValueB* ReturnSameBgn(std.ForwardedValueB* _Val)
+	internal static unsafe std.ForwardedValueB* ReturnSameForwardedValueB(std.ForwardedValueB* _Val)
 	{
 		return _Val;
 	}
@@ -819,7 +819,7 @@ internal partial class Module1
 		*(long*)_Ptr = *(long*)value;
 	}
 
-	internal static unsafe std.ForwardedValueC* ReturnSameBmt(std.ForwardedValueC* _Val)
+	internal static unsafe std.ForwardedValueC* ReturnSameForwardedValueC(std.ForwardedValueC* _Val)
 	{
 		return _Val;
 	}
@@ -839,7 +839,7 @@ internal partial class Module1
 		*(long*)_Ptr = *(long*)value;
 	}
 
-	internal static unsafe std.ForwardedValueD* ReturnSameBmv(std.ForwardedValueD* _Val)
+	internal static unsafe std.ForwardedValueD* ReturnSameForwardedValueD(std.ForwardedValueD* _Val)
 	{
 		return _Val;
 	}
