@@ -326,12 +326,12 @@ internal partial class Module1
 		return _Where;
 	}
 
-	internal static unsafe void RegisterExitHandlerNi()
+	internal static unsafe void RegisterExitHandlerOsnapSettings()
 	{
-		_atexit_m((delegate*<void>)(&ExitCleanupCallbackNi));
+		_atexit_m((delegate*<void>)(&ExitCleanupCallbackOsnapSettings));
 	}
 
-	internal static unsafe void RunExitCleanupNi()
+	internal static unsafe void RunExitCleanupOsnapSettings()
 	{
 		InvokeModuleCleanup();
 	}
@@ -411,12 +411,12 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe void RegisterExitHandlerNm()
+	internal static unsafe void RegisterExitHandlerOsnapManager()
 	{
-		_atexit_m((delegate*<void>)(&ExitCleanupCallbackNm));
+		_atexit_m((delegate*<void>)(&ExitCleanupCallbackOsnapManager));
 	}
 
-	internal static unsafe void RunExitCleanupNm()
+	internal static unsafe void RunExitCleanupOsnapManager()
 	{
 		InvokeModuleCleanup();
 	}
@@ -1303,11 +1303,11 @@ internal partial class Module1
 	{
 	}
 
-	internal static void ExitCleanupCallbackNi()
+	internal static void ExitCleanupCallbackOsnapSettings()
 	{
 	}
 
-	internal static void ExitCleanupCallbackNm()
+	internal static void ExitCleanupCallbackOsnapManager()
 	{
 	}
 

@@ -163,9 +163,9 @@ public unsafe class HelperTests
 	public void ExitHandlersRegisterOnceAndMemoryBlocksAreUsable()
 	{
 		// Each registration adds its own callback to the exit list once; the list runs at process exit.
-		Action[] registrations = { Module1.RegisterExitHandler, Module1.RegisterExitHandlerMath, Module1.RegisterExitHandlerNi, Module1.RegisterExitHandlerNm };
+		Action[] registrations = { Module1.RegisterExitHandler, Module1.RegisterExitHandlerMath, Module1.RegisterExitHandlerOsnapSettings, Module1.RegisterExitHandlerOsnapManager };
 		IntPtr[] callbacks = { (IntPtr)(delegate*<void>)&Module1.ExitCleanupCallback, (IntPtr)(delegate*<void>)&Module1.ExitCleanupCallbackMath,
-			(IntPtr)(delegate*<void>)&Module1.ExitCleanupCallbackNi, (IntPtr)(delegate*<void>)&Module1.ExitCleanupCallbackNm };
+			(IntPtr)(delegate*<void>)&Module1.ExitCleanupCallbackOsnapSettings, (IntPtr)(delegate*<void>)&Module1.ExitCleanupCallbackOsnapManager };
 		for (int i = 0; i < registrations.Length; i++)
 		{
 			int before = ExitEntries(callbacks[i]);
