@@ -273,7 +273,7 @@ internal partial class Module1
 	internal static double InterpolateLinear(double dX1, double dY1, double dX2, double dY2, double dX)
 	{
 		double deltaX = dX2 - dX1;
-		if (System.Math.Abs(deltaX) - 0d < 1e-06)
+		if (System.Math.Abs(deltaX) < 1e-06)
 		{
 			return (dY1 + dY2) * 0.5;
 		}
