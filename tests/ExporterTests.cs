@@ -9,7 +9,7 @@ using Autodesk.Revit.UI;
 using Xunit;
 using ZalneRex;
 
-// Part 002: the exporter add-in (jobs E1-E8), run as the CAD program runs it: through its command
+// The exporter add-in, run as the CAD program runs it: through its command
 // on a model file, reading the scene file it writes.
 [Collection("exporter")]
 public unsafe class ExporterTests
@@ -108,7 +108,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	[Fact]
-	public void E1_ExportsGroupsInstancesGeometryAndLinks()
+	public void ExportsGroupsInstancesGeometryAndLinks()
 	{
 		var run = Run(House);
 		Assert.Equal(Result.Succeeded, run.result);
@@ -188,7 +188,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	[Fact]
-	public void E2_SelectionLinkedCadBoxFacesAndElementIdsFollowTheOptions()
+	public void SelectionLinkedCadBoxFacesAndElementIdsFollowTheOptions()
 	{
 		var run = Run(House);
 		Assert.DoesNotContain("\"Site\"", run.scene);
@@ -209,7 +209,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	[Fact]
-	public void E3_MaterialsAppearanceAndTheBlankDefault()
+	public void MaterialsAppearanceAndTheBlankDefault()
 	{
 		var run = Run(House);
 		string wall = Node(run.scene, "North Wall");
@@ -242,7 +242,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	[Fact]
-	public void E4_ParametersBecomePropertyTabsUrlsAndAGuid()
+	public void ParametersBecomePropertyTabsUrlsAndAGuid()
 	{
 		var run = Run(House, null, null, "PropertyTabs=_Pricing=Pricing");
 		string wall = Node(run.scene, "North Wall");
@@ -267,7 +267,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	[Fact]
-	public void E5_LevelLayersInElevationOrderWithCategoryFamilyAndTypeGroups()
+	public void LevelLayersInElevationOrderWithCategoryFamilyAndTypeGroups()
 	{
 		string text = House.Replace("level \"Ground Floor\" elevation 0\n", "").Replace("type \"Brick 200\"", "level \"Ground Floor\" elevation 0\ntype \"Brick 200\"");
 		var run = Run(text);
@@ -280,7 +280,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	[Fact]
-	public void E6_RoomsOnTheElementsInAndAroundThem()
+	public void RoomsOnTheElementsInAndAroundThem()
 	{
 		var run = Run(House);
 		Assert.Matches("properties class=\"Room\"/LcRevitRoom\n *Name = \"Lounge\"\n *Number = \"101\"", Node(run.scene, "Chair 1"));
@@ -292,7 +292,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	[Fact]
-	public void E7_ViewpointsInFoldersByViewTypeAndTheEnvironment()
+	public void ViewpointsInFoldersByViewTypeAndTheEnvironment()
 	{
 		var run = Run(House);
 		Assert.Matches("views\n  folder \"3D View\"\n    view \"\\{3D\\}\" eye=\\(-50, -50, 40\\) .* orthographic\n    view \"Street\" eye=\\(15, -60, 6\\) forward=\\(0, 1, 0\\) up=\\(0, 0, 1\\) perspective", run.scene);
@@ -300,7 +300,7 @@ wall ""Glass Wall"" level ""Annex Ground""
 	}
 
 	[Fact]
-	public void E8_ProgressWarningsAndCancel()
+	public void ProgressWarningsAndCancel()
 	{
 		ExportProgress progress = new ExportProgress();
 		List<string> labels = new List<string>();
