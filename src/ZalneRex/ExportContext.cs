@@ -916,8 +916,8 @@ namespace ZalneRex
                 // linked document are always let through.
                 if(m_linkDocument == null)
                 {
-                    ElementSet className = m_elemSet;
-                    if(className != null && className.Contains(element) == false)
+                    ElementSet selection = m_elemSet;
+                    if(selection != null && selection.Contains(element) == false)
                     {
                         return RenderNodeAction.Skip;
                     }
@@ -929,9 +929,9 @@ namespace ZalneRex
                     Parameter parameter = element.get_Parameter(BuiltInParameter.IMPORT_SYMBOL_NAME);
                     if(parameter != null)
                     {
-                        String className;
-                        className = Path.GetExtension(parameter.AsString());
-                        if(className.Contains(".dwg") || className.Contains(".dxf") || className.Contains(".dgn") || className.Contains(".sat") || className.Contains(".skp"))
+                        String extension;
+                        extension = Path.GetExtension(parameter.AsString());
+                        if(extension.Contains(".dwg") || extension.Contains(".dxf") || extension.Contains(".dgn") || extension.Contains(".sat") || extension.Contains(".skp"))
                         {
                             return RenderNodeAction.Skip;
                         }
@@ -1141,17 +1141,17 @@ namespace ZalneRex
             // passed on is null.
             if(info == null)
             {
-                Asset element;
-                element = null;
+                Asset asset;
+                asset = null;
                 if(node.HasOverriddenAppearance)
                 {
-                    element = node.GetAppearanceOverride();
+                    asset = node.GetAppearanceOverride();
                 }
                 else if(material != null && material.AppearanceAssetId != ElementId.InvalidElementId)
                 {
-                    element = node.GetAppearance();
+                    asset = node.GetAppearance();
                 }
-                m_currentMaterial = states.CreateLcMaterial(material, element);
+                m_currentMaterial = states.CreateLcMaterial(material, asset);
             }
         }
         #endregion
