@@ -85,18 +85,18 @@ namespace ZalneRex
         /// Property lists are built once per runtime type and cached. Every object of the same type
         /// shares the same List instance, so callers must not modify it.
         /// </summary>
-        public List<Field> GetFields(Object type)
+        public List<Field> GetFields(Object obj)
         {
             List<Field> fields = null;
-            Type        type_type = type.GetType();
+            Type        type = obj.GetType();
             fields = null;
-            if(m_cache.TryGetValue(type_type, out fields) == false)
+            if(m_cache.TryGetValue(type, out fields) == false)
             {
                 // The list is cached before it is filled. A repeat lookup for the same type
                 // therefore returns this same list object.
                 fields = new List<Field>();
-                m_cache.Add(type_type, fields);
-                GetFieldsI(type_type, fields);
+                m_cache.Add(type, fields);
+                GetFieldsI(type, fields);
             }
             return fields;
         }
@@ -423,10 +423,10 @@ namespace ZalneRex
         {
             if(material != null)
             {
-                MaterialData from = null;
-                if(m_materials_by_id.TryGetValue(material, ref from))
+                MaterialData data = null;
+                if(m_materials_by_id.TryGetValue(material, ref data))
                 {
-                    return from;
+                    return data;
                 }
                 else
                 {
@@ -466,15 +466,15 @@ namespace ZalneRex
         #endregion
         #region GetExistingGeometry
         [return: MarshalAs(UnmanagedType.U1)]
-        public Boolean GetExistingGeometry(Element id, ref NwcNodeHandle into)
+        public Boolean GetExistingGeometry(Element element, ref NwcNodeHandle into)
         {
-            return m_instances_by_id.TryGetValue(id, ref into);
+            return m_instances_by_id.TryGetValue(element, ref into);
         }
         #endregion
         #region AddGeometry
-        public void AddGeometry(Element id, NwcNodeHandle from)
+        public void AddGeometry(Element element, NwcNodeHandle from)
         {
-            m_instances_by_id.Add(id, from);
+            m_instances_by_id.Add(element, from);
         }
         #endregion
         #region SetActiveView
