@@ -283,15 +283,15 @@ namespace ZalneRex
             std.NativePropertyList* _result;
             // Allocates the 24-byte native list block. If the copy throws, the finally block frees
             // it so no half-built list leaks.
-            std.NativePropertyList* id = (std.NativePropertyList*)NwcNative.@new(24ul);
+            std.NativePropertyList* list = (std.NativePropertyList*)NwcNative.@new(24ul);
             Boolean constructed = false;
             try
             {
-                if(id != null)
+                if(list != null)
                 {
                     // The source list is copied, not referenced, so this set stays valid after the
                     // caller releases the source.
-                    _result = NwcNative.CopyPropertyList(id, source);
+                    _result = NwcNative.CopyPropertyList(list, source);
                 }
                 else
                 {
@@ -303,7 +303,7 @@ namespace ZalneRex
             {
                 if(!constructed)
                 {
-                    NwcNative.delete((void*)id, 24ul);
+                    NwcNative.delete((void*)list, 24ul);
                 }
             }
             props = _result;
@@ -734,15 +734,15 @@ namespace ZalneRex
         public unsafe PropertyAttribute(LcNwcPropertyAttribute* obj)
         {
             LcNwcPropertyAttribute* _result;
-            LcNwcPropertyAttribute* id = (LcNwcPropertyAttribute*)NwcNative.@new(8ul);
+            LcNwcPropertyAttribute* holder = (LcNwcPropertyAttribute*)NwcNative.@new(8ul);
             Boolean constructed = false;
             try
             {
-                if(id != null)
+                if(holder != null)
                 {
-                    LcNwcAttribute__Handle* result = obj->data_object;
-                    id->data_object = NwcNative.LiNwcAttributeCreateRef(result);
-                    _result = id;
+                    LcNwcAttribute__Handle* source = obj->data_object;
+                    holder->data_object = NwcNative.LiNwcAttributeCreateRef(source);
+                    _result = holder;
                 }
                 else
                 {
@@ -754,7 +754,7 @@ namespace ZalneRex
             {
                 if(!constructed)
                 {
-                    NwcNative.delete((void*)id, 8ul);
+                    NwcNative.delete((void*)holder, 8ul);
                 }
             }
             m_data = _result;
@@ -783,14 +783,14 @@ namespace ZalneRex
         public unsafe PropertyAttribute()
         {
             LcNwcPropertyAttribute* _result;
-            LcNwcPropertyAttribute* id = (LcNwcPropertyAttribute*)NwcNative.@new(8ul);
+            LcNwcPropertyAttribute* holder = (LcNwcPropertyAttribute*)NwcNative.@new(8ul);
             Boolean constructed = false;
             try
             {
-                if(id != null)
+                if(holder != null)
                 {
-                    id->data_object = NwcNative.LiNwcPropertyAttributeCreate();
-                    _result = id;
+                    holder->data_object = NwcNative.LiNwcPropertyAttributeCreate();
+                    _result = holder;
                 }
                 else
                 {
@@ -802,7 +802,7 @@ namespace ZalneRex
             {
                 if(!constructed)
                 {
-                    NwcNative.delete((void*)id, 8ul);
+                    NwcNative.delete((void*)holder, 8ul);
                 }
             }
             m_data = _result;
