@@ -25,7 +25,7 @@ namespace ZalneRex
                 {
                     Mesh mesh = face.Triangulate();
                     if (mesh != null)
-                        ParseMeshCommom(mesh, Module1.NwGeomGetStream(geom));
+                        ParseMeshCommon(mesh, Module1.NwGeomGetStream(geom));
                 }
                 KeepGeometry(geom, isroomgeom);
             }
@@ -81,7 +81,7 @@ namespace ZalneRex
         private unsafe void AddMesh(Mesh mesh, ElementId materialId, Element element, Boolean isroomgeom)
         {
             NwGeom* geom = Module1.NwGeomCreate(MaterialOf(materialId, element));
-            ParseMeshCommom(mesh, Module1.NwGeomGetStream(geom));
+            ParseMeshCommon(mesh, Module1.NwGeomGetStream(geom));
             KeepGeometry(geom, isroomgeom);
         }
 

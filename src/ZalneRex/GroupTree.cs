@@ -430,12 +430,12 @@ namespace ZalneRex
                 m_type = GroupTreeType.Instance;
         }
 
-        private void ParsePoint(Point pElement, Element element, [MarshalAs(UnmanagedType.U1)] Boolean isroomgeom)
+        private void ParsePoint(Point pPoint, Element element, [MarshalAs(UnmanagedType.U1)] Boolean isroomgeom)
         {
             m_num_primitives++;
         }
 
-        private unsafe void ParseMeshCommom(Mesh pInstance, LcNwcGeometryStream* stream)
+        private unsafe void ParseMeshCommon(Mesh pMesh, LcNwcGeometryStream* stream)
         {
             // The stream pointer holds a native handle in its first 8 bytes; Begin and End must
             // bracket all vertices.
@@ -444,17 +444,17 @@ namespace ZalneRex
             Int32 t;
             Int32 v;
 
-            Int32 triangles = pInstance.NumTriangles;
+            Int32 triangles = pMesh.NumTriangles;
             for (t = 0; t != triangles; ++t)
             {
-                MeshTriangle tri = pInstance.get_Triangle(t);
+                MeshTriangle tri = pMesh.get_Triangle(t);
                 for (v = 0; v != 3; ++v)
                 {
-                    XYZ dev = tri.get_Vertex(v);
+                    XYZ vertex = tri.get_Vertex(v);
 
-                    Double vertZ = dev.Z;
-                    Double vertY = dev.Y;
-                    Double vertX = dev.X;
+                    Double vertZ = vertex.Z;
+                    Double vertY = vertex.Y;
+                    Double vertX = vertex.X;
 
                     // Each triangle sends exactly three vertices in order, so NumTriangles 10
                     // emits 30 vertex calls.
