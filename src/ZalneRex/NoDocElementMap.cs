@@ -52,7 +52,7 @@ namespace ZalneRex
             this.m_map.Add(integerValue, val);
         }
 
-        public virtual void Add(ElementId eleId, Document unnamedParameter1, T val)
+        public virtual void Add(ElementId eleId, Document doc, T val)
         {
             int integerValue = eleId.IntegerValue;
             this.m_map.Add(integerValue, val);
@@ -68,7 +68,7 @@ namespace ZalneRex
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public virtual Boolean TryGetValue(ElementId eleId, Document unnamedParameter1, ref T val)
+        public virtual Boolean TryGetValue(ElementId eleId, Document doc, ref T val)
         {
             int integerValue = eleId.IntegerValue;
             return this.m_map.TryGetValue(integerValue, out val);
@@ -82,7 +82,7 @@ namespace ZalneRex
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public virtual Boolean Contains(ElementId eleId, Document unnamedParameter1)
+        public virtual Boolean Contains(ElementId eleId, Document doc)
         {
             int integerValue = eleId.IntegerValue;
             return this.m_map.ContainsKey(integerValue);

@@ -14,10 +14,10 @@ namespace ZalneRex
         private string m_message;
         private Element m_element;
 
-        public RevitWarning(string warning, Element id)
+        public RevitWarning(string warning, Element element)
         {
             m_message = warning;
-            m_element = id;
+            m_element = element;
         }
         public string GetMessage()
         {
