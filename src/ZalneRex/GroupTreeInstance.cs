@@ -82,7 +82,7 @@ namespace ZalneRex
 
         public void ClearChildren()
         {
-            GroupTree secure = null;
+            GroupTree kept = null;
             GroupTree mComposite = this.m_composite;
             GroupTree mInstance = this.m_instance;
             // The composite child is kept apart so clearing does not destroy it.
@@ -92,31 +92,31 @@ namespace ZalneRex
                 {
                     if (current == mComposite)
                     {
-                        secure = current;
+                        kept = current;
                         break;
                     }
                 }
             }
             foreach (GroupTree current in mInstance.m_groups)
             {
-                if (current != secure)
+                if (current != kept)
                 {
                     current.DestroyShallow();
                 }
             }
             mInstance.m_groups.Clear();
-            if (secure != null)
+            if (kept != null)
             {
-                mInstance.m_groups.Add(secure);
+                mInstance.m_groups.Add(kept);
             }
         }
 
         public void SetContent(GroupTreeInstance inst)
         {
-            List<GroupTree> m_groups = inst.m_instance.m_groups;
+            List<GroupTree> shared = inst.m_instance.m_groups;
             this.m_instance.m_groups.Clear();
             // Child trees become shared with inst; disposing either side frees them for both.
-            this.m_instance.m_groups.InsertRange(0, m_groups);
+            this.m_instance.m_groups.InsertRange(0, shared);
             List<GroupTree> groups2 = this.m_instance.m_groups;
             // Throws when inst has no children; the first child becomes the composite.
             this.m_composite = groups2[0];
