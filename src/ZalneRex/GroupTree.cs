@@ -69,21 +69,21 @@ namespace ZalneRex
             {
                 // The list is copied and the field nulled first, so a child reaching back into
                 // this tree during disposal sees no groups.
-                List<GroupTree> l = m_groups.ToList();
+                List<GroupTree> groups = m_groups.ToList();
                 m_groups = null;
-                foreach (GroupTree gt in l)
+                foreach (GroupTree group in groups)
                 {
-                    if (gt != null)
-                        gt.Dispose();
+                    if (group != null)
+                        group.Dispose();
                 }
             }
 
             if (m_geoms != null)
             {
-                foreach (NwcNodeHandle gle in m_geoms)
+                foreach (NwcNodeHandle geom in m_geoms)
                 {
-                    if (gle != null)
-                        gle.Dispose();
+                    if (geom != null)
+                        geom.Dispose();
                 }
                 (m_geoms as IDisposable)?.Dispose();
                 m_geoms = null;
@@ -255,10 +255,10 @@ namespace ZalneRex
 
             if (m_sub_properties != null)
             {
-                foreach (PropertyAttribute pa in m_sub_properties)
+                foreach (PropertyAttribute attribute in m_sub_properties)
                 {
-                    if (pa != null)
-                        pa.Dispose();
+                    if (attribute != null)
+                        attribute.Dispose();
                 }
                 (m_sub_properties as IDisposable)?.Dispose();
                 m_sub_properties = null;
@@ -266,10 +266,10 @@ namespace ZalneRex
 
             if (m_sub_ele_properties != null)
             {
-                foreach (PropertyAttribute pa in m_sub_ele_properties)
+                foreach (PropertyAttribute attribute in m_sub_ele_properties)
                 {
-                    if (pa != null)
-                        pa.Dispose();
+                    if (attribute != null)
+                        attribute.Dispose();
                 }
                 (m_sub_ele_properties as IDisposable)?.Dispose();
                 m_sub_ele_properties = null;
@@ -277,13 +277,13 @@ namespace ZalneRex
 
             if (m_room_attributes != null)
             {
-                foreach (TypeRoomAttribute ra in m_room_attributes)
+                foreach (TypeRoomAttribute room in m_room_attributes)
                 {
                     // Only the attribute is disposed; TypeRoomAttribute is not IDisposable, so the
                     // cast is always null.
-                    if (ra.attribute != null)
-                        ra.attribute.Dispose();
-                    (ra as IDisposable)?.Dispose();
+                    if (room.attribute != null)
+                        room.attribute.Dispose();
+                    (room as IDisposable)?.Dispose();
                 }
                 (m_room_attributes as IDisposable)?.Dispose();
                 m_room_attributes = null;
@@ -299,8 +299,8 @@ namespace ZalneRex
 
                 if (m_groups != null)
                 {
-                    foreach (GroupTree gt in m_groups)
-                        gt.DestroyShallow();
+                    foreach (GroupTree group in m_groups)
+                        group.DestroyShallow();
                     m_groups.Clear();
                 }
 
@@ -308,10 +308,10 @@ namespace ZalneRex
                 {
                     if (m_geoms != null)
                     {
-                        foreach (NwcNodeHandle gle in m_geoms)
+                        foreach (NwcNodeHandle geom in m_geoms)
                         {
-                            if (gle != null)
-                                gle.Dispose();
+                            if (geom != null)
+                                geom.Dispose();
                         }
                         m_geoms.Clear();
                     }
