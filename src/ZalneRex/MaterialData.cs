@@ -14,15 +14,15 @@ namespace ZalneRex
         {
             // A null allocation leaves the field null; the flag is set in both branches, so the
             // finally only frees when the create call throws.
-            LcNwcMaterial* numPtr = (LcNwcMaterial*) Module1.@new(8UL);
+            LcNwcMaterial* material = (LcNwcMaterial*) Module1.@new(8UL);
             Boolean flag = false;
             try
             {
-                if (numPtr != null)
+                if (material != null)
                 {
-                    *((long*) numPtr) = Module1.LiNwcMaterialCreate();
+                    *((long*) material) = Module1.LiNwcMaterialCreate();
                     flag = true;
-                    this.m_material = numPtr;
+                    this.m_material = material;
                 }
                 else
                 {
@@ -34,19 +34,19 @@ namespace ZalneRex
             {
                 if (!flag)
                 {
-                    Module1.delete((void*) numPtr, 8UL);
+                    Module1.delete((void*) material, 8UL);
                 }
             }
             // Same pattern as above for the Autodesk material cell.
-            LcNwcAutodeskMaterial* ptrPointer2 = (LcNwcAutodeskMaterial*) Module1.@new(8UL);
+            LcNwcAutodeskMaterial* adskMaterial = (LcNwcAutodeskMaterial*) Module1.@new(8UL);
             flag = false;
             try
             {
-                if (ptrPointer2 != null)
+                if (adskMaterial != null)
                 {
-                    *((long*) ptrPointer2) = Module1.LiNwcAutodeskMaterialCreate();
+                    *((long*) adskMaterial) = Module1.LiNwcAutodeskMaterialCreate();
                     flag = true;
-                    this.m_adsk_material = ptrPointer2;
+                    this.m_adsk_material = adskMaterial;
                 }
                 else
                 {
@@ -58,19 +58,19 @@ namespace ZalneRex
             {
                 if (!flag)
                 {
-                    Module1.delete((void*) ptrPointer2, 8UL);
+                    Module1.delete((void*) adskMaterial, 8UL);
                 }
             }
             // Same pattern for the property attribute cell.
-            LcNwcPropertyAttribute* pointer2 = (LcNwcPropertyAttribute*) Module1.@new(8UL);
+            LcNwcPropertyAttribute* propAttribute = (LcNwcPropertyAttribute*) Module1.@new(8UL);
             flag = false;
             try
             {
-                if (pointer2 != null)
+                if (propAttribute != null)
                 {
-                    *((long*) pointer2) = Module1.LiNwcPropertyAttributeCreate();
+                    *((long*) propAttribute) = Module1.LiNwcPropertyAttributeCreate();
                     flag = true;
-                    this.m_prop_attribute = pointer2;
+                    this.m_prop_attribute = propAttribute;
                 }
                 else
                 {
@@ -82,7 +82,7 @@ namespace ZalneRex
             {
                 if (!flag)
                 {
-                    Module1.delete((void*) pointer2, 8UL);
+                    Module1.delete((void*) propAttribute, 8UL);
                 }
             }
             this.m_name = "";
