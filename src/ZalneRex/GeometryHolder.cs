@@ -18,14 +18,12 @@ namespace ZalneRex
 
         private unsafe void ReleaseResources()
         {
-            NwGeom* num;
-            NwGeom* ptrPointer1 = m_geom;
-            if (ptrPointer1 != null)
+            NwGeom* geom = m_geom;
+            if (geom != null)
             {
-                num = ptrPointer1;
-                Module1.NwGeomDestroy(num);
+                Module1.NwGeomDestroy(geom);
                 // The size must match the native allocation of NwGeom.
-                Module1.delete((void*) num, 0x10UL);
+                Module1.delete((void*) geom, 0x10UL);
                 // Nulling the pointer makes a second Dispose a no-op.
                 m_geom = null;
             }

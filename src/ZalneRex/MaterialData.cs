@@ -97,33 +97,27 @@ namespace ZalneRex
 
         private unsafe void ReleaseResources()
         {
-            LcNwcPropertyAttribute* pointer2;
-            LcNwcAutodeskMaterial* matPtr;
-            LcNwcMaterial* ptrPointer1;
             // Each cell's handle is destroyed before its 8-byte block is freed, and fields are
             // nulled so repeat calls are no-ops.
-            LcNwcMaterial* ptrPointer2 = this.m_material;
-            if (ptrPointer2 != null)
+            LcNwcMaterial* material = this.m_material;
+            if (material != null)
             {
-                ptrPointer1 = ptrPointer2;
-                Module1.LiNwcAttributeDestroy(*((long*) ptrPointer1));
-                Module1.delete((void*) ptrPointer1, 8UL);
+                Module1.LiNwcAttributeDestroy(*((long*) material));
+                Module1.delete((void*) material, 8UL);
                 this.m_material = null;
             }
             LcNwcAutodeskMaterial* mAdskMaterial = this.m_adsk_material;
             if (mAdskMaterial != null)
             {
-                matPtr = mAdskMaterial;
-                Module1.LiNwcAttributeDestroy(*((long*) matPtr));
-                Module1.delete((void*) matPtr, 8UL);
+                Module1.LiNwcAttributeDestroy(*((long*) mAdskMaterial));
+                Module1.delete((void*) mAdskMaterial, 8UL);
                 this.m_adsk_material = null;
             }
             LcNwcPropertyAttribute* mPropAttribute = this.m_prop_attribute;
             if (mPropAttribute != null)
             {
-                pointer2 = mPropAttribute;
-                Module1.LiNwcAttributeDestroy(*((long*) pointer2));
-                Module1.delete((void*) pointer2, 8UL);
+                Module1.LiNwcAttributeDestroy(*((long*) mPropAttribute));
+                Module1.delete((void*) mPropAttribute, 8UL);
                 this.m_prop_attribute = null;
             }
             GC.KeepAlive(this);
