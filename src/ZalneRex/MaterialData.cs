@@ -128,36 +128,28 @@ namespace ZalneRex
         /// </summary>
         public unsafe LcNwcMaterial* Material()
         {
-            return (LcNwcMaterial*) this.m_material;
+            return this.m_material;
         }
 
         public unsafe LcNwcAutodeskMaterial* AdskMaterial()
         {
-            return (LcNwcAutodeskMaterial*) this.m_adsk_material;
+            return this.m_adsk_material;
         }
 
         public unsafe LcNwcPropertyAttribute* Properties()
         {
-            return (LcNwcPropertyAttribute*) this.m_prop_attribute;
+            return this.m_prop_attribute;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe Boolean IsValid()
         {
-            Int32 num;
-            LcNwcMaterial* mMaterial = (LcNwcMaterial*) this.m_material;
+            LcNwcMaterial* mMaterial = this.m_material;
             // Valid only when the cell exists and holds a non-zero handle; the other two
             // attributes are not checked.
-            if ((mMaterial != null) && ((Int64) (*((long*) mMaterial))) != 0L)
-            {
-                num = 1;
-            }
-            else
-            {
-                num = 0;
-            }
+            Boolean valid = (mMaterial != null) && *((long*) mMaterial) != 0L;
             GC.KeepAlive(this);
-            return ((Byte) num) != 0;
+            return valid;
         }
 
         public void SetId(String name, Int32 id)
