@@ -870,9 +870,7 @@ namespace ZalneRex
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual Boolean IsCanceled()
         {
-            Boolean option;
-            option = true;
-            if(ExporterStates.GetProgress().GetKeepGoing() == option)
+            if(ExporterStates.GetProgress().GetKeepGoing())
             {
                 return false;
             }
@@ -955,9 +953,7 @@ namespace ZalneRex
             {
                 if(this.m_nodeStack.Count == 0)
                 {
-                    List<GroupTree> className = this.m_pGroups;
-                    GroupTree className_1 = gti.Group();
-                    className.Add(className_1);
+                    this.m_pGroups.Add(gti.Group());
                 }
                 else
                 {

@@ -117,9 +117,8 @@ namespace ZalneRex
             this.m_instance.m_groups.Clear();
             // Child trees become shared with inst; disposing either side frees them for both.
             this.m_instance.m_groups.InsertRange(0, shared);
-            List<GroupTree> groups2 = this.m_instance.m_groups;
             // Throws when inst has no children; the first child becomes the composite.
-            this.m_composite = groups2[0];
+            this.m_composite = this.m_instance.m_groups[0];
         }
 
         public void Close()
