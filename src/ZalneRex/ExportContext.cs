@@ -376,7 +376,7 @@ namespace ZalneRex
                     tab_property = all_property.Value;
                     if(tab_property != null)
                     {
-                        ((IDisposable)tab_property).Dispose();
+                        tab_property.Dispose();
                     }
                     disposable = all_property.Key as IDisposable;
                     if(disposable != null)
@@ -674,7 +674,7 @@ namespace ZalneRex
             PropertyAttribute propertyAttribute = Attributes;
             if (propertyAttribute != null)
             {
-                ((IDisposable)propertyAttribute).Dispose();
+                propertyAttribute.Dispose();
             }
         }
         [HandleProcessCorruptedStateExceptions]

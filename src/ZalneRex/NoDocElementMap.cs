@@ -96,7 +96,7 @@ namespace ZalneRex
 
         public virtual System.Collections.IEnumerator EnumerableGetEnumerator()
         {
-            return (System.Collections.IEnumerator) this.m_map.Values.GetEnumerator();
+            return this.m_map.Values.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
