@@ -904,8 +904,8 @@ namespace ZalneRex
         public virtual RenderNodeAction OnElementBegin(ElementId elementId)
         {
             Element element = GetElement(elementId);
-            GroupTreeInstance gti = new GroupTreeInstance(element, null);
-            this.m_nodeStack.Push(gti);
+            GroupTreeInstance instance = new GroupTreeInstance(element, null);
+            this.m_nodeStack.Push(instance);
             m_collectedContext.PushCurrent(element);
             ClearMaterials();
             if(element != null)
@@ -948,22 +948,22 @@ namespace ZalneRex
         public virtual void OnElementEnd(ElementId elementId)
         {
             m_collectedContext.PopCurrent();
-            GroupTreeInstance gti = this.m_nodeStack.Pop();
-            if(gti.HasItems())
+            GroupTreeInstance instance = this.m_nodeStack.Pop();
+            if(instance.HasItems())
             {
                 if(this.m_nodeStack.Count == 0)
                 {
-                    this.m_pGroups.Add(gti.Group());
+                    this.m_pGroups.Add(instance.Group());
                 }
                 else
                 {
-                    this.m_nodeStack.Peek().AddChild(gti);
+                    this.m_nodeStack.Peek().AddChild(instance);
                 }
-                gti.Close();
+                instance.Close();
             }
             else
             {
-                gti.CleanUp();
+                instance.CleanUp();
             }
         }
         #endregion
@@ -1005,8 +1005,8 @@ namespace ZalneRex
             {
                 this.m_nodeStack.Peek().ClearChildren();
             }
-            GroupTreeInstance gti = new GroupTreeInstance(symbol, transform);
-            this.m_nodeStack.Push(gti);
+            GroupTreeInstance instance = new GroupTreeInstance(symbol, transform);
+            this.m_nodeStack.Push(instance);
             m_collectedContext.PushCurrent(symbol);
             ElementExportContext context = m_collectedContext.PeekCurrent();
             int? instanceKey = null;
@@ -1022,7 +1022,7 @@ namespace ZalneRex
             {
                 if(m_instanceData.TryGetValue(instanceKey.Value, out existing))
                 {
-                    gti.SetContent(existing);
+                    instance.SetContent(existing);
                     m_usingExisting = true;
                     return RenderNodeAction.Skip;
                 }
@@ -1046,11 +1046,11 @@ namespace ZalneRex
             Element symbol = GetElement(symbolId);
             ElementExportContext context = m_collectedContext.PeekCurrent();
             m_collectedContext.PopCurrent();
-            GroupTreeInstance gti = this.m_nodeStack.Pop();
-            if(gti.HasItems())
+            GroupTreeInstance instance = this.m_nodeStack.Pop();
+            if(instance.HasItems())
             {
-                this.m_nodeStack.Peek().AddChild(gti);
-                gti.Close();
+                this.m_nodeStack.Peek().AddChild(instance);
+                instance.Close();
                 if(m_usingExisting == false && symbol is FamilySymbol && context != null && context.HasLight() == false)
                 {
                     int? instanceKey = context.GetInstanceKey();
@@ -1058,13 +1058,13 @@ namespace ZalneRex
                     {
                         // Dictionary.Add throws if this key is already cached. Reaching this line
                         // requires the lookup in OnInstanceBegin to have missed.
-                        m_instanceData.Add(context.GetInstanceKey().Value, gti);
+                        m_instanceData.Add(context.GetInstanceKey().Value, instance);
                     }
                 }
             }
             else
             {
-                gti.CleanUp();
+                instance.CleanUp();
             }
             // The enclosing instance, if any, is being walked, not reused.
             m_usingExisting = false;
