@@ -31,16 +31,16 @@ namespace ZalneRex
         {
             // Allocates the 8-byte holder first; if the native call below throws, the finally
             // block frees it so nothing leaks.
-            LcNwcGroup* ptr1 = (LcNwcGroup*) Module1.@new(8UL);
+            LcNwcGroup* holder = (LcNwcGroup*) Module1.@new(8UL);
             bool flag = false;
             try
             {
-                if (ptr1 != null)
+                if (holder != null)
                 {
                     // Takes a new reference on the node the caller passed in, so this handle and
                     // the caller's object can be destroyed independently.
                     LcNwcNode__Handle* nodeHandle = *(LcNwcNode__Handle**) obj;
-                    *(LcNwcNode__Handle**) ptr1 = Module1.LiNwcNodeCreateRef(nodeHandle);
+                    *(LcNwcNode__Handle**) holder = Module1.LiNwcNodeCreateRef(nodeHandle);
                 }
                 // Set only after the native call returns, so the finally block frees the holder
                 // only when creation failed.
@@ -49,9 +49,9 @@ namespace ZalneRex
             finally
             {
                 if (!flag)
-                    Module1.delete((void*) ptr1, 8UL);
+                    Module1.delete((void*) holder, 8UL);
             }
-            this.m_data = ptr1;
+            this.m_data = holder;
             // Keeps this object reachable until the field is stored, so a finalizer cannot run
             // against a half-built handle.
             GC.KeepAlive(this);
@@ -61,20 +61,20 @@ namespace ZalneRex
         {
             // Same allocate-then-guard pattern as the copying constructor, but creates a brand new
             // native group instead of referencing one.
-            LcNwcGroup* ptr1 = (LcNwcGroup*) Module1.@new(8UL);
+            LcNwcGroup* holder = (LcNwcGroup*) Module1.@new(8UL);
             bool flag = false;
             try
             {
-                if (ptr1 != null)
-                    *(LcNwcNode__Handle**) ptr1 = Module1.LiNwcGroupCreate();
+                if (holder != null)
+                    *(LcNwcNode__Handle**) holder = Module1.LiNwcGroupCreate();
                 flag = true;
             }
             finally
             {
                 if (!flag)
-                    Module1.delete((void*) ptr1, 8UL);
+                    Module1.delete((void*) holder, 8UL);
             }
-            this.m_data = ptr1;
+            this.m_data = holder;
             GC.KeepAlive(this);
         }
         /// <summary>
@@ -83,11 +83,11 @@ namespace ZalneRex
         /// </summary>
         private unsafe void ReleaseHandle()
         {
-            LcNwcGroup* ptr1 = this.m_data;
-            if (ptr1 != null)
+            LcNwcGroup* holder = this.m_data;
+            if (holder != null)
             {
-                Module1.LiNwcNodeDestroy(*(LcNwcNode__Handle**) ptr1);
-                Module1.delete((void*) ptr1, 8UL);
+                Module1.LiNwcNodeDestroy(*(LcNwcNode__Handle**) holder);
+                Module1.delete((void*) holder, 8UL);
                 // Cleared so repeated Dispose calls skip the release.
                 this.m_data = null;
             }
@@ -133,34 +133,34 @@ namespace ZalneRex
         // Constructor.
         public unsafe NwcNodeHandle(LcNwcNode* obj)
         {
-            LcNwcNode* ptr1 = (LcNwcNode*) Module1.@new(8UL);
+            LcNwcNode* holder = (LcNwcNode*) Module1.@new(8UL);
             bool flag = false;
             try
             {
-                if (ptr1 != null)
+                if (holder != null)
                 {
                     // Adds a reference to the caller's node rather than copying it.
                     LcNwcNode__Handle* nodeHandle = *(LcNwcNode__Handle**) obj;
-                    *(LcNwcNode__Handle**) ptr1 = Module1.LiNwcNodeCreateRef(nodeHandle);
+                    *(LcNwcNode__Handle**) holder = Module1.LiNwcNodeCreateRef(nodeHandle);
                 }
                 flag = true;
             }
             finally
             {
                 if (!flag)
-                    Module1.delete((void*) ptr1, 8UL);
+                    Module1.delete((void*) holder, 8UL);
             }
-            this.m_data = ptr1;
+            this.m_data = holder;
             GC.KeepAlive(this);
         }
         private unsafe void ReleaseHandle()
         {
-            LcNwcNode* ptr1 = this.m_data;
-            if (ptr1 != null)
+            LcNwcNode* holder = this.m_data;
+            if (holder != null)
             {
                 // Destroys through the node API, matching the reference taken in the constructor.
-                Module1.LiNwcNodeDestroy(*(LcNwcNode__Handle**) ptr1);
-                Module1.delete((void*) ptr1, 8UL);
+                Module1.LiNwcNodeDestroy(*(LcNwcNode__Handle**) holder);
+                Module1.delete((void*) holder, 8UL);
                 this.m_data = null;
             }
             GC.KeepAlive(this);
@@ -199,36 +199,36 @@ namespace ZalneRex
         // Constructor.
         public unsafe NwcMaterialHandle(LcNwcMaterial* obj)
         {
-            LcNwcMaterial* ptr1 = (LcNwcMaterial*) Module1.@new(8UL);
+            LcNwcMaterial* holder = (LcNwcMaterial*) Module1.@new(8UL);
             bool flag = false;
             try
             {
-                if (ptr1 != null)
+                if (holder != null)
                 {
                     // Adds a reference to the caller's attribute; the caller still owns its own
                     // reference.
                     LcNwcAttribute__Handle* attributeHandle = *(LcNwcAttribute__Handle**) obj;
-                    *(LcNwcAttribute__Handle**) ptr1 = Module1.LiNwcAttributeCreateRef(attributeHandle);
+                    *(LcNwcAttribute__Handle**) holder = Module1.LiNwcAttributeCreateRef(attributeHandle);
                 }
                 flag = true;
             }
             finally
             {
                 if (!flag)
-                    Module1.delete((void*) ptr1, 8UL);
+                    Module1.delete((void*) holder, 8UL);
             }
-            this.m_data = ptr1;
+            this.m_data = holder;
             GC.KeepAlive(this);
         }
         private unsafe void ReleaseHandle()
         {
-            LcNwcMaterial* ptr1 = this.m_data;
-            if (ptr1 != null)
+            LcNwcMaterial* holder = this.m_data;
+            if (holder != null)
             {
                 // Must pair with the attribute reference taken in the constructor, not with the
                 // node destroy call.
-                Module1.LiNwcAttributeDestroy(*(LcNwcAttribute__Handle**) ptr1);
-                Module1.delete((void*) ptr1, 8UL);
+                Module1.LiNwcAttributeDestroy(*(LcNwcAttribute__Handle**) holder);
+                Module1.delete((void*) holder, 8UL);
                 this.m_data = null;
             }
             GC.KeepAlive(this);
@@ -266,32 +266,32 @@ namespace ZalneRex
         // Constructor.
         public unsafe NwcAutodeskMaterialHandle(LcNwcAutodeskMaterial* obj)
         {
-            LcNwcAutodeskMaterial* ptr1 = (LcNwcAutodeskMaterial*) Module1.@new(8UL);
+            LcNwcAutodeskMaterial* holder = (LcNwcAutodeskMaterial*) Module1.@new(8UL);
             bool flag = false;
             try
             {
-                if (ptr1 != null)
+                if (holder != null)
                 {
                     LcNwcAttribute__Handle* attributeHandle = *(LcNwcAttribute__Handle**) obj;
-                    *(LcNwcAttribute__Handle**) ptr1 = Module1.LiNwcAttributeCreateRef(attributeHandle);
+                    *(LcNwcAttribute__Handle**) holder = Module1.LiNwcAttributeCreateRef(attributeHandle);
                 }
                 flag = true;
             }
             finally
             {
                 if (!flag)
-                    Module1.delete((void*) ptr1, 8UL);
+                    Module1.delete((void*) holder, 8UL);
             }
-            this.m_data = ptr1;
+            this.m_data = holder;
             GC.KeepAlive(this);
         }
         private unsafe void ReleaseHandle()
         {
-            LcNwcAutodeskMaterial* ptr1 = this.m_data;
-            if (ptr1 != null)
+            LcNwcAutodeskMaterial* holder = this.m_data;
+            if (holder != null)
             {
-                Module1.LiNwcAttributeDestroy(*(LcNwcAttribute__Handle**) ptr1);
-                Module1.delete((void*) ptr1, 8UL);
+                Module1.LiNwcAttributeDestroy(*(LcNwcAttribute__Handle**) holder);
+                Module1.delete((void*) holder, 8UL);
                 this.m_data = null;
             }
             GC.KeepAlive(this);
@@ -329,32 +329,32 @@ namespace ZalneRex
         // Constructor.
         public unsafe NwcTransformHandle(LcNwcTransform* obj)
         {
-            LcNwcTransform* ptr1 = (LcNwcTransform*) Module1.@new(8UL);
+            LcNwcTransform* holder = (LcNwcTransform*) Module1.@new(8UL);
             bool flag = false;
             try
             {
-                if (ptr1 != null)
+                if (holder != null)
                 {
                     LcNwcAttribute__Handle* attributeHandle = *(LcNwcAttribute__Handle**) obj;
-                    *(LcNwcAttribute__Handle**) ptr1 = Module1.LiNwcAttributeCreateRef(attributeHandle);
+                    *(LcNwcAttribute__Handle**) holder = Module1.LiNwcAttributeCreateRef(attributeHandle);
                 }
                 flag = true;
             }
             finally
             {
                 if (!flag)
-                    Module1.delete((void*) ptr1, 8UL);
+                    Module1.delete((void*) holder, 8UL);
             }
-            this.m_data = ptr1;
+            this.m_data = holder;
             GC.KeepAlive(this);
         }
         private unsafe void ReleaseHandle()
         {
-            LcNwcTransform* ptr1 = this.m_data;
-            if (ptr1 != null)
+            LcNwcTransform* holder = this.m_data;
+            if (holder != null)
             {
-                Module1.LiNwcAttributeDestroy(*(LcNwcAttribute__Handle**) ptr1);
-                Module1.delete((void*) ptr1, 8UL);
+                Module1.LiNwcAttributeDestroy(*(LcNwcAttribute__Handle**) holder);
+                Module1.delete((void*) holder, 8UL);
                 this.m_data = null;
             }
             GC.KeepAlive(this);
@@ -392,32 +392,32 @@ namespace ZalneRex
         // Constructor.
         public unsafe NwcUrlAttributeHandle(LcNwcURLAttribute* obj)
         {
-            LcNwcURLAttribute* ptr1 = (LcNwcURLAttribute*) Module1.@new(8UL);
+            LcNwcURLAttribute* holder = (LcNwcURLAttribute*) Module1.@new(8UL);
             bool flag = false;
             try
             {
-                if (ptr1 != null)
+                if (holder != null)
                 {
                     LcNwcAttribute__Handle* attributeHandle = *(LcNwcAttribute__Handle**) obj;
-                    *(LcNwcAttribute__Handle**) ptr1 = Module1.LiNwcAttributeCreateRef(attributeHandle);
+                    *(LcNwcAttribute__Handle**) holder = Module1.LiNwcAttributeCreateRef(attributeHandle);
                 }
                 flag = true;
             }
             finally
             {
                 if (!flag)
-                    Module1.delete((void*) ptr1, 8UL);
+                    Module1.delete((void*) holder, 8UL);
             }
-            this.m_data = ptr1;
+            this.m_data = holder;
             GC.KeepAlive(this);
         }
         private unsafe void ReleaseHandle()
         {
-            LcNwcURLAttribute* ptr1 = this.m_data;
-            if (ptr1 != null)
+            LcNwcURLAttribute* holder = this.m_data;
+            if (holder != null)
             {
-                Module1.LiNwcAttributeDestroy(*(LcNwcAttribute__Handle**) ptr1);
-                Module1.delete((void*) ptr1, 8UL);
+                Module1.LiNwcAttributeDestroy(*(LcNwcAttribute__Handle**) holder);
+                Module1.delete((void*) holder, 8UL);
                 this.m_data = null;
             }
             GC.KeepAlive(this);
@@ -456,35 +456,35 @@ namespace ZalneRex
         // Constructor.
         public unsafe NwcGuidHandle(LcNwcGuid* obj)
         {
-            LcNwcGuid* ptr1 = (LcNwcGuid*) Module1.@new(8UL);
+            LcNwcGuid* holder = (LcNwcGuid*) Module1.@new(8UL);
             bool flag = false;
             try
             {
-                if (ptr1 != null)
+                if (holder != null)
                 {
                     // Makes an independent copy of the caller's identifier, which stays owned by
                     // the caller.
                     LcNwcGuid__Handle* guidHandle = *(LcNwcGuid__Handle**) obj;
-                    *(LcNwcGuid__Handle**) ptr1 = Module1.LiNwcGuidCreateCopy(guidHandle);
+                    *(LcNwcGuid__Handle**) holder = Module1.LiNwcGuidCreateCopy(guidHandle);
                 }
                 flag = true;
             }
             finally
             {
                 if (!flag)
-                    Module1.delete((void*) ptr1, 8UL);
+                    Module1.delete((void*) holder, 8UL);
             }
-            this.m_data = ptr1;
+            this.m_data = holder;
             GC.KeepAlive(this);
         }
         private unsafe void ReleaseHandle()
         {
-            LcNwcGuid* ptr1 = this.m_data;
-            if (ptr1 != null)
+            LcNwcGuid* holder = this.m_data;
+            if (holder != null)
             {
                 // Releases the copy made in the constructor.
-                Module1.LiNwcGuidDestroy(*(LcNwcGuid__Handle**) ptr1);
-                Module1.delete((void*) ptr1, 8UL);
+                Module1.LiNwcGuidDestroy(*(LcNwcGuid__Handle**) holder);
+                Module1.delete((void*) holder, 8UL);
                 this.m_data = null;
             }
             GC.KeepAlive(this);
