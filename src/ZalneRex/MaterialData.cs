@@ -14,15 +14,15 @@ namespace ZalneRex
         {
             // A null allocation leaves the field null; the flag is set in both branches, so the
             // finally only frees when the create call throws.
-            LcNwcMaterial* numPtr = (LcNwcMaterial*) Module1.@new(8UL);
+            LcNwcMaterial* material = (LcNwcMaterial*) Module1.@new(8UL);
             Boolean flag = false;
             try
             {
-                if (numPtr != null)
+                if (material != null)
                 {
-                    *((long*) numPtr) = Module1.LiNwcMaterialCreate();
+                    *((long*) material) = Module1.LiNwcMaterialCreate();
                     flag = true;
-                    this.m_material = numPtr;
+                    this.m_material = material;
                 }
                 else
                 {
@@ -34,19 +34,19 @@ namespace ZalneRex
             {
                 if (!flag)
                 {
-                    Module1.delete((void*) numPtr, 8UL);
+                    Module1.delete((void*) material, 8UL);
                 }
             }
             // Same pattern as above for the Autodesk material cell.
-            LcNwcAutodeskMaterial* ptrPointer2 = (LcNwcAutodeskMaterial*) Module1.@new(8UL);
+            LcNwcAutodeskMaterial* adskMaterial = (LcNwcAutodeskMaterial*) Module1.@new(8UL);
             flag = false;
             try
             {
-                if (ptrPointer2 != null)
+                if (adskMaterial != null)
                 {
-                    *((long*) ptrPointer2) = Module1.LiNwcAutodeskMaterialCreate();
+                    *((long*) adskMaterial) = Module1.LiNwcAutodeskMaterialCreate();
                     flag = true;
-                    this.m_adsk_material = ptrPointer2;
+                    this.m_adsk_material = adskMaterial;
                 }
                 else
                 {
@@ -58,19 +58,19 @@ namespace ZalneRex
             {
                 if (!flag)
                 {
-                    Module1.delete((void*) ptrPointer2, 8UL);
+                    Module1.delete((void*) adskMaterial, 8UL);
                 }
             }
             // Same pattern for the property attribute cell.
-            LcNwcPropertyAttribute* pointer2 = (LcNwcPropertyAttribute*) Module1.@new(8UL);
+            LcNwcPropertyAttribute* propAttribute = (LcNwcPropertyAttribute*) Module1.@new(8UL);
             flag = false;
             try
             {
-                if (pointer2 != null)
+                if (propAttribute != null)
                 {
-                    *((long*) pointer2) = Module1.LiNwcPropertyAttributeCreate();
+                    *((long*) propAttribute) = Module1.LiNwcPropertyAttributeCreate();
                     flag = true;
-                    this.m_prop_attribute = pointer2;
+                    this.m_prop_attribute = propAttribute;
                 }
                 else
                 {
@@ -82,7 +82,7 @@ namespace ZalneRex
             {
                 if (!flag)
                 {
-                    Module1.delete((void*) pointer2, 8UL);
+                    Module1.delete((void*) propAttribute, 8UL);
                 }
             }
             this.m_name = "";
@@ -97,33 +97,27 @@ namespace ZalneRex
 
         private unsafe void ReleaseResources()
         {
-            LcNwcPropertyAttribute* pointer2;
-            LcNwcAutodeskMaterial* matPtr;
-            LcNwcMaterial* ptrPointer1;
             // Each cell's handle is destroyed before its 8-byte block is freed, and fields are
             // nulled so repeat calls are no-ops.
-            LcNwcMaterial* ptrPointer2 = this.m_material;
-            if (ptrPointer2 != null)
+            LcNwcMaterial* material = this.m_material;
+            if (material != null)
             {
-                ptrPointer1 = ptrPointer2;
-                Module1.LiNwcAttributeDestroy(*((long*) ptrPointer1));
-                Module1.delete((void*) ptrPointer1, 8UL);
+                Module1.LiNwcAttributeDestroy(*((long*) material));
+                Module1.delete((void*) material, 8UL);
                 this.m_material = null;
             }
             LcNwcAutodeskMaterial* mAdskMaterial = this.m_adsk_material;
             if (mAdskMaterial != null)
             {
-                matPtr = mAdskMaterial;
-                Module1.LiNwcAttributeDestroy(*((long*) matPtr));
-                Module1.delete((void*) matPtr, 8UL);
+                Module1.LiNwcAttributeDestroy(*((long*) mAdskMaterial));
+                Module1.delete((void*) mAdskMaterial, 8UL);
                 this.m_adsk_material = null;
             }
             LcNwcPropertyAttribute* mPropAttribute = this.m_prop_attribute;
             if (mPropAttribute != null)
             {
-                pointer2 = mPropAttribute;
-                Module1.LiNwcAttributeDestroy(*((long*) pointer2));
-                Module1.delete((void*) pointer2, 8UL);
+                Module1.LiNwcAttributeDestroy(*((long*) mPropAttribute));
+                Module1.delete((void*) mPropAttribute, 8UL);
                 this.m_prop_attribute = null;
             }
             GC.KeepAlive(this);
@@ -134,36 +128,28 @@ namespace ZalneRex
         /// </summary>
         public unsafe LcNwcMaterial* Material()
         {
-            return (LcNwcMaterial*) this.m_material;
+            return this.m_material;
         }
 
         public unsafe LcNwcAutodeskMaterial* AdskMaterial()
         {
-            return (LcNwcAutodeskMaterial*) this.m_adsk_material;
+            return this.m_adsk_material;
         }
 
         public unsafe LcNwcPropertyAttribute* Properties()
         {
-            return (LcNwcPropertyAttribute*) this.m_prop_attribute;
+            return this.m_prop_attribute;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe Boolean IsValid()
         {
-            Int32 num;
-            LcNwcMaterial* mMaterial = (LcNwcMaterial*) this.m_material;
+            LcNwcMaterial* mMaterial = this.m_material;
             // Valid only when the cell exists and holds a non-zero handle; the other two
             // attributes are not checked.
-            if ((mMaterial != null) && ((Int64) (*((long*) mMaterial))) != 0L)
-            {
-                num = 1;
-            }
-            else
-            {
-                num = 0;
-            }
+            Boolean valid = (mMaterial != null) && *((long*) mMaterial) != 0L;
             GC.KeepAlive(this);
-            return ((Byte) num) != 0;
+            return valid;
         }
 
         public void SetId(String name, Int32 id)

@@ -85,18 +85,18 @@ namespace ZalneRex
         /// Property lists are built once per runtime type and cached. Every object of the same type
         /// shares the same List instance, so callers must not modify it.
         /// </summary>
-        public List<Field> GetFields(Object type)
+        public List<Field> GetFields(Object obj)
         {
             List<Field> fields = null;
-            Type        type_type = type.GetType();
+            Type        type = obj.GetType();
             fields = null;
-            if(m_cache.TryGetValue(type_type, out fields) == false)
+            if(m_cache.TryGetValue(type, out fields) == false)
             {
                 // The list is cached before it is filled. A repeat lookup for the same type
                 // therefore returns this same list object.
                 fields = new List<Field>();
-                m_cache.Add(type_type, fields);
-                GetFieldsI(type_type, fields);
+                m_cache.Add(type, fields);
+                GetFieldsI(type, fields);
             }
             return fields;
         }
@@ -283,15 +283,15 @@ namespace ZalneRex
             std.NativePropertyList* _result;
             // Allocates the 24-byte native list block. If the copy throws, the finally block frees
             // it so no half-built list leaks.
-            std.NativePropertyList* id = (std.NativePropertyList*)NwcNative.@new(24ul);
+            std.NativePropertyList* list = (std.NativePropertyList*)NwcNative.@new(24ul);
             Boolean constructed = false;
             try
             {
-                if(id != null)
+                if(list != null)
                 {
                     // The source list is copied, not referenced, so this set stays valid after the
                     // caller releases the source.
-                    _result = NwcNative.CopyPropertyList(id, source);
+                    _result = NwcNative.CopyPropertyList(list, source);
                 }
                 else
                 {
@@ -303,7 +303,7 @@ namespace ZalneRex
             {
                 if(!constructed)
                 {
-                    NwcNative.delete((void*)id, 24ul);
+                    NwcNative.delete((void*)list, 24ul);
                 }
             }
             props = _result;
@@ -376,7 +376,7 @@ namespace ZalneRex
                     tab_property = all_property.Value;
                     if(tab_property != null)
                     {
-                        ((IDisposable)tab_property).Dispose();
+                        tab_property.Dispose();
                     }
                     disposable = all_property.Key as IDisposable;
                     if(disposable != null)
@@ -423,10 +423,10 @@ namespace ZalneRex
         {
             if(material != null)
             {
-                MaterialData from = null;
-                if(m_materials_by_id.TryGetValue(material, ref from))
+                MaterialData data = null;
+                if(m_materials_by_id.TryGetValue(material, ref data))
                 {
-                    return from;
+                    return data;
                 }
                 else
                 {
@@ -466,15 +466,15 @@ namespace ZalneRex
         #endregion
         #region GetExistingGeometry
         [return: MarshalAs(UnmanagedType.U1)]
-        public Boolean GetExistingGeometry(Element id, ref NwcNodeHandle into)
+        public Boolean GetExistingGeometry(Element element, ref NwcNodeHandle into)
         {
-            return m_instances_by_id.TryGetValue(id, ref into);
+            return m_instances_by_id.TryGetValue(element, ref into);
         }
         #endregion
         #region AddGeometry
-        public void AddGeometry(Element id, NwcNodeHandle from)
+        public void AddGeometry(Element element, NwcNodeHandle from)
         {
-            m_instances_by_id.Add(id, from);
+            m_instances_by_id.Add(element, from);
         }
         #endregion
         #region SetActiveView
@@ -674,7 +674,7 @@ namespace ZalneRex
             PropertyAttribute propertyAttribute = Attributes;
             if (propertyAttribute != null)
             {
-                ((IDisposable)propertyAttribute).Dispose();
+                propertyAttribute.Dispose();
             }
         }
         [HandleProcessCorruptedStateExceptions]
@@ -734,15 +734,15 @@ namespace ZalneRex
         public unsafe PropertyAttribute(LcNwcPropertyAttribute* obj)
         {
             LcNwcPropertyAttribute* _result;
-            LcNwcPropertyAttribute* id = (LcNwcPropertyAttribute*)NwcNative.@new(8ul);
+            LcNwcPropertyAttribute* holder = (LcNwcPropertyAttribute*)NwcNative.@new(8ul);
             Boolean constructed = false;
             try
             {
-                if(id != null)
+                if(holder != null)
                 {
-                    LcNwcAttribute__Handle* result = obj->data_object;
-                    id->data_object = NwcNative.LiNwcAttributeCreateRef(result);
-                    _result = id;
+                    LcNwcAttribute__Handle* source = obj->data_object;
+                    holder->data_object = NwcNative.LiNwcAttributeCreateRef(source);
+                    _result = holder;
                 }
                 else
                 {
@@ -754,7 +754,7 @@ namespace ZalneRex
             {
                 if(!constructed)
                 {
-                    NwcNative.delete((void*)id, 8ul);
+                    NwcNative.delete((void*)holder, 8ul);
                 }
             }
             m_data = _result;
@@ -783,14 +783,14 @@ namespace ZalneRex
         public unsafe PropertyAttribute()
         {
             LcNwcPropertyAttribute* _result;
-            LcNwcPropertyAttribute* id = (LcNwcPropertyAttribute*)NwcNative.@new(8ul);
+            LcNwcPropertyAttribute* holder = (LcNwcPropertyAttribute*)NwcNative.@new(8ul);
             Boolean constructed = false;
             try
             {
-                if(id != null)
+                if(holder != null)
                 {
-                    id->data_object = NwcNative.LiNwcPropertyAttributeCreate();
-                    _result = id;
+                    holder->data_object = NwcNative.LiNwcPropertyAttributeCreate();
+                    _result = holder;
                 }
                 else
                 {
@@ -802,7 +802,7 @@ namespace ZalneRex
             {
                 if(!constructed)
                 {
-                    NwcNative.delete((void*)id, 8ul);
+                    NwcNative.delete((void*)holder, 8ul);
                 }
             }
             m_data = _result;
@@ -870,9 +870,7 @@ namespace ZalneRex
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual Boolean IsCanceled()
         {
-            Boolean option;
-            option = true;
-            if(ExporterStates.GetProgress().GetKeepGoing() == option)
+            if(ExporterStates.GetProgress().GetKeepGoing())
             {
                 return false;
             }
@@ -906,8 +904,8 @@ namespace ZalneRex
         public virtual RenderNodeAction OnElementBegin(ElementId elementId)
         {
             Element element = GetElement(elementId);
-            GroupTreeInstance gti = new GroupTreeInstance(element, null);
-            this.m_nodeStack.Push(gti);
+            GroupTreeInstance instance = new GroupTreeInstance(element, null);
+            this.m_nodeStack.Push(instance);
             m_collectedContext.PushCurrent(element);
             ClearMaterials();
             if(element != null)
@@ -916,8 +914,8 @@ namespace ZalneRex
                 // linked document are always let through.
                 if(m_linkDocument == null)
                 {
-                    ElementSet className = m_elemSet;
-                    if(className != null && className.Contains(element) == false)
+                    ElementSet selection = m_elemSet;
+                    if(selection != null && selection.Contains(element) == false)
                     {
                         return RenderNodeAction.Skip;
                     }
@@ -929,9 +927,9 @@ namespace ZalneRex
                     Parameter parameter = element.get_Parameter(BuiltInParameter.IMPORT_SYMBOL_NAME);
                     if(parameter != null)
                     {
-                        String className;
-                        className = Path.GetExtension(parameter.AsString());
-                        if(className.Contains(".dwg") || className.Contains(".dxf") || className.Contains(".dgn") || className.Contains(".sat") || className.Contains(".skp"))
+                        String extension;
+                        extension = Path.GetExtension(parameter.AsString());
+                        if(extension.Contains(".dwg") || extension.Contains(".dxf") || extension.Contains(".dgn") || extension.Contains(".sat") || extension.Contains(".skp"))
                         {
                             return RenderNodeAction.Skip;
                         }
@@ -950,24 +948,22 @@ namespace ZalneRex
         public virtual void OnElementEnd(ElementId elementId)
         {
             m_collectedContext.PopCurrent();
-            GroupTreeInstance gti = this.m_nodeStack.Pop();
-            if(gti.HasItems())
+            GroupTreeInstance instance = this.m_nodeStack.Pop();
+            if(instance.HasItems())
             {
                 if(this.m_nodeStack.Count == 0)
                 {
-                    List<GroupTree> className = this.m_pGroups;
-                    GroupTree className_1 = gti.Group();
-                    className.Add(className_1);
+                    this.m_pGroups.Add(instance.Group());
                 }
                 else
                 {
-                    this.m_nodeStack.Peek().AddChild(gti);
+                    this.m_nodeStack.Peek().AddChild(instance);
                 }
-                gti.Close();
+                instance.Close();
             }
             else
             {
-                gti.CleanUp();
+                instance.CleanUp();
             }
         }
         #endregion
@@ -1009,8 +1005,8 @@ namespace ZalneRex
             {
                 this.m_nodeStack.Peek().ClearChildren();
             }
-            GroupTreeInstance gti = new GroupTreeInstance(symbol, transform);
-            this.m_nodeStack.Push(gti);
+            GroupTreeInstance instance = new GroupTreeInstance(symbol, transform);
+            this.m_nodeStack.Push(instance);
             m_collectedContext.PushCurrent(symbol);
             ElementExportContext context = m_collectedContext.PeekCurrent();
             int? instanceKey = null;
@@ -1026,7 +1022,7 @@ namespace ZalneRex
             {
                 if(m_instanceData.TryGetValue(instanceKey.Value, out existing))
                 {
-                    gti.SetContent(existing);
+                    instance.SetContent(existing);
                     m_usingExisting = true;
                     return RenderNodeAction.Skip;
                 }
@@ -1050,11 +1046,11 @@ namespace ZalneRex
             Element symbol = GetElement(symbolId);
             ElementExportContext context = m_collectedContext.PeekCurrent();
             m_collectedContext.PopCurrent();
-            GroupTreeInstance gti = this.m_nodeStack.Pop();
-            if(gti.HasItems())
+            GroupTreeInstance instance = this.m_nodeStack.Pop();
+            if(instance.HasItems())
             {
-                this.m_nodeStack.Peek().AddChild(gti);
-                gti.Close();
+                this.m_nodeStack.Peek().AddChild(instance);
+                instance.Close();
                 if(m_usingExisting == false && symbol is FamilySymbol && context != null && context.HasLight() == false)
                 {
                     int? instanceKey = context.GetInstanceKey();
@@ -1062,13 +1058,13 @@ namespace ZalneRex
                     {
                         // Dictionary.Add throws if this key is already cached. Reaching this line
                         // requires the lookup in OnInstanceBegin to have missed.
-                        m_instanceData.Add(context.GetInstanceKey().Value, gti);
+                        m_instanceData.Add(context.GetInstanceKey().Value, instance);
                     }
                 }
             }
             else
             {
-                gti.CleanUp();
+                instance.CleanUp();
             }
             // The enclosing instance, if any, is being walked, not reused.
             m_usingExisting = false;
@@ -1141,17 +1137,17 @@ namespace ZalneRex
             // passed on is null.
             if(info == null)
             {
-                Asset element;
-                element = null;
+                Asset asset;
+                asset = null;
                 if(node.HasOverriddenAppearance)
                 {
-                    element = node.GetAppearanceOverride();
+                    asset = node.GetAppearanceOverride();
                 }
                 else if(material != null && material.AppearanceAssetId != ElementId.InvalidElementId)
                 {
-                    element = node.GetAppearance();
+                    asset = node.GetAppearance();
                 }
-                m_currentMaterial = states.CreateLcMaterial(material, element);
+                m_currentMaterial = states.CreateLcMaterial(material, asset);
             }
         }
         #endregion
