@@ -282,7 +282,7 @@ internal partial class Module1
     internal unsafe static void* AllocateBytes(ulong _Bytes)
     {
         // Plain heap allocation with no size split. It is released through delete, not through the
-        // dhf path.
+        // AllocateLargeBlock path.
         return Module1.@new(_Bytes);
     }
 
@@ -471,11 +471,11 @@ internal partial class Module1
     internal unsafe static sbyte* AllocateChars(std.ni* b, ulong _Count)
     {
         void* result;
-        // Requests of 4096 bytes or more go through dhf, and smaller non-zero ones go through new.
-        // A zero count yields null without allocating.
+        // Requests of 4096 bytes or more go through AllocateLargeBlock, and smaller non-zero ones go
+        // through new. A zero count yields null without allocating.
         if (_Count >= 4096UL)
         {
-            result = Module1.dhf(_Count);
+            result = Module1.AllocateLargeBlock(_Count);
         }
         else if (_Count != 0UL)
         {
@@ -730,11 +730,11 @@ internal partial class Module1
 
     internal unsafe static void* AllocateAligned(ulong _Bytes)
     {
-        // Uses the same size split as AllocateChars: 4096 bytes or more go to dhf, 1 to 4095 go to
-        // new, and 0 returns null.
+        // Uses the same size split as AllocateChars: 4096 bytes or more go to AllocateLargeBlock, 1 to
+        // 4095 go to new, and 0 returns null.
         if (_Bytes >= 4096UL)
         {
-            return Module1.dhf(_Bytes);
+            return Module1.AllocateLargeBlock(_Bytes);
         }
         if (_Bytes != 0UL)
         {
@@ -1344,7 +1344,7 @@ internal partial class Module1
     internal unsafe static void DeallocateBuckets(aec* b, std.acs* p, ulong n)
     {
         // Frees 8 bytes per bucket. n must match the count given to AllocateBuckets.
-        Module1.eum(p, n * 8UL, LcUMemory.Alignment.Default);
+        Module1.MemoryFree(p, n * 8UL, LcUMemory.Alignment.Default);
     }
 
     internal unsafe static float* GetMaxLoadFactor(std.ade* b)
@@ -1404,7 +1404,7 @@ internal partial class Module1
     internal unsafe static std.acs* AllocateBuckets(aec* b, ulong n, void* dont_use)
     {
         // Reserves 8 bytes per bucket. For example, 16 buckets take 128 bytes.
-        return (std.acs*)Module1.eog(n * 8UL, LcUMemory.Alignment.Default);
+        return (std.acs*)Module1.MemoryAllocate(n * 8UL, LcUMemory.Alignment.Default);
     }
 
     internal unsafe static aed* GetNodeAllocatorAlt(std.aeg* b)
@@ -1420,7 +1420,7 @@ internal partial class Module1
     internal unsafe static std.adx* AllocateNodes(aed* b, ulong n, void* dont_use)
     {
         // Reserves 32 bytes per node.
-        return (std.adx*)Module1.eog(n * 32UL, LcUMemory.Alignment.Default);
+        return (std.adx*)Module1.MemoryAllocate(n * 32UL, LcUMemory.Alignment.Default);
     }
 
     internal unsafe static std.gy* AddressOfGy(std.gy* _Arg)
@@ -1450,7 +1450,7 @@ internal partial class Module1
     internal unsafe static void DeallocateNode(aed* _Al, std.adx* _Ptr)
     {
         // Frees exactly one 32-byte node, matching AllocateNodes with n of 1.
-        Module1.eum(_Ptr, 32UL, LcUMemory.Alignment.Default);
+        Module1.MemoryFree(_Ptr, 32UL, LcUMemory.Alignment.Default);
     }
 
     internal unsafe static std.ady* ForwardAdy(std.ady* _Val)

@@ -266,15 +266,6 @@ internal partial class Module1
 		return dst;
 	}
 
-	internal static unsafe void* dhf(ulong size) => AllocateLargeBlock(size);
-
-	internal static unsafe void* eog(ulong size, LcUMemory.Alignment alignment) => MemoryAllocate(size, alignment);
-
-	internal static unsafe void eum(void* p, ulong size, LcUMemory.Alignment alignment)
-	{
-		MemoryFree(p, size, alignment);
-	}
-
 	// Floor of log2; 0 gives all bits set, as the runtime's (63 - leading zeros).
 	internal static uint epv(ulong value)
 	{
@@ -320,10 +311,10 @@ internal partial class Module1
 			while (node != null && node != head)
 			{
 				std.adx* next = (std.adx*)node->A;
-				eum(node, 32UL, LcUMemory.Alignment.Default);
+				MemoryFree(node, 32UL, LcUMemory.Alignment.Default);
 				node = next;
 			}
-			eum(head, 32UL, LcUMemory.Alignment.Default);
+			MemoryFree(head, 32UL, LcUMemory.Alignment.Default);
 		}
 		list->Ptr = null;
 		list->Size = 0;
