@@ -958,7 +958,7 @@ internal partial class Module1
 
     internal unsafe static View* GetActiveView(DocState* b)
     {
-        return (View*)Module1.euu((LcOmDoc*)b);
+        return (View*)Native.GetActiveView((LcOmDoc*)b);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -980,7 +980,7 @@ internal partial class Module1
 
     internal unsafe static Frame* GetMainFrame()
     {
-        return (Frame*)Module1.eqy();
+        return (Frame*)Native.GetMainFrame();
     }
 
     [SpecialName]
@@ -1044,7 +1044,7 @@ internal partial class Module1
 
     internal unsafe static LcOmStateSelectionTreeCtrl* GetSelectionTree()
     {
-        Frame* ptr = (Frame*)Module1.eqy();
+        Frame* ptr = (Frame*)Native.GetMainFrame();
         // Returns null when there is no main frame.
         if (ptr == null)
         {
@@ -1121,8 +1121,8 @@ internal partial class Module1
 
     internal unsafe static int GetVisible(Doc* b)
     {
-        // evr(true) and evr(false) wrap the query. The result is 0 when dnl returns no window.
-        Module1.evr(true);
+        // The query runs marked as a COM automation action. It gives 0 when dnl returns no window.
+        Native.SetCOMAutomationAction(true);
         // Stays 0 unless a window exists and IsWindowVisible reports it as visible.
         int result = 0;
         HWND__* ptr = Module1.dnl();
@@ -1130,24 +1130,24 @@ internal partial class Module1
         {
             result = Module1.IsWindowVisible(ptr);
         }
-        Module1.evr(false);
+        Native.SetCOMAutomationAction(false);
         return result;
     }
 
     internal unsafe static void SetVisible(Doc* b, int bNewValue)
     {
-        // When ewd() is true, the call does nothing at all, including the evr bracketing.
-        if (!Module1.ewd())
+        // While the bridge is closing, the call does nothing, not even the automation marking.
+        if (!Bridge.Closing)
         {
-            Module1.evr(true);
-            // Only the exact value 1 triggers edc/ede. Any other non-zero value shows the window
-            // without that step.
-            if (bNewValue == 1 && Module1.edc())
+            Native.SetCOMAutomationAction(true);
+            // Only the exact value 1 removes a displayed splash screen. Any other non-zero value shows
+            // the window without that step.
+            if (bNewValue == 1 && Native.IsSplashScreenDisplayed(Native.GetApp()))
             {
-                Module1.ede();
+                Native.RemoveSplashScreen(Native.GetApp());
             }
             HWND__* ptr = Module1.dnl();
-            // With no window from dnl, only the evr calls take effect.
+            // With no window from dnl, only the automation marking takes effect.
             if (ptr != null)
             {
                 int nCmdShow;
@@ -1163,16 +1163,16 @@ internal partial class Module1
                 }
                 Module1.ShowWindow(ptr, nCmdShow);
             }
-            Module1.evr(false);
+            Native.SetCOMAutomationAction(false);
         }
     }
 
     internal unsafe static int QueryKernel(Doc* b)
     {
-        Module1.evr(true);
-        // The bool is returned as 1 or 0 once evr(false) has run.
+        Native.SetCOMAutomationAction(true);
+        // The bool is returned as 1 or 0 once the automation marking has ended.
         bool result = Module1.euj((LcOpKernel*)Module1.euv((LcOmDoc*)b));
-        Module1.evr(false);
+        Native.SetCOMAutomationAction(false);
         return result ? 1 : 0;
     }
 

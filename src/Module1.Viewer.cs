@@ -68,7 +68,7 @@ partial class Module1
 
 	internal static unsafe void ShowMainWindow()
 	{
-		if (!ewd())
+		if (!Bridge.Closing)
 		{
 			Autodesk.Pelvotor.Gui.ToolkitWrappers.NWForm form = (Autodesk.Pelvotor.Gui.ToolkitWrappers.NWForm)(object)OdViewFrame.MainForm;
 			if ((object)form != null)
@@ -82,8 +82,8 @@ partial class Module1
 				// The window is raised only after it has been made visible.
 				SetForegroundWindow(handle);
 			}
-			// The hidden flag is cleared whenever ewd() is false, even if there is no main form.
-			// When ewd() is true, nothing changes.
+			// The hidden flag is cleared whenever the bridge is not closing, even if there is no main
+			// form. While it is closing, nothing changes.
 			ckx = false;
 		}
 	}
@@ -123,12 +123,12 @@ partial class Module1
 	internal static unsafe DocState* GetDocState()
 	{
 		// Returns the same pointer as GetDoc, typed as DocState.
-		return (DocState*)exe();
+		return (DocState*)Native.GetActiveDoc();
 	}
 
 	internal static unsafe Doc* GetDoc()
 	{
-		return (Doc*)exe();
+		return (Doc*)Native.GetActiveDoc();
 	}
 
 	internal static unsafe bool PageOutCollectGarbage(u.GCPageOut* pageOut, LcUPage.Context context, LcUPage.Action action, LcUPage.Priority priority, int pass, LcUPageOutProgress* progress)

@@ -436,14 +436,7 @@ internal partial class Module1
 
 	// ---- The application's document, frame and window.
 
-	internal static unsafe void* exe() => Native.GetActiveDoc();
-	internal static unsafe void* eqy() => Native.GetMainFrame();
-	internal static unsafe void* euu(LcOmDoc* doc) => Native.GetActiveView(doc);
 	internal static unsafe HWND__* dnl() => Native.s_mainHwnd;
-	internal static void evr(bool inCall) { Native.SetCOMAutomationAction(inCall); }
-	internal static bool ewd() => Autodesk.Pelvotor.OdViewDll.Bridge.Closing;
-	internal static unsafe bool edc() => Native.IsSplashScreenDisplayed(Native.GetApp());
-	internal static unsafe void ede() { Native.RemoveSplashScreen(Native.GetApp()); }
 
 	internal static unsafe void els()
 	{
