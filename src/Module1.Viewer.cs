@@ -19,7 +19,7 @@ partial class Module1
 	/// <summary>
 	/// The main window was marked hidden and has not been shown since.
 	/// </summary>
-	private static bool ckx;
+	private static bool s_mainWindowHidden;
 	/// <summary>
 	/// GCHandle (as a pointer) of the one global static object; null when none is stored.
 	/// </summary>
@@ -51,12 +51,12 @@ partial class Module1
 
 	internal static void MarkMainWindowHidden()
 	{
-		ckx = true;
+		s_mainWindowHidden = true;
 	}
 
 	internal static bool IsMainWindowHidden()
 	{
-		return ckx;
+		return s_mainWindowHidden;
 	}
 
 	internal static unsafe HWND__* GetMainWindowHandle()
@@ -84,7 +84,7 @@ partial class Module1
 			}
 			// The hidden flag is cleared whenever the bridge is not closing, even if there is no main
 			// form. While it is closing, nothing changes.
-			ckx = false;
+			s_mainWindowHidden = false;
 		}
 	}
 
@@ -93,7 +93,7 @@ partial class Module1
 	/// </summary>
 	internal static unsafe bool IsMainWindowHidden(IFrameworkImpl* framework)
 	{
-		return ckx;
+		return s_mainWindowHidden;
 	}
 
 	internal static unsafe void SetTitleName(char* name)
