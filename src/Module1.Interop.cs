@@ -964,7 +964,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool OpenDocuments(DocState* b, ATL.et* filenames)
     {
-        return Module1.evq(b, filenames, false);
+        return Module1.OpenFiles(b, filenames, false);
     }
 
     internal unsafe static void SetPathName(DocState* b, char* lpszPathName, int bAddToMRU)
@@ -974,8 +974,8 @@ internal partial class Module1
     internal unsafe static void ToggleMoveObject(MoveObject* b)
     {
         // Writes back the inverse of the current flag, so two calls restore the original state.
-        bool flag = !Module1.eug(b);
-        Module1.euh(b, flag);
+        bool flag = !Module1.IsMoving(b);
+        Module1.SetMoving(b, flag);
     }
 
     internal unsafe static Frame* GetMainFrame()
@@ -1002,7 +1002,7 @@ internal partial class Module1
 
     internal unsafe static CObject* CreateDocObject()
     {
-        // 648 bytes are reserved for the Doc before dnm constructs it in place.
+        // 648 bytes are reserved for the Doc before ConstructDoc builds it in place.
         Doc* ptr = (Doc*)Module1.@new(648UL);
         bool flag = false;
         Doc* result;
@@ -1010,14 +1010,14 @@ internal partial class Module1
         {
             if (ptr != null)
             {
-                result = Module1.dnm(ptr);
-                // The flag is set only after dnm returns. If dnm throws, the finally block frees
-                // the raw block through FreeObjectMemory.
+                result = Module1.ConstructDoc(ptr);
+                // The flag is set only after ConstructDoc returns. If ConstructDoc throws, the finally
+                // block frees the raw block through FreeObjectMemory.
                 flag = true;
             }
             else
             {
-                // A null allocation yields a null object instead of calling dnm.
+                // A null allocation yields a null object instead of calling ConstructDoc.
                 result = null;
                 flag = true;
             }
@@ -1034,12 +1034,12 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetDocRuntimeClass()
     {
-        return Module1.evk();
+        return Module1.GetDocThisClass();
     }
 
     internal unsafe static AFX_MSGMAP* GetDocMessageMap(Doc* b)
     {
-        return Module1.dnw();
+        return Module1.GetDocThisMessageMap();
     }
 
     internal unsafe static LcOmStateSelectionTreeCtrl* GetSelectionTree()
@@ -1050,28 +1050,28 @@ internal partial class Module1
         {
             return null;
         }
-        return Module1.erp(Module1.etg((LcOmFrame*)ptr));
+        return Module1.GetSelectionTreeCtrl(Module1.GetSelectionTreeBar((LcOmFrame*)ptr));
     }
 
     internal unsafe static void UseDisplayNames(Doc* b)
     {
-        Module1.dox((LcOpState*)Module1.eqp((LcOmDoc*)b), WhichName.Display);
+        Module1.UseNames((LcOpState*)Module1.GetOpState((LcOmDoc*)b), WhichName.Display);
     }
 
     internal unsafe static void UseInternalNames(Doc* b)
     {
-        Module1.dox((LcOpState*)Module1.eqp((LcOmDoc*)b), WhichName.Internal);
+        Module1.UseNames((LcOpState*)Module1.GetOpState((LcOmDoc*)b), WhichName.Internal);
     }
 
     internal unsafe static void UpdateKernel(Doc* b)
     {
-        Module1.esr((LcOpKernelEx*)Module1.euv((LcOmDoc*)b));
+        Module1.UpdateOpKernel((LcOpKernelEx*)Module1.GetOpKernel((LcOmDoc*)b));
     }
 
     internal unsafe static LcOglMaterial* GetCurrentMaterial(Doc* b)
     {
-        // Returns null when dpn gives no fragment.
-        return Module1.GetFragmentMaterial(b, Module1.dpn(b));
+        // Returns null when GetCurrentFragment gives no fragment.
+        return Module1.GetFragmentMaterial(b, Module1.GetCurrentFragment(b));
     }
 
     internal unsafe static LcOglMaterial* GetFragmentMaterial(Doc* b, LcOaFragment* fragment)
@@ -1079,11 +1079,11 @@ internal partial class Module1
         // Returns null when there is no fragment or when no appearance is found for its path.
         if (fragment != null)
         {
-            LcOaFragPath* path = Module1.epp(fragment);
-            LcOglAppearance* ptr = Module1.eul((LcOpState*)Module1.euv((LcOmDoc*)b), path);
+            LcOaFragPath* path = Module1.GetFragPath(fragment);
+            LcOglAppearance* ptr = Module1.FindAppearance((LcOpState*)Module1.GetOpKernel((LcOmDoc*)b), path);
             if (ptr != null)
             {
-                return Module1.epi(ptr);
+                return Module1.GetAppearanceMaterial(ptr);
             }
         }
         return null;
@@ -1091,41 +1091,42 @@ internal partial class Module1
 
     internal unsafe static void ApplyStateA(Doc* b)
     {
-        Module1.dpv(b, Module1.evm((DocState*)b));
+        Module1.SetStateA(b, Module1.GetSavedState((DocState*)b));
     }
 
     internal unsafe static void ClearStateA(Doc* b)
     {
-        Module1.dpv(b, null);
+        Module1.SetStateA(b, null);
     }
 
     internal unsafe static void ApplyStateB(Doc* b)
     {
-        Module1.dpz(b, Module1.evm((DocState*)b));
+        Module1.SetStateB(b, Module1.GetSavedState((DocState*)b));
     }
 
     internal unsafe static void ClearStateB(Doc* b)
     {
-        Module1.dpz(b, null);
+        Module1.SetStateB(b, null);
     }
 
     internal unsafe static void RefreshDocument(Doc* b)
     {
-        Module1.drr(b, false);
+        Module1.RedrawViews(b, false);
     }
 
     internal unsafe static void RefreshState(Doc* b)
     {
-        Module1.esx((LcOpState*)Module1.eqp((LcOmDoc*)b));
+        Module1.RefreshOpState((LcOpState*)Module1.GetOpState((LcOmDoc*)b));
     }
 
     internal unsafe static int GetVisible(Doc* b)
     {
-        // The query runs marked as a COM automation action. It gives 0 when dnl returns no window.
+        // The query runs marked as a COM automation action. It gives 0 when GetAppMainWindow returns
+        // no window.
         Native.SetCOMAutomationAction(true);
         // Stays 0 unless a window exists and IsWindowVisible reports it as visible.
         int result = 0;
-        HWND__* ptr = Module1.dnl();
+        HWND__* ptr = Module1.GetAppMainWindow();
         if (ptr != null)
         {
             result = Module1.IsWindowVisible(ptr);
@@ -1146,8 +1147,8 @@ internal partial class Module1
             {
                 Native.RemoveSplashScreen(Native.GetApp());
             }
-            HWND__* ptr = Module1.dnl();
-            // With no window from dnl, only the automation marking takes effect.
+            HWND__* ptr = Module1.GetAppMainWindow();
+            // With no window from GetAppMainWindow, only the automation marking takes effect.
             if (ptr != null)
             {
                 int nCmdShow;
@@ -1171,14 +1172,14 @@ internal partial class Module1
     {
         Native.SetCOMAutomationAction(true);
         // The bool is returned as 1 or 0 once the automation marking has ended.
-        bool result = Module1.euj((LcOpKernel*)Module1.euv((LcOmDoc*)b));
+        bool result = Module1.IsKernelCurrent((LcOpKernel*)Module1.GetOpKernel((LcOmDoc*)b));
         Native.SetCOMAutomationAction(false);
         return result ? 1 : 0;
     }
 
     internal unsafe static void RefreshDocumentDefault(Doc* b)
     {
-        Module1.drr(b, false);
+        Module1.RedrawViews(b, false);
     }
 
     internal unsafe static ATL.adj* GetAdj(ATL.adi* b)

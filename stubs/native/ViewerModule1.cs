@@ -436,7 +436,7 @@ internal partial class Module1
 
 	// ---- The application's document, frame and window.
 
-	internal static unsafe HWND__* dnl() => Native.s_mainHwnd;
+	internal static unsafe HWND__* GetAppMainWindow() => Native.s_mainHwnd;
 
 	internal static unsafe void els()
 	{
@@ -458,13 +458,13 @@ internal partial class Module1
 	internal static unsafe void emy(AdApplicationFrame* frame, bool enable) { NativeMethods.s_ribbonEnabled = enable; }
 	internal static unsafe void emr(AdApplicationFrame* frame, bool enable) { NativeMethods.s_menuEnabled = enable; }
 
-	internal static unsafe Doc* dnm(Doc* doc)
+	internal static unsafe Doc* ConstructDoc(Doc* doc)
 	{
 		doc->Constructed = 1;
 		return doc;
 	}
 
-	internal static unsafe CRuntimeClass* evk()
+	internal static unsafe CRuntimeClass* GetDocThisClass()
 	{
 		if (ViewerModel.s_docClass == null)
 		{
@@ -476,7 +476,7 @@ internal partial class Module1
 		return ViewerModel.s_docClass;
 	}
 
-	internal static unsafe AFX_MSGMAP* dnw()
+	internal static unsafe AFX_MSGMAP* GetDocThisMessageMap()
 	{
 		if (ViewerModel.s_docMessages == null)
 		{
@@ -486,52 +486,52 @@ internal partial class Module1
 	}
 
 	// The document's state is also its kernel.
-	internal static unsafe void* eqp(LcOmDoc* doc) => doc == null ? null : ViewerModel.State();
-	internal static unsafe void* euv(LcOmDoc* doc) => eqp(doc);
-	internal static unsafe void* evm(DocState* doc) => doc == null ? null : ViewerModel.Saved();
+	internal static unsafe void* GetOpState(LcOmDoc* doc) => doc == null ? null : ViewerModel.State();
+	internal static unsafe void* GetOpKernel(LcOmDoc* doc) => GetOpState(doc);
+	internal static unsafe void* GetSavedState(DocState* doc) => doc == null ? null : ViewerModel.Saved();
 
-	internal static unsafe void dpv(Doc* doc, void* state)
+	internal static unsafe void SetStateA(Doc* doc, void* state)
 	{
 		ViewerModel.s_appliedA = state;
 		ViewerModel.s_kernelCurrent = false;
 	}
 
-	internal static unsafe void dpz(Doc* doc, void* state)
+	internal static unsafe void SetStateB(Doc* doc, void* state)
 	{
 		ViewerModel.s_appliedB = state;
 		ViewerModel.s_kernelCurrent = false;
 	}
 
-	internal static unsafe void drr(Doc* doc, bool erase)
+	internal static unsafe void RedrawViews(Doc* doc, bool erase)
 	{
 		ViewerModel.s_refreshes++;
 		Native.FromHwnd(Native.s_mainHwnd)?.Invalidate();
 	}
 
-	internal static unsafe void dox(LcOpState* state, WhichName names)
+	internal static unsafe void UseNames(LcOpState* state, WhichName names)
 	{
 		ViewerModel.s_names = names;
 		ViewerModel.s_kernelCurrent = false;
 	}
 
-	internal static unsafe void esr(LcOpKernelEx* kernel) { ViewerModel.s_kernelCurrent = true; }
-	internal static unsafe void esx(LcOpState* state) { ViewerModel.s_refreshes++; }
-	internal static unsafe bool euj(LcOpKernel* kernel) => ViewerModel.s_kernelCurrent;
+	internal static unsafe void UpdateOpKernel(LcOpKernelEx* kernel) { ViewerModel.s_kernelCurrent = true; }
+	internal static unsafe void RefreshOpState(LcOpState* state) { ViewerModel.s_refreshes++; }
+	internal static unsafe bool IsKernelCurrent(LcOpKernel* kernel) => ViewerModel.s_kernelCurrent;
 
 	// With a model open the document has a current fragment; its path has an appearance with a
 	// material.
-	internal static unsafe LcOaFragment* dpn(Doc* doc) => Native.s_docPath == null ? null : (LcOaFragment*)ViewerModel.Object(0);
-	internal static unsafe LcOaFragPath* epp(LcOaFragment* fragment) => fragment == null ? null : (LcOaFragPath*)ViewerModel.Object(1);
-	internal static unsafe LcOglAppearance* eul(LcOpState* state, LcOaFragPath* path) => path == null ? null : (LcOglAppearance*)ViewerModel.Object(2);
-	internal static unsafe LcOglMaterial* epi(LcOglAppearance* appearance) => appearance == null ? null : (LcOglMaterial*)ViewerModel.Object(3);
-	internal static unsafe void* etg(LcOmFrame* frame) => frame == null ? null : ViewerModel.Object(4);
-	internal static unsafe LcOmStateSelectionTreeCtrl* erp(void* bar) => bar == null ? null : (LcOmStateSelectionTreeCtrl*)ViewerModel.Object(5);
+	internal static unsafe LcOaFragment* GetCurrentFragment(Doc* doc) => Native.s_docPath == null ? null : (LcOaFragment*)ViewerModel.Object(0);
+	internal static unsafe LcOaFragPath* GetFragPath(LcOaFragment* fragment) => fragment == null ? null : (LcOaFragPath*)ViewerModel.Object(1);
+	internal static unsafe LcOglAppearance* FindAppearance(LcOpState* state, LcOaFragPath* path) => path == null ? null : (LcOglAppearance*)ViewerModel.Object(2);
+	internal static unsafe LcOglMaterial* GetAppearanceMaterial(LcOglAppearance* appearance) => appearance == null ? null : (LcOglMaterial*)ViewerModel.Object(3);
+	internal static unsafe void* GetSelectionTreeBar(LcOmFrame* frame) => frame == null ? null : ViewerModel.Object(4);
+	internal static unsafe LcOmStateSelectionTreeCtrl* GetSelectionTreeCtrl(void* bar) => bar == null ? null : (LcOmStateSelectionTreeCtrl*)ViewerModel.Object(5);
 
-	internal static unsafe bool eug(MoveObject* move) => move->Moving;
-	internal static unsafe void euh(MoveObject* move, bool moving) { move->Moving = moving; }
+	internal static unsafe bool IsMoving(MoveObject* move) => move->Moving;
+	internal static unsafe void SetMoving(MoveObject* move, bool moving) { move->Moving = moving; }
 
 	// Opens the named files into the document; all must exist.
-	internal static unsafe bool evq(DocState* doc, ATL.et* files, bool addToRecent)
+	internal static unsafe bool OpenFiles(DocState* doc, ATL.et* files, bool addToRecent)
 	{
 		if (doc == null || files->Count == 0)
 		{
