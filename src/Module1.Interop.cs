@@ -349,7 +349,7 @@ internal partial class Module1
         if (pAppFrame != null)
         {
             // The frame sees the message before DefWindowProcW does.
-            num = Module1.emw(pAppFrame, hWnd, uMsg, wParam, lParam);
+            num = Module1.AppFrameWindowProc(pAppFrame, hWnd, uMsg, wParam, lParam);
         }
         else
         {
@@ -375,14 +375,14 @@ internal partial class Module1
     [SpecialName]
     internal unsafe static LcUAnonWeakReference* AssignAnonWeakReference(LcUAnonWeakReference* b, LcUAnonWeakReference* x)
     {
-        Module1.elp((LcUBaseWeakReference*)b, (LcUBaseWeakReference*)x);
+        Module1.AssignBaseWeakReference((LcUBaseWeakReference*)b, (LcUBaseWeakReference*)x);
         return b;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool LoadWebServices(WebServicesLoader* b)
     {
-        Module1.els();
+        Module1.AddWebServicesObserver();
         return true;
     }
 

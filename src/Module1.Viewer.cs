@@ -292,11 +292,11 @@ partial class Module1
 
 	internal static unsafe void DisableAppFrame(IFrameworkImpl* framework)
 	{
-		// emy and emr are always switched together, and only when an app frame exists.
+		// The ribbon and the menu are always switched together, and only when an app frame exists.
 		if (AppFrameBridgeGlobals.appFrame != null)
 		{
-			emy(AppFrameBridgeGlobals.appFrame, false);
-			emr(AppFrameBridgeGlobals.appFrame, false);
+			EnableRibbon(AppFrameBridgeGlobals.appFrame, false);
+			EnableMenu(AppFrameBridgeGlobals.appFrame, false);
 		}
 	}
 
@@ -304,8 +304,8 @@ partial class Module1
 	{
 		if (AppFrameBridgeGlobals.appFrame != null)
 		{
-			emy(AppFrameBridgeGlobals.appFrame, true);
-			emr(AppFrameBridgeGlobals.appFrame, true);
+			EnableRibbon(AppFrameBridgeGlobals.appFrame, true);
+			EnableMenu(AppFrameBridgeGlobals.appFrame, true);
 		}
 	}
 

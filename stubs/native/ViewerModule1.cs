@@ -415,7 +415,7 @@ internal partial class Module1
 		d->Dispatch = null;
 	}
 
-	internal static unsafe void elp(LcUBaseWeakReference* dst, LcUBaseWeakReference* src)
+	internal static unsafe void AssignBaseWeakReference(LcUBaseWeakReference* dst, LcUBaseWeakReference* src)
 	{
 		dst->Target = src->Target;
 	}
@@ -438,7 +438,7 @@ internal partial class Module1
 
 	internal static unsafe HWND__* GetAppMainWindow() => Native.s_mainHwnd;
 
-	internal static unsafe void els()
+	internal static unsafe void AddWebServicesObserver()
 	{
 		NativeMethods.LcWebServicesManagerGetInstance();
 		if (ViewerModel.s_observer == null)
@@ -450,13 +450,13 @@ internal partial class Module1
 
 	// The app frame's window procedure: nonzero asks for default processing, so it is the frame's
 	// "handled" answer inverted.
-	internal static unsafe long emw(AdApplicationFrame* frame, HWND__* hWnd, uint msg, ulong wParam, long lParam)
+	internal static unsafe long AppFrameWindowProc(AdApplicationFrame* frame, HWND__* hWnd, uint msg, ulong wParam, long lParam)
 	{
 		return NativeMethods.ProcessMainFrameMessage(frame, hWnd, msg, (void*)wParam, (void*)lParam) != 0L ? 0L : 1L;
 	}
 
-	internal static unsafe void emy(AdApplicationFrame* frame, bool enable) { NativeMethods.s_ribbonEnabled = enable; }
-	internal static unsafe void emr(AdApplicationFrame* frame, bool enable) { NativeMethods.s_menuEnabled = enable; }
+	internal static unsafe void EnableRibbon(AdApplicationFrame* frame, bool enable) { NativeMethods.s_ribbonEnabled = enable; }
+	internal static unsafe void EnableMenu(AdApplicationFrame* frame, bool enable) { NativeMethods.s_menuEnabled = enable; }
 
 	internal static unsafe Doc* ConstructDoc(Doc* doc)
 	{
