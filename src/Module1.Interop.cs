@@ -96,13 +96,13 @@ internal partial class Module1
     internal unsafe static int InitCriticalSection(ATL.CComCriticalSection* b)
     {
         int result = 0;
-        if (Module1.elf((_RTL_CRITICAL_SECTION*)b, 0U, 0U) == 0)
+        if (Module1.InitializeCriticalSectionEx((_RTL_CRITICAL_SECTION*)b, 0U, 0U) == 0)
         {
             uint lastError;
             uint value;
-            // GetLastError has to be read straight after elf fails, before any other Win32 call
-            // can overwrite it. The branch below applies the same mapping as HRESULT_FROM_WIN32,
-            // because 2147942400 is 0x80070000.
+            // GetLastError has to be read straight after InitializeCriticalSectionEx fails, before any
+            // other Win32 call can overwrite it. The branch below applies the same mapping as
+            // HRESULT_FROM_WIN32, because 2147942400 is 0x80070000.
             if ((int)(lastError = Module1.GetLastError()) <= 0)
             {
                 value = lastError;
@@ -113,7 +113,8 @@ internal partial class Module1
             }
             result = (int)value;
         }
-        // Returns 0 when elf succeeds. Otherwise it returns the mapped last error.
+        // Returns 0 when InitializeCriticalSectionEx succeeds. Otherwise it returns the mapped last
+        // error.
         return result;
     }
 
@@ -210,8 +211,8 @@ internal partial class Module1
 
     internal unsafe static void RegisterReleaseManagedClassFactoriesCleanup()
     {
-        // Queues czf to run when the module shuts down.
-        Module1._atexit_m((delegate*<void>)&Module1.czf);
+        // Queues ReleaseManagedClassFactories to run when the module shuts down.
+        Module1._atexit_m((delegate*<void>)&Module1.ReleaseManagedClassFactories);
     }
 
     internal unsafe static ATL.IAtlStringMgr* GetStringMgrInterface(ATL.CAtlStringMgr* b)
@@ -229,13 +230,13 @@ internal partial class Module1
 
     internal unsafe static ATL.ATLImplementationDetails.CAtlStringMgrStaticInitializer* ConstructStringMgrStaticInitializer(ATL.ATLImplementationDetails.CAtlStringMgrStaticInitializer* b)
     {
-        Module1.czm();
+        Module1.InitAtlStringMgr();
         return b;
     }
 
     internal unsafe static void InitializeStringMgrStatics()
     {
-        Module1.czm();
+        Module1.InitAtlStringMgr();
     }
 
     internal unsafe static void AttachGraphicsPath(Gdiplus.GraphicsPath* b, Gdiplus.GpPath* nativePath)
@@ -252,14 +253,14 @@ internal partial class Module1
 
     internal unsafe static ATL.ATLImplementationDetails.CImageStaticInitializer* ConstructImageStaticInitializer(ATL.ATLImplementationDetails.CImageStaticInitializer* b)
     {
-        Module1.dai();
-        Module1.dak();
+        Module1.InitGdiPlus();
+        Module1.RegisterGdiPlusRelease();
         return b;
     }
 
     internal unsafe static void DestroyInitGdiPlus(ATL.CImage.CInitGDIPlus* b)
     {
-        Module1.dar(b);
+        Module1.ReleaseGdiPlus(b);
     }
 
     internal static long MaxDuration()
@@ -808,13 +809,13 @@ internal partial class Module1
 
     internal unsafe static void RegisterStaticCleanupA()
     {
-        // Queues diz to run when the module shuts down.
-        Module1._atexit_m((delegate*<void>)&Module1.diz);
+        // Queues CleanupStaticsA to run when the module shuts down.
+        Module1._atexit_m((delegate*<void>)&Module1.CleanupStaticsA);
     }
 
     internal unsafe static void InitializeStaticsA()
     {
-        Module1.czm();
+        Module1.InitAtlStringMgr();
     }
 
     internal unsafe static void* @new(ulong __unnamed000, void* _Where, o.__clr_placement_new_t __unnamed002)
@@ -883,13 +884,13 @@ internal partial class Module1
 
     internal unsafe static void RegisterStaticCleanupB()
     {
-        // Queues dlb to run when the module shuts down.
-        Module1._atexit_m((delegate*<void>)&Module1.dlb);
+        // Queues CleanupStaticsB to run when the module shuts down.
+        Module1._atexit_m((delegate*<void>)&Module1.CleanupStaticsB);
     }
 
     internal unsafe static void InitializeStaticsB()
     {
-        Module1.czm();
+        Module1.InitAtlStringMgr();
     }
 
     internal unsafe static void DocumentNoOp1(CDocument* b)
@@ -924,7 +925,7 @@ internal partial class Module1
     {
         // Only the low 16 bits of the template id are passed on. For example, 0x10065 is sent as
         // 0x65.
-        return Module1.dmj(b, (ulong)((ushort)nIDTemplate), pParentWnd);
+        return Module1.CreateDialog(b, (ulong)((ushort)nIDTemplate), pParentWnd);
     }
 
     internal unsafe static int PropertySheetHandleWindow(CPropertySheet* b, HWND__* A_0)
@@ -939,7 +940,7 @@ internal partial class Module1
 
     internal unsafe static void ReleaseDispatchDriver(COleDispatchDriver* b)
     {
-        Module1.etf(b);
+        Module1.ReleaseDispatch(b);
     }
 
     internal static ulong IdentityLength(ulong _Len)
@@ -991,13 +992,13 @@ internal partial class Module1
 
     internal unsafe static DispatchDriver* ConstructDispatchDriver(DispatchDriver* b)
     {
-        Module1.etd((COleDispatchDriver*)b);
+        Module1.ConstructOleDispatchDriver((COleDispatchDriver*)b);
         return b;
     }
 
     internal unsafe static void DestroyDispatchDriver(DispatchDriver* b)
     {
-        Module1.etf((COleDispatchDriver*)b);
+        Module1.ReleaseDispatch((COleDispatchDriver*)b);
     }
 
     internal unsafe static CObject* CreateDocObject()

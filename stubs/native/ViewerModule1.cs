@@ -172,7 +172,7 @@ internal partial class Module1
 
 	// ---- Critical sections: a managed lock object held by a GCHandle.
 
-	internal static unsafe int elf(_RTL_CRITICAL_SECTION* cs, uint spinCount, uint flags)
+	internal static unsafe int InitializeCriticalSectionEx(_RTL_CRITICAL_SECTION* cs, uint spinCount, uint flags)
 	{
 		if (cs == null)
 		{
@@ -364,12 +364,12 @@ internal partial class Module1
 	internal static bool s_stringMgrReady, s_classFactoriesReleased;
 	private static unsafe ATL.CImage.CInitGDIPlus* s_gdiPlus;
 
-	internal static void czm() { s_stringMgrReady = true; }
-	internal static void czf() { s_classFactoriesReleased = true; }
-	internal static void diz() { s_stringMgrReady = false; }
-	internal static void dlb() { s_stringMgrReady = false; }
+	internal static void InitAtlStringMgr() { s_stringMgrReady = true; }
+	internal static void ReleaseManagedClassFactories() { s_classFactoriesReleased = true; }
+	internal static void CleanupStaticsA() { s_stringMgrReady = false; }
+	internal static void CleanupStaticsB() { s_stringMgrReady = false; }
 
-	internal static unsafe void dai()
+	internal static unsafe void InitGdiPlus()
 	{
 		if (s_gdiPlus == null)
 		{
@@ -379,17 +379,17 @@ internal partial class Module1
 		s_gdiPlus->Token = 1UL;
 	}
 
-	internal static unsafe void dak()
+	internal static unsafe void RegisterGdiPlusRelease()
 	{
 		_atexit_m(&ReleaseImageStatics);
 	}
 
 	private static unsafe void ReleaseImageStatics()
 	{
-		dar(s_gdiPlus);
+		ReleaseGdiPlus(s_gdiPlus);
 	}
 
-	internal static unsafe void dar(ATL.CImage.CInitGDIPlus* p)
+	internal static unsafe void ReleaseGdiPlus(ATL.CImage.CInitGDIPlus* p)
 	{
 		if (p != null)
 		{
@@ -404,13 +404,13 @@ internal partial class Module1
 		p->r1 = 0;
 	}
 
-	internal static unsafe void etd(COleDispatchDriver* d)
+	internal static unsafe void ConstructOleDispatchDriver(COleDispatchDriver* d)
 	{
 		d->Dispatch = null;
 		d->AutoRelease = 1;
 	}
 
-	internal static unsafe void etf(COleDispatchDriver* d)
+	internal static unsafe void ReleaseDispatch(COleDispatchDriver* d)
 	{
 		d->Dispatch = null;
 	}
@@ -421,7 +421,7 @@ internal partial class Module1
 	}
 
 	// CDialog::Create: a modeless dialog form, hidden until shown; template 0 does not exist.
-	internal static unsafe int dmj(CDialog* dialog, ulong templateId, CWnd* parent)
+	internal static unsafe int CreateDialog(CDialog* dialog, ulong templateId, CWnd* parent)
 	{
 		if (templateId == 0UL)
 		{
