@@ -954,7 +954,7 @@ internal partial class Module1
 
     internal static uint CeilLog2(ulong _Value)
     {
-        return Module1.epv(_Value - 1UL) + 1U;
+        return Module1.FloorLog2(_Value - 1UL) + 1U;
     }
 
     internal unsafe static View* GetActiveView(DocState* b)
@@ -1190,12 +1190,12 @@ internal partial class Module1
 
     internal unsafe static void PushBack(std.aaz* b, std.gy* _Val)
     {
-        Module1.drz(b, _Val);
+        Module1.EmplaceBack(b, _Val);
     }
 
     internal unsafe static void TidyVector(std.aaz* b)
     {
-        Module1.dsy(b);
+        Module1.FreeVectorStorage(b);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1207,12 +1207,12 @@ internal partial class Module1
 
     internal unsafe static void DestroyAdl(std.adl* b)
     {
-        Module1.dsz(b);
+        Module1.FreeListNodes(b);
     }
 
     internal unsafe static void DestroyAdn(std.adn* b)
     {
-        Module1.dtb(b);
+        Module1.FreeHashNodes(b);
     }
 
     internal unsafe static uint* GetAdoValue(std.ado* b)
@@ -1242,12 +1242,12 @@ internal partial class Module1
 
     internal unsafe static void AddPage(adq* b, CPropertyPage* x)
     {
-        Module1.erx((LcUVoidPtrVector*)b, (void*)x);
+        Module1.VoidPtrVectorPushBack((LcUVoidPtrVector*)b, (void*)x);
     }
 
     internal unsafe static adq* ConstructPageVector(adq* b)
     {
-        Module1.eoo((LcUVoidPtrVector*)b);
+        Module1.ConstructVoidPtrVector((LcUVoidPtrVector*)b);
         return b;
     }
 
@@ -1293,11 +1293,11 @@ internal partial class Module1
 
     internal unsafe static void DestroyPages(adq* b)
     {
-        void** ptr = Module1.eoq((LcUVoidPtrVector*)b);
-        void** ptr2 = Module1.eop((LcUVoidPtrVector*)b);
-        // PagesBegin and PagesEnd read the same pair, so dut receives the begin pointer first and
-        // the end pointer second.
-        Module1.dut(b, (CPropertyPage**)ptr2, (CPropertyPage**)ptr);
+        void** ptr = Module1.VoidPtrVectorEnd((LcUVoidPtrVector*)b);
+        void** ptr2 = Module1.VoidPtrVectorBegin((LcUVoidPtrVector*)b);
+        // PagesBegin and PagesEnd read the same pair, so DeletePages receives the begin pointer first
+        // and the end pointer second.
+        Module1.DeletePages(b, (CPropertyPage**)ptr2, (CPropertyPage**)ptr);
     }
 
     internal unsafe static std.nh* CastGyToNh(std.gy* b)
@@ -1367,12 +1367,12 @@ internal partial class Module1
 
     internal unsafe static CPropertyPage** PagesEnd(adq* b)
     {
-        return (CPropertyPage**)Module1.eoq((LcUVoidPtrVector*)b);
+        return (CPropertyPage**)Module1.VoidPtrVectorEnd((LcUVoidPtrVector*)b);
     }
 
     internal unsafe static CPropertyPage** PagesBegin(adq* b)
     {
-        return (CPropertyPage**)Module1.eop((LcUVoidPtrVector*)b);
+        return (CPropertyPage**)Module1.VoidPtrVectorBegin((LcUVoidPtrVector*)b);
     }
 
     internal unsafe static std.nh* CastMzToNh(std.mz* b)

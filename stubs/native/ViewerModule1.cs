@@ -267,7 +267,7 @@ internal partial class Module1
 	}
 
 	// Floor of log2; 0 gives all bits set, as the runtime's (63 - leading zeros).
-	internal static uint epv(ulong value)
+	internal static uint FloorLog2(ulong value)
 	{
 		uint bit = uint.MaxValue;
 		while (value != 0UL)
@@ -279,7 +279,7 @@ internal partial class Module1
 	}
 
 	// Vector of 32-byte elements: push_back, growing by doubling, and tidy.
-	internal static unsafe void drz(std.aaz* v, std.gy* value)
+	internal static unsafe void EmplaceBack(std.aaz* v, std.gy* value)
 	{
 		if (v->Last == v->End)
 		{
@@ -295,14 +295,14 @@ internal partial class Module1
 		*v->Last++ = *value;
 	}
 
-	internal static unsafe void dsy(std.aaz* v)
+	internal static unsafe void FreeVectorStorage(std.aaz* v)
 	{
 		delete(v->First);
 		v->First = v->Last = v->End = null;
 	}
 
 	// A node list: the head's first word links to the next node, back round to the head.
-	internal static unsafe void dsz(std.adl* list)
+	internal static unsafe void FreeListNodes(std.adl* list)
 	{
 		std.adx* head = (std.adx*)list->Ptr;
 		if (head != null)
@@ -321,19 +321,19 @@ internal partial class Module1
 	}
 
 	// A hash holds its elements in a node list of the same shape.
-	internal static unsafe void dtb(std.adn* hash) => dsz((std.adl*)hash);
+	internal static unsafe void FreeHashNodes(std.adn* hash) => FreeListNodes((std.adl*)hash);
 
 	// Vector of pointers.
-	internal static unsafe void eoo(LcUVoidPtrVector* v)
+	internal static unsafe void ConstructVoidPtrVector(LcUVoidPtrVector* v)
 	{
 		v->First = v->Last = v->End = null;
 	}
 
-	internal static unsafe void** eop(LcUVoidPtrVector* v) => v->First;
+	internal static unsafe void** VoidPtrVectorBegin(LcUVoidPtrVector* v) => v->First;
 
-	internal static unsafe void** eoq(LcUVoidPtrVector* v) => v->Last;
+	internal static unsafe void** VoidPtrVectorEnd(LcUVoidPtrVector* v) => v->Last;
 
-	internal static unsafe void erx(LcUVoidPtrVector* v, void* p)
+	internal static unsafe void VoidPtrVectorPushBack(LcUVoidPtrVector* v, void* p)
 	{
 		if (v->Last == v->End)
 		{
@@ -350,7 +350,7 @@ internal partial class Module1
 	}
 
 	// Deletes the pages in [first, last) and clears their slots.
-	internal static unsafe void dut(adq* holder, CPropertyPage** first, CPropertyPage** last)
+	internal static unsafe void DeletePages(adq* holder, CPropertyPage** first, CPropertyPage** last)
 	{
 		for (CPropertyPage** p = first; p < last; p++)
 		{
