@@ -420,21 +420,21 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static std.ni* GetAllocatorFromGx(std.gx* b)
+    internal unsafe static std.CharAllocator* GetAllocatorFromGx(std.gx* b)
     {
-        return (std.ni*)b;
+        return (std.CharAllocator*)b;
     }
 
-    internal unsafe static std.ni* GetAllocatorFromGxAlt(std.gx* b)
+    internal unsafe static std.CharAllocator* GetAllocatorFromGxAlt(std.gx* b)
     {
-        return (std.ni*)b;
+        return (std.CharAllocator*)b;
     }
 
     internal unsafe static void DestroyBxty(std.ne._Bxty* b)
     {
     }
 
-    internal unsafe static std.ni* CopyAllocator(std.ni* b, std.ni* _Al)
+    internal unsafe static std.CharAllocator* CopyAllocator(std.CharAllocator* b, std.CharAllocator* _Al)
     {
         return b;
     }
@@ -450,14 +450,14 @@ internal partial class Module1
         return _Right;
     }
 
-    internal unsafe static std.ni* GetAllocatorFromNa(std.na* b)
+    internal unsafe static std.CharAllocator* GetAllocatorFromNa(std.na* b)
     {
-        return (std.ni*)b;
+        return (std.CharAllocator*)b;
     }
 
-    internal unsafe static std.ni* GetAllocatorFromNaAlt(std.na* b)
+    internal unsafe static std.CharAllocator* GetAllocatorFromNaAlt(std.na* b)
     {
-        return (std.ni*)b;
+        return (std.CharAllocator*)b;
     }
 
     internal unsafe static void SwapGx(std.gx* b, std.gx* _Right)
@@ -469,7 +469,7 @@ internal partial class Module1
         return 9223372036854775807UL;
     }
 
-    internal unsafe static sbyte* AllocateChars(std.ni* b, ulong _Count)
+    internal unsafe static sbyte* AllocateChars(std.CharAllocator* b, ulong _Count)
     {
         void* result;
         // Requests of 4096 bytes or more go through AllocateLargeBlock, and smaller non-zero ones go
@@ -494,7 +494,7 @@ internal partial class Module1
         *_Left = *_Right;
     }
 
-    internal unsafe static ulong MaxSizeAllocator(std.ni* A_0)
+    internal unsafe static ulong MaxSizeAllocator(std.CharAllocator* A_0)
     {
         return ulong.MaxValue;
     }
@@ -690,7 +690,7 @@ internal partial class Module1
         return _Right;
     }
 
-    internal unsafe static std.ni* ForwardAllocator(std.ni* _Arg)
+    internal unsafe static std.CharAllocator* ForwardAllocator(std.CharAllocator* _Arg)
     {
         return _Arg;
     }
@@ -750,7 +750,7 @@ internal partial class Module1
         return b;
     }
 
-    internal unsafe static std.ni* ForwardAllocatorAlt(std.ni* _Arg)
+    internal unsafe static std.CharAllocator* ForwardAllocatorAlt(std.CharAllocator* _Arg)
     {
         return _Arg;
     }
@@ -963,7 +963,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool OpenDocuments(DocState* b, ATL.et* filenames)
+    internal unsafe static bool OpenDocuments(DocState* b, ATL.FileNameList* filenames)
     {
         return Module1.OpenFiles(b, filenames, false);
     }
@@ -1199,18 +1199,18 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool IteratorsEqual(std.adk* b, std.adk* _Right)
+    internal unsafe static bool IteratorsEqual(std.ListConstIterator* b, std.ListConstIterator* _Right)
     {
         // Only the first pointer-sized field of each iterator is compared.
         return (byte)((*(long*)b == *(long*)_Right) ? 1 : 0) != 0;
     }
 
-    internal unsafe static void DestroyAdl(std.adl* b)
+    internal unsafe static void DestroyList(std.List* b)
     {
         Module1.FreeListNodes(b);
     }
 
-    internal unsafe static void DestroyAdn(std.adn* b)
+    internal unsafe static void DestroyHash(std.Hash* b)
     {
         Module1.FreeHashNodes(b);
     }
@@ -1220,7 +1220,7 @@ internal partial class Module1
         return (uint*)b;
     }
 
-    internal unsafe static CPropertyPage* ReleasePage(adp* b)
+    internal unsafe static CPropertyPage* ReleasePage(PageHolder* b)
     {
         // The holder is cleared, so the caller now owns the returned page.
         long result = *(long*)b;
@@ -1229,23 +1229,23 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool HasPage(adp* b)
+    internal unsafe static bool HasPage(PageHolder* b)
     {
         // True whenever a page pointer is held. ReleasePage clears it.
         return (byte)((0L != *(long*)b) ? 1 : 0) != 0;
     }
 
-    internal unsafe static CPropertyPage* GetPage(adp* b)
+    internal unsafe static CPropertyPage* GetPage(PageHolder* b)
     {
         return (CPropertyPage*)(*(long*)b);
     }
 
-    internal unsafe static void AddPage(adq* b, CPropertyPage* x)
+    internal unsafe static void AddPage(PageVector* b, CPropertyPage* x)
     {
         Module1.VoidPtrVectorPushBack((LcUVoidPtrVector*)b, (void*)x);
     }
 
-    internal unsafe static adq* ConstructPageVector(adq* b)
+    internal unsafe static PageVector* ConstructPageVector(PageVector* b)
     {
         Module1.ConstructVoidPtrVector((LcUVoidPtrVector*)b);
         return b;
@@ -1274,7 +1274,7 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static std.adm* CopyListIterator(std.adn* b, std.adm* c)
+    internal unsafe static std.ListIterator* CopyListIterator(std.Hash* b, std.ListIterator* c)
     {
         *(long*)c = *(long*)b;
         return c;
@@ -1291,7 +1291,7 @@ internal partial class Module1
         return b;
     }
 
-    internal unsafe static void DestroyPages(adq* b)
+    internal unsafe static void DestroyPages(PageVector* b)
     {
         void** ptr = Module1.VoidPtrVectorEnd((LcUVoidPtrVector*)b);
         void** ptr2 = Module1.VoidPtrVectorBegin((LcUVoidPtrVector*)b);
@@ -1309,13 +1309,13 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static std.adm* ConstructListIterator(std.adm* b, std.adx* A_0, std.ady* A_1)
+    internal unsafe static std.ListIterator* ConstructListIterator(std.ListIterator* b, std.ListNode* A_0, std.ListVal* A_1)
     {
         *(long*)b = (long)A_0;
         return b;
     }
 
-    internal unsafe static std.adk* ConstructConstListIterator(std.adk* b, std.adx* A_0, std.ady* A_1)
+    internal unsafe static std.ListConstIterator* ConstructConstListIterator(std.ListConstIterator* b, std.ListNode* A_0, std.ListVal* A_1)
     {
         *(long*)b = (long)A_0;
         return b;
@@ -1332,18 +1332,18 @@ internal partial class Module1
         return (std.ads*)b;
     }
 
-    internal unsafe static std.aea* ConstructListNodeIterator(std.aea* b, std.adx* _Pnode, std.ady* _Plist)
+    internal unsafe static std.ListNodeIterator* ConstructListNodeIterator(std.ListNodeIterator* b, std.ListNode* _Pnode, std.ListVal* _Plist)
     {
         *(long*)b = (long)_Pnode;
         return b;
     }
 
-    internal unsafe static aec* GetBucketAllocator(std.aeb* b)
+    internal unsafe static BucketAllocator* GetBucketAllocator(std.BucketVector* b)
     {
-        return (aec*)b;
+        return (BucketAllocator*)b;
     }
 
-    internal unsafe static void DeallocateBuckets(aec* b, std.acs* p, ulong n)
+    internal unsafe static void DeallocateBuckets(BucketAllocator* b, std.BucketIterator* p, ulong n)
     {
         // Frees 8 bytes per bucket. n must match the count given to AllocateBuckets.
         Module1.MemoryFree(p, n * 8UL, LcUMemory.Alignment.Default);
@@ -1354,23 +1354,23 @@ internal partial class Module1
         return (float*)b;
     }
 
-    internal unsafe static aed* GetNodeAllocator(std.adn* b)
+    internal unsafe static ListNodeAllocator* GetNodeAllocator(std.Hash* b)
     {
-        return (aed*)b;
+        return (ListNodeAllocator*)b;
     }
 
-    internal unsafe static std.acs* CopyBucketIterator(std.adn* b, std.acs* c)
+    internal unsafe static std.BucketIterator* CopyBucketIterator(std.Hash* b, std.BucketIterator* c)
     {
         *(long*)c = *(long*)b;
         return c;
     }
 
-    internal unsafe static CPropertyPage** PagesEnd(adq* b)
+    internal unsafe static CPropertyPage** PagesEnd(PageVector* b)
     {
         return (CPropertyPage**)Module1.VoidPtrVectorEnd((LcUVoidPtrVector*)b);
     }
 
-    internal unsafe static CPropertyPage** PagesBegin(adq* b)
+    internal unsafe static CPropertyPage** PagesBegin(PageVector* b)
     {
         return (CPropertyPage**)Module1.VoidPtrVectorBegin((LcUVoidPtrVector*)b);
     }
@@ -1397,21 +1397,21 @@ internal partial class Module1
         return _First1;
     }
 
-    internal unsafe static std.acs* ConstructBucketIterator(std.acs* b, std.adx* A_0, std.ady* A_1)
+    internal unsafe static std.BucketIterator* ConstructBucketIterator(std.BucketIterator* b, std.ListNode* A_0, std.ListVal* A_1)
     {
         *(long*)b = (long)A_0;
         return b;
     }
 
-    internal unsafe static std.acs* AllocateBuckets(aec* b, ulong n, void* dont_use)
+    internal unsafe static std.BucketIterator* AllocateBuckets(BucketAllocator* b, ulong n, void* dont_use)
     {
         // Reserves 8 bytes per bucket. For example, 16 buckets take 128 bytes.
-        return (std.acs*)Module1.MemoryAllocate(n * 8UL, LcUMemory.Alignment.Default);
+        return (std.BucketIterator*)Module1.MemoryAllocate(n * 8UL, LcUMemory.Alignment.Default);
     }
 
-    internal unsafe static aed* GetNodeAllocatorAlt(std.aeg* b)
+    internal unsafe static ListNodeAllocator* GetNodeAllocatorAlt(std.aeg* b)
     {
-        return (aed*)b;
+        return (ListNodeAllocator*)b;
     }
 
     internal unsafe static float* GetLoadFactor(std.adt* b)
@@ -1419,10 +1419,10 @@ internal partial class Module1
         return (float*)b;
     }
 
-    internal unsafe static std.adx* AllocateNodes(aed* b, ulong n, void* dont_use)
+    internal unsafe static std.ListNode* AllocateNodes(ListNodeAllocator* b, ulong n, void* dont_use)
     {
         // Reserves 32 bytes per node.
-        return (std.adx*)Module1.MemoryAllocate(n * 32UL, LcUMemory.Alignment.Default);
+        return (std.ListNode*)Module1.MemoryAllocate(n * 32UL, LcUMemory.Alignment.Default);
     }
 
     internal unsafe static std.gy* AddressOfGy(std.gy* _Arg)
@@ -1445,17 +1445,17 @@ internal partial class Module1
         return _Arg;
     }
 
-    internal unsafe static void DestroyBucketRange(std.acs* _First, std.acs* _Last)
+    internal unsafe static void DestroyBucketRange(std.BucketIterator* _First, std.BucketIterator* _Last)
     {
     }
 
-    internal unsafe static void DeallocateNode(aed* _Al, std.adx* _Ptr)
+    internal unsafe static void DeallocateNode(ListNodeAllocator* _Al, std.ListNode* _Ptr)
     {
         // Frees exactly one 32-byte node, matching AllocateNodes with n of 1.
         Module1.MemoryFree(_Ptr, 32UL, LcUMemory.Alignment.Default);
     }
 
-    internal unsafe static std.ady* ForwardAdy(std.ady* _Val)
+    internal unsafe static std.ListVal* ForwardListVal(std.ListVal* _Val)
     {
         return _Val;
     }
@@ -1475,7 +1475,7 @@ internal partial class Module1
         *(long*)_Obj = *(long*)b;
     }
 
-    internal unsafe static std.acs* UnfancyBucket(std.acs** _It)
+    internal unsafe static std.BucketIterator* UnfancyBucket(std.BucketIterator** _It)
     {
         return *_It;
     }
@@ -1490,7 +1490,7 @@ internal partial class Module1
         return _Val;
     }
 
-    internal unsafe static void CopyNodePtr(std.adx** _Obj, std.adx** b)
+    internal unsafe static void CopyNodePtr(std.ListNode** _Obj, std.ListNode** b)
     {
         *(long*)_Obj = *(long*)b;
     }

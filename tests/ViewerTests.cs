@@ -169,7 +169,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 		string model = Path.GetTempFileName();
 		char** names = stackalloc char*[1];
 		names[0] = (char*)Chars(model + ".missing");
-		ATL.et files = new ATL.et { Items = names, Count = 1 };
+		ATL.FileNameList files = new ATL.FileNameList { Items = names, Count = 1 };
 		Assert.False(Module1.OpenDocuments(Module1.GetDocState(), &files));
 		names[0] = (char*)Chars(model);
 		Assert.True(Module1.OpenDocuments(Module1.GetDocState(), &files));
@@ -397,7 +397,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	[Fact]
 	public void V20_ContainerPlumbing()
 	{
-		std.ni al;
+		std.CharAllocator al;
 		Assert.True(Module1.AllocateChars(&al, 0) == null);
 		Assert.True(Module1.AllocateAligned(5000) != null);
 		std.aaz v = default;
@@ -415,7 +415,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 		Assert.Equal(0u, Module1.CeilLog2(1));
 		Assert.Equal(3u, Module1.CeilLog2(5));
 		Assert.Equal(6u, Module1.CeilLog2(64));
-		adq pages;
+		PageVector pages;
 		Module1.ConstructPageVector(&pages);
 		Module1.AddPage(&pages, (CPropertyPage*)Module1.@new(8));
 		Module1.AddPage(&pages, (CPropertyPage*)Module1.@new(8));

@@ -302,15 +302,15 @@ internal partial class Module1
 	}
 
 	// A node list: the head's first word links to the next node, back round to the head.
-	internal static unsafe void FreeListNodes(std.adl* list)
+	internal static unsafe void FreeListNodes(std.List* list)
 	{
-		std.adx* head = (std.adx*)list->Ptr;
+		std.ListNode* head = (std.ListNode*)list->Ptr;
 		if (head != null)
 		{
-			std.adx* node = (std.adx*)head->A;
+			std.ListNode* node = (std.ListNode*)head->A;
 			while (node != null && node != head)
 			{
-				std.adx* next = (std.adx*)node->A;
+				std.ListNode* next = (std.ListNode*)node->A;
 				MemoryFree(node, 32UL, LcUMemory.Alignment.Default);
 				node = next;
 			}
@@ -321,7 +321,7 @@ internal partial class Module1
 	}
 
 	// A hash holds its elements in a node list of the same shape.
-	internal static unsafe void FreeHashNodes(std.adn* hash) => FreeListNodes((std.adl*)hash);
+	internal static unsafe void FreeHashNodes(std.Hash* hash) => FreeListNodes((std.List*)hash);
 
 	// Vector of pointers.
 	internal static unsafe void ConstructVoidPtrVector(LcUVoidPtrVector* v)
@@ -350,7 +350,7 @@ internal partial class Module1
 	}
 
 	// Deletes the pages in [first, last) and clears their slots.
-	internal static unsafe void DeletePages(adq* holder, CPropertyPage** first, CPropertyPage** last)
+	internal static unsafe void DeletePages(PageVector* holder, CPropertyPage** first, CPropertyPage** last)
 	{
 		for (CPropertyPage** p = first; p < last; p++)
 		{
@@ -531,7 +531,7 @@ internal partial class Module1
 	internal static unsafe void SetMoving(MoveObject* move, bool moving) { move->Moving = moving; }
 
 	// Opens the named files into the document; all must exist.
-	internal static unsafe bool OpenFiles(DocState* doc, ATL.et* files, bool addToRecent)
+	internal static unsafe bool OpenFiles(DocState* doc, ATL.FileNameList* files, bool addToRecent)
 	{
 		if (doc == null || files->Count == 0)
 		{

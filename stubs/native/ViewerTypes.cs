@@ -99,11 +99,11 @@ public static class IFramework
 
 // Page holders and allocators of the bridge's own translation unit.
 public unsafe struct adb { }
-public unsafe struct adp { public CPropertyPage* Page; }
-public unsafe struct adq { public void** First, Last, End; }
+public unsafe struct PageHolder { public CPropertyPage* Page; }
+public unsafe struct PageVector { public void** First, Last, End; }
 public unsafe struct adu { }
-public unsafe struct aec { }
-public unsafe struct aed { }
+public unsafe struct BucketAllocator { }
+public unsafe struct ListNodeAllocator { }
 
 namespace u
 {
@@ -127,22 +127,26 @@ namespace Pelvotor.Glue.Rest.Interop { internal static class Empty { } }
 
 namespace std
 {
-	public unsafe struct ni { }
+	public unsafe struct CharAllocator { }
 	// A 32-byte vector element.
 	public unsafe struct gy { public long A, B, C, D; }
 	// A vector of 32-byte elements {first, last, end}.
 	public unsafe struct aaz { public gy* First, Last, End; }
-	public unsafe struct acs { public void* Ptr; }
+	// A hash bucket: an iterator to a list node.
+	public unsafe struct BucketIterator { public void* Ptr; }
 	public unsafe struct ne { public unsafe struct _Bxty { public void* Ptr; public long r1, r2; } }
 	public unsafe struct nd { public unsafe struct _Bxty { public void* Ptr; public long r1, r2; } }
-	public unsafe struct adx { public long A, B, C, D; }
-	public unsafe struct ady { }
+	// A 32-byte list node; its first word links to the next node.
+	public unsafe struct ListNode { public long A, B, C, D; }
+	// The list an iterator is made for.
+	public unsafe struct ListVal { }
 	public unsafe struct gx { public void* A, B, C; }
 	public unsafe struct nh { }
 	public unsafe struct exception_ptr { public void* Data, Rep; }
-	public unsafe struct adn { public void* Ptr; public long Size; }
-	public unsafe struct adm { public void* Ptr; }
-	public unsafe struct adk { public void* Ptr; }
+	// A hash: its elements in a node list of the same shape as List.
+	public unsafe struct Hash { public void* Ptr; public long Size; }
+	public unsafe struct ListIterator { public void* Ptr; }
+	public unsafe struct ListConstIterator { public void* Ptr; }
 	public unsafe struct na { public void* Ptr; }
 	public unsafe struct gw { public void* Ptr; }
 	public unsafe struct adt { public float Factor; }
@@ -150,15 +154,17 @@ namespace std
 	public unsafe struct _Fake_allocator { }
 	public unsafe struct mz { }
 	public unsafe struct aej { public float Factor; }
-	public unsafe struct aea { public void* Ptr; }
+	public unsafe struct ListNodeIterator { public void* Ptr; }
 	public unsafe struct ads { }
 	public unsafe struct _Zero_then_variadic_args_t { }
 	public unsafe struct aek { }
 	public unsafe struct aeg { }
-	public unsafe struct aeb { }
+	public unsafe struct BucketVector { }
 	public unsafe struct adz { }
 	public unsafe struct ado { public uint Value; }
-	public unsafe struct adl { public void* Ptr; public long Size; }
+	// A node list {head, size}: the head's first word links to the first node, and the last node
+	// links back to the head.
+	public unsafe struct List { public void* Ptr; public long Size; }
 	public unsafe struct ade { public float Factor; }
 	public unsafe struct _Iterator_base12 { public void* Proxy; }
 	public unsafe struct _Iterator_base0 { }
@@ -180,7 +186,7 @@ namespace ATL
 	public unsafe struct CImage { public unsafe struct CInitGDIPlus { public ulong Token; public int Refs; } }
 	public unsafe struct mn { public void* Ptr; public long r1; }
 	// A list of file names {items, count}.
-	public unsafe struct et { public char** Items; public long Count; }
+	public unsafe struct FileNameList { public char** Items; public long Count; }
 	public unsafe struct adg { public void* Ptr; }
 	public unsafe struct adi { public adj* Ptr; }
 	public unsafe struct adj { }
