@@ -16,7 +16,7 @@ internal partial class Module1
     /// Placement form. It returns _Where unchanged and ignores the size, so no memory is allocated
     /// here.
     /// </summary>
-    internal unsafe static void* @new(ulong __unnamed000, void* _Where, j.__clr_placement_new_t __unnamed002)
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, PlacementScopeE.__clr_placement_new_t __unnamed002)
     {
         return _Where;
     }
@@ -793,12 +793,12 @@ internal partial class Module1
         return _Ptr;
     }
 
-    internal unsafe static void* @new(ulong __unnamed000, void* _Where, aa.__clr_placement_new_t __unnamed002)
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, PlacementScopeH.__clr_placement_new_t __unnamed002)
     {
         return _Where;
     }
 
-    internal unsafe static void* @new(ulong __unnamed000, void* _Where, k.__clr_placement_new_t __unnamed002)
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, PlacementScopeF.__clr_placement_new_t __unnamed002)
     {
         return _Where;
     }
@@ -818,12 +818,12 @@ internal partial class Module1
         Module1.InitAtlStringMgr();
     }
 
-    internal unsafe static void* @new(ulong __unnamed000, void* _Where, o.__clr_placement_new_t __unnamed002)
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, PlacementScopeG.__clr_placement_new_t __unnamed002)
     {
         return _Where;
     }
 
-    internal unsafe static void delete(void* A_0, void* A_1, o.__clr_placement_new_t A_2)
+    internal unsafe static void delete(void* A_0, void* A_1, PlacementScopeG.__clr_placement_new_t A_2)
     {
     }
 

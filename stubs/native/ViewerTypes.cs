@@ -118,10 +118,10 @@ namespace Gdiplus
 }
 
 // One placement-new tag per translation unit; each stays its own type.
-namespace j { public unsafe struct __clr_placement_new_t { } }
-namespace k { public unsafe struct __clr_placement_new_t { } }
-namespace o { public unsafe struct __clr_placement_new_t { } }
-namespace aa { public unsafe struct __clr_placement_new_t { } }
+namespace PlacementScopeE { public unsafe struct __clr_placement_new_t { } }
+namespace PlacementScopeF { public unsafe struct __clr_placement_new_t { } }
+namespace PlacementScopeG { public unsafe struct __clr_placement_new_t { } }
+namespace PlacementScopeH { public unsafe struct __clr_placement_new_t { } }
 namespace cli { internal static class Empty { } }
 namespace Pelvotor.Glue.Rest.Interop { internal static class Empty { } }
 
