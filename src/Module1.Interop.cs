@@ -130,7 +130,7 @@ internal partial class Module1
         ulong num = (ulong)(*(long*)b);
         char* result;
         // A null BSTR copies to null, not to an empty string.
-        if ((byte)((num == 0UL) ? 1 : 0) != 0)
+        if (num == 0UL)
         {
             result = null;
         }
@@ -150,7 +150,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool IsBstrEmpty(ATL.CComBSTR* b)
     {
-        return (byte)((*(long*)b == 0L) ? 1 : 0) != 0;
+        return *(long*)b == 0L;
     }
 
     internal unsafe static int CopyVariant(ATL.CComVariant* b, tagVARIANT* pSrc)
@@ -265,7 +265,7 @@ internal partial class Module1
 
     internal static long MaxDuration()
     {
-        return 9223372036854775807L;
+        return long.MaxValue;
     }
 
     internal unsafe static void DestroyExceptionPtr(std.exception_ptr* b)
@@ -466,7 +466,7 @@ internal partial class Module1
 
     internal unsafe static ulong MaxSizeGx(std.gx* b)
     {
-        return 9223372036854775807UL;
+        return long.MaxValue;
     }
 
     internal unsafe static sbyte* AllocateChars(std.CharAllocator* b, ulong _Count)
@@ -1202,7 +1202,7 @@ internal partial class Module1
     internal unsafe static bool IteratorsEqual(std.ListConstIterator* b, std.ListConstIterator* _Right)
     {
         // Only the first pointer-sized field of each iterator is compared.
-        return (byte)((*(long*)b == *(long*)_Right) ? 1 : 0) != 0;
+        return *(long*)b == *(long*)_Right;
     }
 
     internal unsafe static void DestroyList(std.List* b)
@@ -1232,7 +1232,7 @@ internal partial class Module1
     internal unsafe static bool HasPage(PageHolder* b)
     {
         // True whenever a page pointer is held. ReleasePage clears it.
-        return (byte)((0L != *(long*)b) ? 1 : 0) != 0;
+        return *(long*)b != 0L;
     }
 
     internal unsafe static CPropertyPage* GetPage(PageHolder* b)
