@@ -9,8 +9,8 @@ using Autodesk.Pelvotor.OdViewDll;
 using Xunit;
 using StatusBar = Autodesk.Pelvotor.OdViewDll.StatusBar;
 
-// Part 003: the viewer bridge (jobs V1-V20), brought up once through InitDll.Init as the viewer
-// application does, then called as the application and its native side call it.
+// The viewer bridge, brought up once through InitDll.Init as the viewer application does, then
+// called as the application and its native side call it.
 public sealed class BridgeFixture : IDisposable
 {
 	public readonly DeepStartup Startup = new DeepStartup();
@@ -57,7 +57,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	private static IntPtr Chars(string s) => Marshal.StringToHGlobalUni(s);
 
 	[Fact]
-	public void V1_ExceptionDetailsAsTags()
+	public void ExceptionDetailsAsTags()
 	{
 		Assert.Equal("<nwAPI.ExceptionType>IOException</nwAPI.ExceptionType><nwAPI.ExceptionMessage>locked</nwAPI.ExceptionMessage><nwAPI.ExceptionParamName>path</nwAPI.ExceptionParamName><nwAPI.Verbose/>",
 			Marshaller.ExceptionToString("IOException", "locked", null, "", "path", true));
@@ -65,7 +65,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V2_ExportCommandQueue()
+	public void ExportCommandQueue()
 	{
 		OdExportCommand.AddCommand("export dwf");
 		OdExportCommand.AddCommand("export fbx");
@@ -76,44 +76,44 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V3_RecentFilesKeepPinnedFilesWithinTheMaxFilesOption()
+	public void RecentFilesKeepPinnedFilesWithinTheMaxFilesOption()
 	{
 		IntPtr name = Marshal.StringToHGlobalAnsi("Interface.RecentFiles.Number");
 		NativeMethods.AdUIWriteIntOption((sbyte*)name, 2);
 		Assert.Equal(2, MruState.MaxFiles);
 		MruState.ReadOption();
-		foreach (string file in new[] { "/tmp/v3/a.ifc", "/tmp/v3/b.ifc" })
+		foreach (string file in new[] { "/tmp/recent/a.ifc", "/tmp/recent/b.ifc" })
 		{
 			Module1.AddRecentFile((char*)Chars(file));
 		}
-		Assert.Equal("file:///tmp/v3/b.ifc", MruState.GetAt(0));
-		MruState.SetIsPinned("file:///tmp/v3/a.ifc", true);
-		Module1.AddRecentFile((char*)Chars("/tmp/v3/c.ifc"));
+		Assert.Equal("file:///tmp/recent/b.ifc", MruState.GetAt(0));
+		MruState.SetIsPinned("file:///tmp/recent/a.ifc", true);
+		Module1.AddRecentFile((char*)Chars("/tmp/recent/c.ifc"));
 		Assert.Equal(2u, Module1.GetRecentFileCount(null));
-		Assert.Equal("file:///tmp/v3/c.ifc", MruState.GetAt(0));
+		Assert.Equal("file:///tmp/recent/c.ifc", MruState.GetAt(0));
 		Assert.True(MruState.GetIsPinned(MruState.GetAt(1)));
 		NativeMethods.AdUIWriteIntOption((sbyte*)name, 10);
 		MruState.ReadOption();
 	}
 
 	[Fact]
-	public void V3_RecentFilesDisableNests()
+	public void RecentFilesDisableNests()
 	{
-		Module1.AddRecentFile((char*)Chars("/tmp/v3/first.ifc"));
+		Module1.AddRecentFile((char*)Chars("/tmp/recent/first.ifc"));
 		Module1.DisableRecentFiles();
 		Module1.DisableRecentFiles();
 		Module1.EnableRecentFiles();
-		Module1.AddRecentFile((char*)Chars("/tmp/v3/skipped.ifc"));
+		Module1.AddRecentFile((char*)Chars("/tmp/recent/skipped.ifc"));
 		Assert.True(Module1.IsRecentFilesDisabled());
-		Assert.Equal("file:///tmp/v3/first.ifc", MruState.GetAt(0));
+		Assert.Equal("file:///tmp/recent/first.ifc", MruState.GetAt(0));
 		Module1.EnableRecentFiles();
-		Module1.AddRecentFile((char*)Chars("/tmp/v3/added.ifc"));
+		Module1.AddRecentFile((char*)Chars("/tmp/recent/added.ifc"));
 		Assert.False(Module1.IsRecentFilesDisabled());
-		Assert.Equal("file:///tmp/v3/added.ifc", MruState.GetAt(0));
+		Assert.Equal("file:///tmp/recent/added.ifc", MruState.GetAt(0));
 	}
 
 	[Fact]
-	public void V4_StatusTextAndOptionalPane()
+	public void StatusTextAndOptionalPane()
 	{
 		Module1.SetStatusBarText(null, (char*)Chars("Loading site.ifc"));
 		Assert.Equal("Loading site.ifc", m_bridge.Form.StatusBarText);
@@ -126,7 +126,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V5_ProgressBarInTheStatusBar()
+	public void ProgressBarInTheStatusBar()
 	{
 		int pane = (int)LcOmFrame.Pane.scenestatspane;
 		Module1.SetProgress(null, pane, 0.375, 2, 1);
@@ -139,7 +139,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V5_ProgressIsClamped()
+	public void ProgressIsClamped()
 	{
 		int pane = (int)LcOmFrame.Pane.memstatspane;
 		Module1.SetProgress(null, pane, 1.7, 0, 1);
@@ -149,7 +149,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V6_ProgressSplashAndAutomation()
+	public void ProgressSplashAndAutomation()
 	{
 		Bridge.HideProgress();
 		Assert.False(Native.s_frameProgress);
@@ -164,7 +164,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V7_ActiveDocument()
+	public void ActiveDocument()
 	{
 		string model = Path.GetTempFileName();
 		char** names = stackalloc char*[1];
@@ -188,7 +188,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V8_MainWindowShowHiddenAndFullScreen()
+	public void MainWindowShowHiddenAndFullScreen()
 	{
 		NWForm form = m_bridge.Form;
 		Module1.MarkMainWindowHidden();
@@ -206,7 +206,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V9_AppFrameMessagesEnableAndTheme()
+	public void AppFrameMessagesEnableAndTheme()
 	{
 		Assert.Equal(m_bridge.Form.Handle, AppFrameBridge.GetAppFrameHwnd());
 		Assert.True(AppFrameBridge.ProcessMainFrameMessage(0x86, null, null));
@@ -226,7 +226,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V10_SignInEventsAndEntitlement()
+	public void SignInEventsAndEntitlement()
 	{
 		Module1.LoadWebServices(null);
 		string seen = "";
@@ -249,7 +249,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V11_MessageBoxesAnswerTheChosenButton()
+	public void MessageBoxesAnswerTheChosenButton()
 	{
 		char* m = (char*)Chars("Overwrite?"), c = (char*)Chars("Save"), d = (char*)Chars("details"), h = (char*)Chars("topic");
 		char* b1 = (char*)Chars("Keep"), b2 = (char*)Chars("Replace"), b3 = (char*)Chars("Skip");
@@ -261,7 +261,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V12_ToggleCommandAndDockWindow()
+	public void ToggleCommandAndDockWindow()
 	{
 		ToggleCommand grid = new ToggleCommand("View.Grid", null);
 		CommandManager.Add(grid);
@@ -279,7 +279,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V13_HelpOverrideHandlersAttachedWithPlusEqualsAreCalled()
+	public void HelpOverrideHandlersAttachedWithPlusEqualsAreCalled()
 	{
 		Module1.EnableHelpRequests(null);
 		MFCHelp help = new MFCHelp("Schedule");
@@ -299,7 +299,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V14_StartRanTheStartupRoutineAndHooks()
+	public void StartRanTheStartupRoutineAndHooks()
 	{
 		Assert.True(InitDll.IsInit());
 		Assert.Equal(1000, m_bridge.Startup.Depth);
@@ -312,7 +312,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V15_DialogHandleIsReusedByIdUntilDestroyed()
+	public void DialogHandleIsReusedByIdUntilDestroyed()
 	{
 		DialogHandle bar = DialogHandle.GetById(ToolbarEnum.FindItems);
 		Assert.NotNull(bar);
@@ -323,7 +323,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V16_ModalFrameEndsOnceWhenTheLastScopeEnds()
+	public void ModalFrameEndsOnceWhenTheLastScopeEnds()
 	{
 		MakeFrameModal outer = new MakeFrameModal();
 		MakeFrameModal inner = new MakeFrameModal();
@@ -337,7 +337,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V17_DateTextToSecondsSince1970()
+	public void DateTextToSecondsSince1970()
 	{
 		Assert.Equal(86410L, Module1.ParseDateTime(null, (char*)Chars(" 2 Jan 1970 00:00:10 ")));
 		Assert.Equal(1797120000L, Module1.ParseDateTimeExact(null, (char*)Chars("13/12/2026"), (char*)Chars("dd/MM/yyyy")));
@@ -346,7 +346,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V18_PageOutStatusAndGlobalObject()
+	public void PageOutStatusAndGlobalObject()
 	{
 		u.GCPageOutObserver a = default, b = default;
 		Module1.SetPageOutStatus(&a, LcUPage.PageOutStatus.Active);
@@ -359,7 +359,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V19_AtlArithmeticOverflowPaths()
+	public void AtlArithmeticOverflowPaths()
 	{
 		int i = 7;
 		Assert.Equal(0, Module1.AtlAddInt(&i, -1, 0));
@@ -377,7 +377,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V19_AtlExceptionsCriticalSectionAndBstr()
+	public void AtlExceptionsCriticalSectionAndBstr()
 	{
 		Assert.Throws<OutOfMemoryException>(() => Module1.AtlThrowImpl(unchecked((int)0x8007000E)));
 		Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COMException>(() => Module1.AtlThrowImpl(unchecked((int)0x80004005))).ErrorCode);
@@ -395,7 +395,7 @@ public unsafe class ViewerTests : IClassFixture<BridgeFixture>
 	}
 
 	[Fact]
-	public void V20_ContainerPlumbing()
+	public void ContainerPlumbing()
 	{
 		std.CharAllocator al;
 		Assert.True(Module1.AllocateChars(&al, 0) == null);
