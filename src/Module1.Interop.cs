@@ -511,117 +511,117 @@ internal partial class Module1
         return 0;
     }
 
-    internal unsafe static ATL.ob* ConstructTraceCategory1(ATL.ob* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory1* ConstructTraceCategory1(ATL.TraceCategory1* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.od* ConstructTraceCategory2(ATL.od* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory2* ConstructTraceCategory2(ATL.TraceCategory2* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.of* ConstructTraceCategory3(ATL.of* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory3* ConstructTraceCategory3(ATL.TraceCategory3* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oh* ConstructTraceCategory4(ATL.oh* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory4* ConstructTraceCategory4(ATL.TraceCategory4* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oj* ConstructTraceCategory5(ATL.oj* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory5* ConstructTraceCategory5(ATL.TraceCategory5* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ol* ConstructTraceCategory6(ATL.ol* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory6* ConstructTraceCategory6(ATL.TraceCategory6* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oo* ConstructTraceCategory7(ATL.oo* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory7* ConstructTraceCategory7(ATL.TraceCategory7* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oq* ConstructTraceCategory8(ATL.oq* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory8* ConstructTraceCategory8(ATL.TraceCategory8* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ot* ConstructTraceCategory9(ATL.ot* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory9* ConstructTraceCategory9(ATL.TraceCategory9* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ov* ConstructTraceCategory10(ATL.ov* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory10* ConstructTraceCategory10(ATL.TraceCategory10* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ox* ConstructTraceCategory11(ATL.ox* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory11* ConstructTraceCategory11(ATL.TraceCategory11* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oz* ConstructTraceCategory12(ATL.oz* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory12* ConstructTraceCategory12(ATL.TraceCategory12* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pb* ConstructTraceCategory13(ATL.pb* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory13* ConstructTraceCategory13(ATL.TraceCategory13* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pd* ConstructTraceCategory14(ATL.pd* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory14* ConstructTraceCategory14(ATL.TraceCategory14* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pf* ConstructTraceCategory15(ATL.pf* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory15* ConstructTraceCategory15(ATL.TraceCategory15* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ph* ConstructTraceCategory16(ATL.ph* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory16* ConstructTraceCategory16(ATL.TraceCategory16* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pj* ConstructTraceCategory17(ATL.pj* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory17* ConstructTraceCategory17(ATL.TraceCategory17* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pl* ConstructTraceCategory18(ATL.pl* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory18* ConstructTraceCategory18(ATL.TraceCategory18* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pn* ConstructTraceCategory19(ATL.pn* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory19* ConstructTraceCategory19(ATL.TraceCategory19* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pp* ConstructTraceCategory20(ATL.pp* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory20* ConstructTraceCategory20(ATL.TraceCategory20* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pr* ConstructTraceCategory21(ATL.pr* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory21* ConstructTraceCategory21(ATL.TraceCategory21* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pt* ConstructTraceCategory22(ATL.pt* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory22* ConstructTraceCategory22(ATL.TraceCategory22* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pw* ConstructTraceCategory23(ATL.pw* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory23* ConstructTraceCategory23(ATL.TraceCategory23* b, char* pszCategoryName)
     {
         return b;
     }

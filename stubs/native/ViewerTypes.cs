@@ -190,11 +190,30 @@ namespace ATL
 	public unsafe struct adg { public void* Ptr; }
 	public unsafe struct adi { public adj* Ptr; }
 	public unsafe struct adj { }
-	public unsafe struct ob { } public unsafe struct od { } public unsafe struct of { } public unsafe struct oh { } public unsafe struct oj { }
-	public unsafe struct ol { } public unsafe struct oo { } public unsafe struct oq { } public unsafe struct ot { } public unsafe struct ov { }
-	public unsafe struct ox { } public unsafe struct oz { } public unsafe struct pb { } public unsafe struct pd { } public unsafe struct pf { }
-	public unsafe struct ph { } public unsafe struct pj { } public unsafe struct pl { } public unsafe struct pn { } public unsafe struct pp { }
-	public unsafe struct pr { } public unsafe struct pt { } public unsafe struct pw { }
+	// The trace categories, one type each.
+	public unsafe struct TraceCategory1 { }
+	public unsafe struct TraceCategory2 { }
+	public unsafe struct TraceCategory3 { }
+	public unsafe struct TraceCategory4 { }
+	public unsafe struct TraceCategory5 { }
+	public unsafe struct TraceCategory6 { }
+	public unsafe struct TraceCategory7 { }
+	public unsafe struct TraceCategory8 { }
+	public unsafe struct TraceCategory9 { }
+	public unsafe struct TraceCategory10 { }
+	public unsafe struct TraceCategory11 { }
+	public unsafe struct TraceCategory12 { }
+	public unsafe struct TraceCategory13 { }
+	public unsafe struct TraceCategory14 { }
+	public unsafe struct TraceCategory15 { }
+	public unsafe struct TraceCategory16 { }
+	public unsafe struct TraceCategory17 { }
+	public unsafe struct TraceCategory18 { }
+	public unsafe struct TraceCategory19 { }
+	public unsafe struct TraceCategory20 { }
+	public unsafe struct TraceCategory21 { }
+	public unsafe struct TraceCategory22 { }
+	public unsafe struct TraceCategory23 { }
 	namespace ATLImplementationDetails
 	{
 		public unsafe struct CAtlStringMgrStaticInitializer { }
