@@ -1,8 +1,7 @@
 // Stand-in for the viewer application's native functions that the bridge reaches as
 // members of Module1: Win32 window calls (mapped onto the Windows Forms control of the handle),
 // COM strings and variants, critical sections, CRT and C++ runtime helpers, ATL/MFC statics and the
-// short-named natives of the application (document, frame, containers). Where a short name is a
-// function that exists under another name, it forwards to that one body.
+// application's own natives (document, frame, app frame, containers).
 using System;
 using System.Collections.Generic;
 using System.IO;
