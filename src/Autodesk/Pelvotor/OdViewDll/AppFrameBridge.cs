@@ -243,9 +243,9 @@ namespace Autodesk.Pelvotor.OdViewDll
         public static unsafe bool CheckServiceEntitlement(string serviceName)
         {
             bool result;
-            IntPtr m_s = Marshal.StringToCoTaskMemUni(serviceName);
-            result = NativeMethods.LcWebServicesManagerCheckServiceEntitlement(NativeMethods.LcWebServicesManagerGetInstance(), (char*)m_s.ToPointer());
-            Marshal.FreeCoTaskMem(m_s);
+            IntPtr nativeServiceName = Marshal.StringToCoTaskMemUni(serviceName);
+            result = NativeMethods.LcWebServicesManagerCheckServiceEntitlement(NativeMethods.LcWebServicesManagerGetInstance(), (char*)nativeServiceName.ToPointer());
+            Marshal.FreeCoTaskMem(nativeServiceName);
             return result;
         }
 
