@@ -507,7 +507,7 @@ internal partial class Module1
         {
             return Module1.HRESULT_FROM_WIN32(534U);
         }
-        *(long*)ptResult = (long)(tLeft + tRight);
+        *ptResult = tLeft + tRight;
         return 0;
     }
 
@@ -631,7 +631,7 @@ internal partial class Module1
         // A zero left operand is handled first because the overflow test below divides by tLeft.
         if (tLeft == 0UL)
         {
-            *(long*)ptResult = 0L;
+            *ptResult = 0UL;
             return 0;
         }
         // For example, with tLeft 2 the limit is 9223372036854775807. A larger tRight is rejected
@@ -640,7 +640,7 @@ internal partial class Module1
         {
             return Module1.HRESULT_FROM_WIN32(534U);
         }
-        *(long*)ptResult = (long)(tLeft * tRight);
+        *ptResult = tLeft * tRight;
         return 0;
     }
 
@@ -701,7 +701,7 @@ internal partial class Module1
 
     internal unsafe static void ConstructCharPtr(sbyte** _Obj, sbyte** b)
     {
-        *(long*)_Obj = *(long*)b;
+        *_Obj = *b;
     }
 
     internal unsafe static sbyte* UnfancyChars(sbyte* _Ptr)
@@ -711,7 +711,7 @@ internal partial class Module1
 
     internal unsafe static void CopyCharPtr(sbyte** _Obj, sbyte** b)
     {
-        *(long*)_Obj = *(long*)b;
+        *_Obj = *b;
     }
 
     internal unsafe static std.ne* AddressOfNe(std.ne* _Val)
@@ -1386,7 +1386,7 @@ internal partial class Module1
 
     internal unsafe static void AssignWideChar(char* _Left, char* _Right)
     {
-        *(ushort*)_Left = *(ushort*)_Right;
+        *_Left = *_Right;
     }
 
     internal unsafe static char* MoveWideChars(char* _First1, char* _First2, ulong _Count)
@@ -1472,7 +1472,7 @@ internal partial class Module1
 
     internal unsafe static void ConstructWideCharPtr(char** _Obj, char** b)
     {
-        *(long*)_Obj = *(long*)b;
+        *_Obj = *b;
     }
 
     internal unsafe static std.BucketIterator* UnfancyBucket(std.BucketIterator** _It)
@@ -1492,7 +1492,7 @@ internal partial class Module1
 
     internal unsafe static void CopyNodePtr(std.ListNode** _Obj, std.ListNode** b)
     {
-        *(long*)_Obj = *(long*)b;
+        *_Obj = *b;
     }
 
     internal unsafe static void DestroyAek(std.aek* b)
