@@ -16,7 +16,7 @@ internal partial class Module1
     /// Placement form. It returns _Where unchanged and ignores the size, so no memory is allocated
     /// here.
     /// </summary>
-    internal unsafe static void* @new(ulong __unnamed000, void* _Where, j.__clr_placement_new_t __unnamed002)
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, PlacementScopeE.__clr_placement_new_t __unnamed002)
     {
         return _Where;
     }
@@ -96,13 +96,13 @@ internal partial class Module1
     internal unsafe static int InitCriticalSection(ATL.CComCriticalSection* b)
     {
         int result = 0;
-        if (Module1.elf((_RTL_CRITICAL_SECTION*)b, 0U, 0U) == 0)
+        if (Module1.InitializeCriticalSectionEx((_RTL_CRITICAL_SECTION*)b, 0U, 0U) == 0)
         {
             uint lastError;
             uint value;
-            // GetLastError has to be read straight after elf fails, before any other Win32 call
-            // can overwrite it. The branch below applies the same mapping as HRESULT_FROM_WIN32,
-            // because 2147942400 is 0x80070000.
+            // GetLastError has to be read straight after InitializeCriticalSectionEx fails, before any
+            // other Win32 call can overwrite it. The branch below applies the same mapping as
+            // HRESULT_FROM_WIN32, because 2147942400 is 0x80070000.
             if ((int)(lastError = Module1.GetLastError()) <= 0)
             {
                 value = lastError;
@@ -113,7 +113,8 @@ internal partial class Module1
             }
             result = (int)value;
         }
-        // Returns 0 when elf succeeds. Otherwise it returns the mapped last error.
+        // Returns 0 when InitializeCriticalSectionEx succeeds. Otherwise it returns the mapped last
+        // error.
         return result;
     }
 
@@ -129,7 +130,7 @@ internal partial class Module1
         ulong num = (ulong)(*(long*)b);
         char* result;
         // A null BSTR copies to null, not to an empty string.
-        if ((byte)((num == 0UL) ? 1 : 0) != 0)
+        if (num == 0UL)
         {
             result = null;
         }
@@ -149,7 +150,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool IsBstrEmpty(ATL.CComBSTR* b)
     {
-        return (byte)((*(long*)b == 0L) ? 1 : 0) != 0;
+        return *(long*)b == 0L;
     }
 
     internal unsafe static int CopyVariant(ATL.CComVariant* b, tagVARIANT* pSrc)
@@ -210,8 +211,8 @@ internal partial class Module1
 
     internal unsafe static void RegisterReleaseManagedClassFactoriesCleanup()
     {
-        // Queues czf to run when the module shuts down.
-        Module1._atexit_m((delegate*<void>)&Module1.czf);
+        // Queues ReleaseManagedClassFactories to run when the module shuts down.
+        Module1._atexit_m((delegate*<void>)&Module1.ReleaseManagedClassFactories);
     }
 
     internal unsafe static ATL.IAtlStringMgr* GetStringMgrInterface(ATL.CAtlStringMgr* b)
@@ -229,13 +230,13 @@ internal partial class Module1
 
     internal unsafe static ATL.ATLImplementationDetails.CAtlStringMgrStaticInitializer* ConstructStringMgrStaticInitializer(ATL.ATLImplementationDetails.CAtlStringMgrStaticInitializer* b)
     {
-        Module1.czm();
+        Module1.InitAtlStringMgr();
         return b;
     }
 
     internal unsafe static void InitializeStringMgrStatics()
     {
-        Module1.czm();
+        Module1.InitAtlStringMgr();
     }
 
     internal unsafe static void AttachGraphicsPath(Gdiplus.GraphicsPath* b, Gdiplus.GpPath* nativePath)
@@ -252,19 +253,19 @@ internal partial class Module1
 
     internal unsafe static ATL.ATLImplementationDetails.CImageStaticInitializer* ConstructImageStaticInitializer(ATL.ATLImplementationDetails.CImageStaticInitializer* b)
     {
-        Module1.dai();
-        Module1.dak();
+        Module1.InitGdiPlus();
+        Module1.RegisterGdiPlusRelease();
         return b;
     }
 
     internal unsafe static void DestroyInitGdiPlus(ATL.CImage.CInitGDIPlus* b)
     {
-        Module1.dar(b);
+        Module1.ReleaseGdiPlus(b);
     }
 
     internal static long MaxDuration()
     {
-        return 9223372036854775807L;
+        return long.MaxValue;
     }
 
     internal unsafe static void DestroyExceptionPtr(std.exception_ptr* b)
@@ -282,7 +283,7 @@ internal partial class Module1
     internal unsafe static void* AllocateBytes(ulong _Bytes)
     {
         // Plain heap allocation with no size split. It is released through delete, not through the
-        // dhf path.
+        // AllocateLargeBlock path.
         return Module1.@new(_Bytes);
     }
 
@@ -349,7 +350,7 @@ internal partial class Module1
         if (pAppFrame != null)
         {
             // The frame sees the message before DefWindowProcW does.
-            num = Module1.emw(pAppFrame, hWnd, uMsg, wParam, lParam);
+            num = Module1.AppFrameWindowProc(pAppFrame, hWnd, uMsg, wParam, lParam);
         }
         else
         {
@@ -375,14 +376,14 @@ internal partial class Module1
     [SpecialName]
     internal unsafe static LcUAnonWeakReference* AssignAnonWeakReference(LcUAnonWeakReference* b, LcUAnonWeakReference* x)
     {
-        Module1.elp((LcUBaseWeakReference*)b, (LcUBaseWeakReference*)x);
+        Module1.AssignBaseWeakReference((LcUBaseWeakReference*)b, (LcUBaseWeakReference*)x);
         return b;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool LoadWebServices(WebServicesLoader* b)
     {
-        Module1.els();
+        Module1.AddWebServicesObserver();
         return true;
     }
 
@@ -419,21 +420,21 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static std.ni* GetAllocatorFromGx(std.gx* b)
+    internal unsafe static std.CharAllocator* GetAllocatorFromGx(std.gx* b)
     {
-        return (std.ni*)b;
+        return (std.CharAllocator*)b;
     }
 
-    internal unsafe static std.ni* GetAllocatorFromGxAlt(std.gx* b)
+    internal unsafe static std.CharAllocator* GetAllocatorFromGxAlt(std.gx* b)
     {
-        return (std.ni*)b;
+        return (std.CharAllocator*)b;
     }
 
     internal unsafe static void DestroyBxty(std.ne._Bxty* b)
     {
     }
 
-    internal unsafe static std.ni* CopyAllocator(std.ni* b, std.ni* _Al)
+    internal unsafe static std.CharAllocator* CopyAllocator(std.CharAllocator* b, std.CharAllocator* _Al)
     {
         return b;
     }
@@ -449,14 +450,14 @@ internal partial class Module1
         return _Right;
     }
 
-    internal unsafe static std.ni* GetAllocatorFromNa(std.na* b)
+    internal unsafe static std.CharAllocator* GetAllocatorFromNa(std.na* b)
     {
-        return (std.ni*)b;
+        return (std.CharAllocator*)b;
     }
 
-    internal unsafe static std.ni* GetAllocatorFromNaAlt(std.na* b)
+    internal unsafe static std.CharAllocator* GetAllocatorFromNaAlt(std.na* b)
     {
-        return (std.ni*)b;
+        return (std.CharAllocator*)b;
     }
 
     internal unsafe static void SwapGx(std.gx* b, std.gx* _Right)
@@ -465,17 +466,17 @@ internal partial class Module1
 
     internal unsafe static ulong MaxSizeGx(std.gx* b)
     {
-        return 9223372036854775807UL;
+        return long.MaxValue;
     }
 
-    internal unsafe static sbyte* AllocateChars(std.ni* b, ulong _Count)
+    internal unsafe static sbyte* AllocateChars(std.CharAllocator* b, ulong _Count)
     {
         void* result;
-        // Requests of 4096 bytes or more go through dhf, and smaller non-zero ones go through new.
-        // A zero count yields null without allocating.
+        // Requests of 4096 bytes or more go through AllocateLargeBlock, and smaller non-zero ones go
+        // through new. A zero count yields null without allocating.
         if (_Count >= 4096UL)
         {
-            result = Module1.dhf(_Count);
+            result = Module1.AllocateLargeBlock(_Count);
         }
         else if (_Count != 0UL)
         {
@@ -493,7 +494,7 @@ internal partial class Module1
         *_Left = *_Right;
     }
 
-    internal unsafe static ulong MaxSizeAllocator(std.ni* A_0)
+    internal unsafe static ulong MaxSizeAllocator(std.CharAllocator* A_0)
     {
         return ulong.MaxValue;
     }
@@ -506,121 +507,121 @@ internal partial class Module1
         {
             return Module1.HRESULT_FROM_WIN32(534U);
         }
-        *(long*)ptResult = (long)(tLeft + tRight);
+        *ptResult = tLeft + tRight;
         return 0;
     }
 
-    internal unsafe static ATL.ob* ConstructTraceCategory1(ATL.ob* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory1* ConstructTraceCategory1(ATL.TraceCategory1* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.od* ConstructTraceCategory2(ATL.od* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory2* ConstructTraceCategory2(ATL.TraceCategory2* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.of* ConstructTraceCategory3(ATL.of* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory3* ConstructTraceCategory3(ATL.TraceCategory3* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oh* ConstructTraceCategory4(ATL.oh* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory4* ConstructTraceCategory4(ATL.TraceCategory4* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oj* ConstructTraceCategory5(ATL.oj* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory5* ConstructTraceCategory5(ATL.TraceCategory5* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ol* ConstructTraceCategory6(ATL.ol* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory6* ConstructTraceCategory6(ATL.TraceCategory6* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oo* ConstructTraceCategory7(ATL.oo* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory7* ConstructTraceCategory7(ATL.TraceCategory7* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oq* ConstructTraceCategory8(ATL.oq* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory8* ConstructTraceCategory8(ATL.TraceCategory8* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ot* ConstructTraceCategory9(ATL.ot* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory9* ConstructTraceCategory9(ATL.TraceCategory9* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ov* ConstructTraceCategory10(ATL.ov* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory10* ConstructTraceCategory10(ATL.TraceCategory10* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ox* ConstructTraceCategory11(ATL.ox* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory11* ConstructTraceCategory11(ATL.TraceCategory11* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.oz* ConstructTraceCategory12(ATL.oz* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory12* ConstructTraceCategory12(ATL.TraceCategory12* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pb* ConstructTraceCategory13(ATL.pb* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory13* ConstructTraceCategory13(ATL.TraceCategory13* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pd* ConstructTraceCategory14(ATL.pd* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory14* ConstructTraceCategory14(ATL.TraceCategory14* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pf* ConstructTraceCategory15(ATL.pf* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory15* ConstructTraceCategory15(ATL.TraceCategory15* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.ph* ConstructTraceCategory16(ATL.ph* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory16* ConstructTraceCategory16(ATL.TraceCategory16* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pj* ConstructTraceCategory17(ATL.pj* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory17* ConstructTraceCategory17(ATL.TraceCategory17* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pl* ConstructTraceCategory18(ATL.pl* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory18* ConstructTraceCategory18(ATL.TraceCategory18* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pn* ConstructTraceCategory19(ATL.pn* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory19* ConstructTraceCategory19(ATL.TraceCategory19* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pp* ConstructTraceCategory20(ATL.pp* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory20* ConstructTraceCategory20(ATL.TraceCategory20* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pr* ConstructTraceCategory21(ATL.pr* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory21* ConstructTraceCategory21(ATL.TraceCategory21* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pt* ConstructTraceCategory22(ATL.pt* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory22* ConstructTraceCategory22(ATL.TraceCategory22* b, char* pszCategoryName)
     {
         return b;
     }
 
-    internal unsafe static ATL.pw* ConstructTraceCategory23(ATL.pw* b, char* pszCategoryName)
+    internal unsafe static ATL.TraceCategory23* ConstructTraceCategory23(ATL.TraceCategory23* b, char* pszCategoryName)
     {
         return b;
     }
@@ -630,7 +631,7 @@ internal partial class Module1
         // A zero left operand is handled first because the overflow test below divides by tLeft.
         if (tLeft == 0UL)
         {
-            *(long*)ptResult = 0L;
+            *ptResult = 0UL;
             return 0;
         }
         // For example, with tLeft 2 the limit is 9223372036854775807. A larger tRight is rejected
@@ -639,7 +640,7 @@ internal partial class Module1
         {
             return Module1.HRESULT_FROM_WIN32(534U);
         }
-        *(long*)ptResult = (long)(tLeft * tRight);
+        *ptResult = tLeft * tRight;
         return 0;
     }
 
@@ -689,7 +690,7 @@ internal partial class Module1
         return _Right;
     }
 
-    internal unsafe static std.ni* ForwardAllocator(std.ni* _Arg)
+    internal unsafe static std.CharAllocator* ForwardAllocator(std.CharAllocator* _Arg)
     {
         return _Arg;
     }
@@ -700,7 +701,7 @@ internal partial class Module1
 
     internal unsafe static void ConstructCharPtr(sbyte** _Obj, sbyte** b)
     {
-        *(long*)_Obj = *(long*)b;
+        *_Obj = *b;
     }
 
     internal unsafe static sbyte* UnfancyChars(sbyte* _Ptr)
@@ -710,7 +711,7 @@ internal partial class Module1
 
     internal unsafe static void CopyCharPtr(sbyte** _Obj, sbyte** b)
     {
-        *(long*)_Obj = *(long*)b;
+        *_Obj = *b;
     }
 
     internal unsafe static std.ne* AddressOfNe(std.ne* _Val)
@@ -730,11 +731,11 @@ internal partial class Module1
 
     internal unsafe static void* AllocateAligned(ulong _Bytes)
     {
-        // Uses the same size split as AllocateChars: 4096 bytes or more go to dhf, 1 to 4095 go to
-        // new, and 0 returns null.
+        // Uses the same size split as AllocateChars: 4096 bytes or more go to AllocateLargeBlock, 1 to
+        // 4095 go to new, and 0 returns null.
         if (_Bytes >= 4096UL)
         {
-            return Module1.dhf(_Bytes);
+            return Module1.AllocateLargeBlock(_Bytes);
         }
         if (_Bytes != 0UL)
         {
@@ -749,7 +750,7 @@ internal partial class Module1
         return b;
     }
 
-    internal unsafe static std.ni* ForwardAllocatorAlt(std.ni* _Arg)
+    internal unsafe static std.CharAllocator* ForwardAllocatorAlt(std.CharAllocator* _Arg)
     {
         return _Arg;
     }
@@ -792,12 +793,12 @@ internal partial class Module1
         return _Ptr;
     }
 
-    internal unsafe static void* @new(ulong __unnamed000, void* _Where, aa.__clr_placement_new_t __unnamed002)
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, PlacementScopeH.__clr_placement_new_t __unnamed002)
     {
         return _Where;
     }
 
-    internal unsafe static void* @new(ulong __unnamed000, void* _Where, k.__clr_placement_new_t __unnamed002)
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, PlacementScopeF.__clr_placement_new_t __unnamed002)
     {
         return _Where;
     }
@@ -808,21 +809,21 @@ internal partial class Module1
 
     internal unsafe static void RegisterStaticCleanupA()
     {
-        // Queues diz to run when the module shuts down.
-        Module1._atexit_m((delegate*<void>)&Module1.diz);
+        // Queues CleanupStaticsA to run when the module shuts down.
+        Module1._atexit_m((delegate*<void>)&Module1.CleanupStaticsA);
     }
 
     internal unsafe static void InitializeStaticsA()
     {
-        Module1.czm();
+        Module1.InitAtlStringMgr();
     }
 
-    internal unsafe static void* @new(ulong __unnamed000, void* _Where, o.__clr_placement_new_t __unnamed002)
+    internal unsafe static void* @new(ulong __unnamed000, void* _Where, PlacementScopeG.__clr_placement_new_t __unnamed002)
     {
         return _Where;
     }
 
-    internal unsafe static void delete(void* A_0, void* A_1, o.__clr_placement_new_t A_2)
+    internal unsafe static void delete(void* A_0, void* A_1, PlacementScopeG.__clr_placement_new_t A_2)
     {
     }
 
@@ -883,13 +884,13 @@ internal partial class Module1
 
     internal unsafe static void RegisterStaticCleanupB()
     {
-        // Queues dlb to run when the module shuts down.
-        Module1._atexit_m((delegate*<void>)&Module1.dlb);
+        // Queues CleanupStaticsB to run when the module shuts down.
+        Module1._atexit_m((delegate*<void>)&Module1.CleanupStaticsB);
     }
 
     internal unsafe static void InitializeStaticsB()
     {
-        Module1.czm();
+        Module1.InitAtlStringMgr();
     }
 
     internal unsafe static void DocumentNoOp1(CDocument* b)
@@ -924,7 +925,7 @@ internal partial class Module1
     {
         // Only the low 16 bits of the template id are passed on. For example, 0x10065 is sent as
         // 0x65.
-        return Module1.dmj(b, (ulong)((ushort)nIDTemplate), pParentWnd);
+        return Module1.CreateDialog(b, (ulong)((ushort)nIDTemplate), pParentWnd);
     }
 
     internal unsafe static int PropertySheetHandleWindow(CPropertySheet* b, HWND__* A_0)
@@ -939,7 +940,7 @@ internal partial class Module1
 
     internal unsafe static void ReleaseDispatchDriver(COleDispatchDriver* b)
     {
-        Module1.etf(b);
+        Module1.ReleaseDispatch(b);
     }
 
     internal static ulong IdentityLength(ulong _Len)
@@ -953,18 +954,18 @@ internal partial class Module1
 
     internal static uint CeilLog2(ulong _Value)
     {
-        return Module1.epv(_Value - 1UL) + 1U;
+        return Module1.FloorLog2(_Value - 1UL) + 1U;
     }
 
     internal unsafe static View* GetActiveView(DocState* b)
     {
-        return (View*)Module1.euu((LcOmDoc*)b);
+        return (View*)Native.GetActiveView((LcOmDoc*)b);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool OpenDocuments(DocState* b, ATL.et* filenames)
+    internal unsafe static bool OpenDocuments(DocState* b, ATL.FileNameList* filenames)
     {
-        return Module1.evq(b, filenames, false);
+        return Module1.OpenFiles(b, filenames, false);
     }
 
     internal unsafe static void SetPathName(DocState* b, char* lpszPathName, int bAddToMRU)
@@ -974,13 +975,13 @@ internal partial class Module1
     internal unsafe static void ToggleMoveObject(MoveObject* b)
     {
         // Writes back the inverse of the current flag, so two calls restore the original state.
-        bool flag = !Module1.eug(b);
-        Module1.euh(b, flag);
+        bool flag = !Module1.IsMoving(b);
+        Module1.SetMoving(b, flag);
     }
 
     internal unsafe static Frame* GetMainFrame()
     {
-        return (Frame*)Module1.eqy();
+        return (Frame*)Native.GetMainFrame();
     }
 
     [SpecialName]
@@ -991,18 +992,18 @@ internal partial class Module1
 
     internal unsafe static DispatchDriver* ConstructDispatchDriver(DispatchDriver* b)
     {
-        Module1.etd((COleDispatchDriver*)b);
+        Module1.ConstructOleDispatchDriver((COleDispatchDriver*)b);
         return b;
     }
 
     internal unsafe static void DestroyDispatchDriver(DispatchDriver* b)
     {
-        Module1.etf((COleDispatchDriver*)b);
+        Module1.ReleaseDispatch((COleDispatchDriver*)b);
     }
 
     internal unsafe static CObject* CreateDocObject()
     {
-        // 648 bytes are reserved for the Doc before dnm constructs it in place.
+        // 648 bytes are reserved for the Doc before ConstructDoc builds it in place.
         Doc* ptr = (Doc*)Module1.@new(648UL);
         bool flag = false;
         Doc* result;
@@ -1010,14 +1011,14 @@ internal partial class Module1
         {
             if (ptr != null)
             {
-                result = Module1.dnm(ptr);
-                // The flag is set only after dnm returns. If dnm throws, the finally block frees
-                // the raw block through FreeObjectMemory.
+                result = Module1.ConstructDoc(ptr);
+                // The flag is set only after ConstructDoc returns. If ConstructDoc throws, the finally
+                // block frees the raw block through FreeObjectMemory.
                 flag = true;
             }
             else
             {
-                // A null allocation yields a null object instead of calling dnm.
+                // A null allocation yields a null object instead of calling ConstructDoc.
                 result = null;
                 flag = true;
             }
@@ -1034,44 +1035,44 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetDocRuntimeClass()
     {
-        return Module1.evk();
+        return Module1.GetDocThisClass();
     }
 
     internal unsafe static AFX_MSGMAP* GetDocMessageMap(Doc* b)
     {
-        return Module1.dnw();
+        return Module1.GetDocThisMessageMap();
     }
 
     internal unsafe static LcOmStateSelectionTreeCtrl* GetSelectionTree()
     {
-        Frame* ptr = (Frame*)Module1.eqy();
+        Frame* ptr = (Frame*)Native.GetMainFrame();
         // Returns null when there is no main frame.
         if (ptr == null)
         {
             return null;
         }
-        return Module1.erp(Module1.etg((LcOmFrame*)ptr));
+        return Module1.GetSelectionTreeCtrl(Module1.GetSelectionTreeBar((LcOmFrame*)ptr));
     }
 
     internal unsafe static void UseDisplayNames(Doc* b)
     {
-        Module1.dox((LcOpState*)Module1.eqp((LcOmDoc*)b), WhichName.Display);
+        Module1.UseNames((LcOpState*)Module1.GetOpState((LcOmDoc*)b), WhichName.Display);
     }
 
     internal unsafe static void UseInternalNames(Doc* b)
     {
-        Module1.dox((LcOpState*)Module1.eqp((LcOmDoc*)b), WhichName.Internal);
+        Module1.UseNames((LcOpState*)Module1.GetOpState((LcOmDoc*)b), WhichName.Internal);
     }
 
     internal unsafe static void UpdateKernel(Doc* b)
     {
-        Module1.esr((LcOpKernelEx*)Module1.euv((LcOmDoc*)b));
+        Module1.UpdateOpKernel((LcOpKernelEx*)Module1.GetOpKernel((LcOmDoc*)b));
     }
 
     internal unsafe static LcOglMaterial* GetCurrentMaterial(Doc* b)
     {
-        // Returns null when dpn gives no fragment.
-        return Module1.GetFragmentMaterial(b, Module1.dpn(b));
+        // Returns null when GetCurrentFragment gives no fragment.
+        return Module1.GetFragmentMaterial(b, Module1.GetCurrentFragment(b));
     }
 
     internal unsafe static LcOglMaterial* GetFragmentMaterial(Doc* b, LcOaFragment* fragment)
@@ -1079,11 +1080,11 @@ internal partial class Module1
         // Returns null when there is no fragment or when no appearance is found for its path.
         if (fragment != null)
         {
-            LcOaFragPath* path = Module1.epp(fragment);
-            LcOglAppearance* ptr = Module1.eul((LcOpState*)Module1.euv((LcOmDoc*)b), path);
+            LcOaFragPath* path = Module1.GetFragPath(fragment);
+            LcOglAppearance* ptr = Module1.FindAppearance((LcOpState*)Module1.GetOpKernel((LcOmDoc*)b), path);
             if (ptr != null)
             {
-                return Module1.epi(ptr);
+                return Module1.GetAppearanceMaterial(ptr);
             }
         }
         return null;
@@ -1091,63 +1092,64 @@ internal partial class Module1
 
     internal unsafe static void ApplyStateA(Doc* b)
     {
-        Module1.dpv(b, Module1.evm((DocState*)b));
+        Module1.SetStateA(b, Module1.GetSavedState((DocState*)b));
     }
 
     internal unsafe static void ClearStateA(Doc* b)
     {
-        Module1.dpv(b, null);
+        Module1.SetStateA(b, null);
     }
 
     internal unsafe static void ApplyStateB(Doc* b)
     {
-        Module1.dpz(b, Module1.evm((DocState*)b));
+        Module1.SetStateB(b, Module1.GetSavedState((DocState*)b));
     }
 
     internal unsafe static void ClearStateB(Doc* b)
     {
-        Module1.dpz(b, null);
+        Module1.SetStateB(b, null);
     }
 
     internal unsafe static void RefreshDocument(Doc* b)
     {
-        Module1.drr(b, false);
+        Module1.RedrawViews(b, false);
     }
 
     internal unsafe static void RefreshState(Doc* b)
     {
-        Module1.esx((LcOpState*)Module1.eqp((LcOmDoc*)b));
+        Module1.RefreshOpState((LcOpState*)Module1.GetOpState((LcOmDoc*)b));
     }
 
     internal unsafe static int GetVisible(Doc* b)
     {
-        // evr(true) and evr(false) wrap the query. The result is 0 when dnl returns no window.
-        Module1.evr(true);
+        // The query runs marked as a COM automation action. It gives 0 when GetAppMainWindow returns
+        // no window.
+        Native.SetCOMAutomationAction(true);
         // Stays 0 unless a window exists and IsWindowVisible reports it as visible.
         int result = 0;
-        HWND__* ptr = Module1.dnl();
+        HWND__* ptr = Module1.GetAppMainWindow();
         if (ptr != null)
         {
             result = Module1.IsWindowVisible(ptr);
         }
-        Module1.evr(false);
+        Native.SetCOMAutomationAction(false);
         return result;
     }
 
     internal unsafe static void SetVisible(Doc* b, int bNewValue)
     {
-        // When ewd() is true, the call does nothing at all, including the evr bracketing.
-        if (!Module1.ewd())
+        // While the bridge is closing, the call does nothing, not even the automation marking.
+        if (!Bridge.Closing)
         {
-            Module1.evr(true);
-            // Only the exact value 1 triggers edc/ede. Any other non-zero value shows the window
-            // without that step.
-            if (bNewValue == 1 && Module1.edc())
+            Native.SetCOMAutomationAction(true);
+            // Only the exact value 1 removes a displayed splash screen. Any other non-zero value shows
+            // the window without that step.
+            if (bNewValue == 1 && Native.IsSplashScreenDisplayed(Native.GetApp()))
             {
-                Module1.ede();
+                Native.RemoveSplashScreen(Native.GetApp());
             }
-            HWND__* ptr = Module1.dnl();
-            // With no window from dnl, only the evr calls take effect.
+            HWND__* ptr = Module1.GetAppMainWindow();
+            // With no window from GetAppMainWindow, only the automation marking takes effect.
             if (ptr != null)
             {
                 int nCmdShow;
@@ -1163,22 +1165,22 @@ internal partial class Module1
                 }
                 Module1.ShowWindow(ptr, nCmdShow);
             }
-            Module1.evr(false);
+            Native.SetCOMAutomationAction(false);
         }
     }
 
     internal unsafe static int QueryKernel(Doc* b)
     {
-        Module1.evr(true);
-        // The bool is returned as 1 or 0 once evr(false) has run.
-        bool result = Module1.euj((LcOpKernel*)Module1.euv((LcOmDoc*)b));
-        Module1.evr(false);
+        Native.SetCOMAutomationAction(true);
+        // The bool is returned as 1 or 0 once the automation marking has ended.
+        bool result = Module1.IsKernelCurrent((LcOpKernel*)Module1.GetOpKernel((LcOmDoc*)b));
+        Native.SetCOMAutomationAction(false);
         return result ? 1 : 0;
     }
 
     internal unsafe static void RefreshDocumentDefault(Doc* b)
     {
-        Module1.drr(b, false);
+        Module1.RedrawViews(b, false);
     }
 
     internal unsafe static ATL.adj* GetAdj(ATL.adi* b)
@@ -1188,29 +1190,29 @@ internal partial class Module1
 
     internal unsafe static void PushBack(std.aaz* b, std.gy* _Val)
     {
-        Module1.drz(b, _Val);
+        Module1.EmplaceBack(b, _Val);
     }
 
     internal unsafe static void TidyVector(std.aaz* b)
     {
-        Module1.dsy(b);
+        Module1.FreeVectorStorage(b);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool IteratorsEqual(std.adk* b, std.adk* _Right)
+    internal unsafe static bool IteratorsEqual(std.ListConstIterator* b, std.ListConstIterator* _Right)
     {
         // Only the first pointer-sized field of each iterator is compared.
-        return (byte)((*(long*)b == *(long*)_Right) ? 1 : 0) != 0;
+        return *(long*)b == *(long*)_Right;
     }
 
-    internal unsafe static void DestroyAdl(std.adl* b)
+    internal unsafe static void DestroyList(std.List* b)
     {
-        Module1.dsz(b);
+        Module1.FreeListNodes(b);
     }
 
-    internal unsafe static void DestroyAdn(std.adn* b)
+    internal unsafe static void DestroyHash(std.Hash* b)
     {
-        Module1.dtb(b);
+        Module1.FreeHashNodes(b);
     }
 
     internal unsafe static uint* GetAdoValue(std.ado* b)
@@ -1218,7 +1220,7 @@ internal partial class Module1
         return (uint*)b;
     }
 
-    internal unsafe static CPropertyPage* ReleasePage(adp* b)
+    internal unsafe static CPropertyPage* ReleasePage(PageHolder* b)
     {
         // The holder is cleared, so the caller now owns the returned page.
         long result = *(long*)b;
@@ -1227,25 +1229,25 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool HasPage(adp* b)
+    internal unsafe static bool HasPage(PageHolder* b)
     {
         // True whenever a page pointer is held. ReleasePage clears it.
-        return (byte)((0L != *(long*)b) ? 1 : 0) != 0;
+        return *(long*)b != 0L;
     }
 
-    internal unsafe static CPropertyPage* GetPage(adp* b)
+    internal unsafe static CPropertyPage* GetPage(PageHolder* b)
     {
         return (CPropertyPage*)(*(long*)b);
     }
 
-    internal unsafe static void AddPage(adq* b, CPropertyPage* x)
+    internal unsafe static void AddPage(PageVector* b, CPropertyPage* x)
     {
-        Module1.erx((LcUVoidPtrVector*)b, (void*)x);
+        Module1.VoidPtrVectorPushBack((LcUVoidPtrVector*)b, (void*)x);
     }
 
-    internal unsafe static adq* ConstructPageVector(adq* b)
+    internal unsafe static PageVector* ConstructPageVector(PageVector* b)
     {
-        Module1.eoo((LcUVoidPtrVector*)b);
+        Module1.ConstructVoidPtrVector((LcUVoidPtrVector*)b);
         return b;
     }
 
@@ -1272,7 +1274,7 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static std.adm* CopyListIterator(std.adn* b, std.adm* c)
+    internal unsafe static std.ListIterator* CopyListIterator(std.Hash* b, std.ListIterator* c)
     {
         *(long*)c = *(long*)b;
         return c;
@@ -1289,13 +1291,13 @@ internal partial class Module1
         return b;
     }
 
-    internal unsafe static void DestroyPages(adq* b)
+    internal unsafe static void DestroyPages(PageVector* b)
     {
-        void** ptr = Module1.eoq((LcUVoidPtrVector*)b);
-        void** ptr2 = Module1.eop((LcUVoidPtrVector*)b);
-        // PagesBegin and PagesEnd read the same pair, so dut receives the begin pointer first and
-        // the end pointer second.
-        Module1.dut(b, (CPropertyPage**)ptr2, (CPropertyPage**)ptr);
+        void** ptr = Module1.VoidPtrVectorEnd((LcUVoidPtrVector*)b);
+        void** ptr2 = Module1.VoidPtrVectorBegin((LcUVoidPtrVector*)b);
+        // PagesBegin and PagesEnd read the same pair, so DeletePages receives the begin pointer first
+        // and the end pointer second.
+        Module1.DeletePages(b, (CPropertyPage**)ptr2, (CPropertyPage**)ptr);
     }
 
     internal unsafe static std.nh* CastGyToNh(std.gy* b)
@@ -1307,13 +1309,13 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static std.adm* ConstructListIterator(std.adm* b, std.adx* A_0, std.ady* A_1)
+    internal unsafe static std.ListIterator* ConstructListIterator(std.ListIterator* b, std.ListNode* A_0, std.ListVal* A_1)
     {
         *(long*)b = (long)A_0;
         return b;
     }
 
-    internal unsafe static std.adk* ConstructConstListIterator(std.adk* b, std.adx* A_0, std.ady* A_1)
+    internal unsafe static std.ListConstIterator* ConstructConstListIterator(std.ListConstIterator* b, std.ListNode* A_0, std.ListVal* A_1)
     {
         *(long*)b = (long)A_0;
         return b;
@@ -1330,21 +1332,21 @@ internal partial class Module1
         return (std.ads*)b;
     }
 
-    internal unsafe static std.aea* ConstructListNodeIterator(std.aea* b, std.adx* _Pnode, std.ady* _Plist)
+    internal unsafe static std.ListNodeIterator* ConstructListNodeIterator(std.ListNodeIterator* b, std.ListNode* _Pnode, std.ListVal* _Plist)
     {
         *(long*)b = (long)_Pnode;
         return b;
     }
 
-    internal unsafe static aec* GetBucketAllocator(std.aeb* b)
+    internal unsafe static BucketAllocator* GetBucketAllocator(std.BucketVector* b)
     {
-        return (aec*)b;
+        return (BucketAllocator*)b;
     }
 
-    internal unsafe static void DeallocateBuckets(aec* b, std.acs* p, ulong n)
+    internal unsafe static void DeallocateBuckets(BucketAllocator* b, std.BucketIterator* p, ulong n)
     {
         // Frees 8 bytes per bucket. n must match the count given to AllocateBuckets.
-        Module1.eum(p, n * 8UL, LcUMemory.Alignment.Default);
+        Module1.MemoryFree(p, n * 8UL, LcUMemory.Alignment.Default);
     }
 
     internal unsafe static float* GetMaxLoadFactor(std.ade* b)
@@ -1352,25 +1354,25 @@ internal partial class Module1
         return (float*)b;
     }
 
-    internal unsafe static aed* GetNodeAllocator(std.adn* b)
+    internal unsafe static ListNodeAllocator* GetNodeAllocator(std.Hash* b)
     {
-        return (aed*)b;
+        return (ListNodeAllocator*)b;
     }
 
-    internal unsafe static std.acs* CopyBucketIterator(std.adn* b, std.acs* c)
+    internal unsafe static std.BucketIterator* CopyBucketIterator(std.Hash* b, std.BucketIterator* c)
     {
         *(long*)c = *(long*)b;
         return c;
     }
 
-    internal unsafe static CPropertyPage** PagesEnd(adq* b)
+    internal unsafe static CPropertyPage** PagesEnd(PageVector* b)
     {
-        return (CPropertyPage**)Module1.eoq((LcUVoidPtrVector*)b);
+        return (CPropertyPage**)Module1.VoidPtrVectorEnd((LcUVoidPtrVector*)b);
     }
 
-    internal unsafe static CPropertyPage** PagesBegin(adq* b)
+    internal unsafe static CPropertyPage** PagesBegin(PageVector* b)
     {
-        return (CPropertyPage**)Module1.eop((LcUVoidPtrVector*)b);
+        return (CPropertyPage**)Module1.VoidPtrVectorBegin((LcUVoidPtrVector*)b);
     }
 
     internal unsafe static std.nh* CastMzToNh(std.mz* b)
@@ -1384,7 +1386,7 @@ internal partial class Module1
 
     internal unsafe static void AssignWideChar(char* _Left, char* _Right)
     {
-        *(ushort*)_Left = *(ushort*)_Right;
+        *_Left = *_Right;
     }
 
     internal unsafe static char* MoveWideChars(char* _First1, char* _First2, ulong _Count)
@@ -1395,21 +1397,21 @@ internal partial class Module1
         return _First1;
     }
 
-    internal unsafe static std.acs* ConstructBucketIterator(std.acs* b, std.adx* A_0, std.ady* A_1)
+    internal unsafe static std.BucketIterator* ConstructBucketIterator(std.BucketIterator* b, std.ListNode* A_0, std.ListVal* A_1)
     {
         *(long*)b = (long)A_0;
         return b;
     }
 
-    internal unsafe static std.acs* AllocateBuckets(aec* b, ulong n, void* dont_use)
+    internal unsafe static std.BucketIterator* AllocateBuckets(BucketAllocator* b, ulong n, void* dont_use)
     {
         // Reserves 8 bytes per bucket. For example, 16 buckets take 128 bytes.
-        return (std.acs*)Module1.eog(n * 8UL, LcUMemory.Alignment.Default);
+        return (std.BucketIterator*)Module1.MemoryAllocate(n * 8UL, LcUMemory.Alignment.Default);
     }
 
-    internal unsafe static aed* GetNodeAllocatorAlt(std.aeg* b)
+    internal unsafe static ListNodeAllocator* GetNodeAllocatorAlt(std.aeg* b)
     {
-        return (aed*)b;
+        return (ListNodeAllocator*)b;
     }
 
     internal unsafe static float* GetLoadFactor(std.adt* b)
@@ -1417,10 +1419,10 @@ internal partial class Module1
         return (float*)b;
     }
 
-    internal unsafe static std.adx* AllocateNodes(aed* b, ulong n, void* dont_use)
+    internal unsafe static std.ListNode* AllocateNodes(ListNodeAllocator* b, ulong n, void* dont_use)
     {
         // Reserves 32 bytes per node.
-        return (std.adx*)Module1.eog(n * 32UL, LcUMemory.Alignment.Default);
+        return (std.ListNode*)Module1.MemoryAllocate(n * 32UL, LcUMemory.Alignment.Default);
     }
 
     internal unsafe static std.gy* AddressOfGy(std.gy* _Arg)
@@ -1443,17 +1445,17 @@ internal partial class Module1
         return _Arg;
     }
 
-    internal unsafe static void DestroyBucketRange(std.acs* _First, std.acs* _Last)
+    internal unsafe static void DestroyBucketRange(std.BucketIterator* _First, std.BucketIterator* _Last)
     {
     }
 
-    internal unsafe static void DeallocateNode(aed* _Al, std.adx* _Ptr)
+    internal unsafe static void DeallocateNode(ListNodeAllocator* _Al, std.ListNode* _Ptr)
     {
         // Frees exactly one 32-byte node, matching AllocateNodes with n of 1.
-        Module1.eum(_Ptr, 32UL, LcUMemory.Alignment.Default);
+        Module1.MemoryFree(_Ptr, 32UL, LcUMemory.Alignment.Default);
     }
 
-    internal unsafe static std.ady* ForwardAdy(std.ady* _Val)
+    internal unsafe static std.ListVal* ForwardListVal(std.ListVal* _Val)
     {
         return _Val;
     }
@@ -1470,10 +1472,10 @@ internal partial class Module1
 
     internal unsafe static void ConstructWideCharPtr(char** _Obj, char** b)
     {
-        *(long*)_Obj = *(long*)b;
+        *_Obj = *b;
     }
 
-    internal unsafe static std.acs* UnfancyBucket(std.acs** _It)
+    internal unsafe static std.BucketIterator* UnfancyBucket(std.BucketIterator** _It)
     {
         return *_It;
     }
@@ -1488,9 +1490,9 @@ internal partial class Module1
         return _Val;
     }
 
-    internal unsafe static void CopyNodePtr(std.adx** _Obj, std.adx** b)
+    internal unsafe static void CopyNodePtr(std.ListNode** _Obj, std.ListNode** b)
     {
-        *(long*)_Obj = *(long*)b;
+        *_Obj = *b;
     }
 
     internal unsafe static void DestroyAek(std.aek* b)

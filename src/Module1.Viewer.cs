@@ -19,7 +19,7 @@ partial class Module1
 	/// <summary>
 	/// The main window was marked hidden and has not been shown since.
 	/// </summary>
-	private static bool ckx;
+	private static bool s_mainWindowHidden;
 	/// <summary>
 	/// GCHandle (as a pointer) of the one global static object; null when none is stored.
 	/// </summary>
@@ -51,12 +51,12 @@ partial class Module1
 
 	internal static void MarkMainWindowHidden()
 	{
-		ckx = true;
+		s_mainWindowHidden = true;
 	}
 
 	internal static bool IsMainWindowHidden()
 	{
-		return ckx;
+		return s_mainWindowHidden;
 	}
 
 	internal static unsafe HWND__* GetMainWindowHandle()
@@ -68,7 +68,7 @@ partial class Module1
 
 	internal static unsafe void ShowMainWindow()
 	{
-		if (!ewd())
+		if (!Bridge.Closing)
 		{
 			Autodesk.Pelvotor.Gui.ToolkitWrappers.NWForm form = (Autodesk.Pelvotor.Gui.ToolkitWrappers.NWForm)(object)OdViewFrame.MainForm;
 			if ((object)form != null)
@@ -82,9 +82,9 @@ partial class Module1
 				// The window is raised only after it has been made visible.
 				SetForegroundWindow(handle);
 			}
-			// The hidden flag is cleared whenever ewd() is false, even if there is no main form.
-			// When ewd() is true, nothing changes.
-			ckx = false;
+			// The hidden flag is cleared whenever the bridge is not closing, even if there is no main
+			// form. While it is closing, nothing changes.
+			s_mainWindowHidden = false;
 		}
 	}
 
@@ -93,7 +93,7 @@ partial class Module1
 	/// </summary>
 	internal static unsafe bool IsMainWindowHidden(IFrameworkImpl* framework)
 	{
-		return ckx;
+		return s_mainWindowHidden;
 	}
 
 	internal static unsafe void SetTitleName(char* name)
@@ -123,12 +123,12 @@ partial class Module1
 	internal static unsafe DocState* GetDocState()
 	{
 		// Returns the same pointer as GetDoc, typed as DocState.
-		return (DocState*)exe();
+		return (DocState*)Native.GetActiveDoc();
 	}
 
 	internal static unsafe Doc* GetDoc()
 	{
-		return (Doc*)exe();
+		return (Doc*)Native.GetActiveDoc();
 	}
 
 	internal static unsafe bool PageOutCollectGarbage(u.GCPageOut* pageOut, LcUPage.Context context, LcUPage.Action action, LcUPage.Priority priority, int pass, LcUPageOutProgress* progress)
@@ -292,11 +292,11 @@ partial class Module1
 
 	internal static unsafe void DisableAppFrame(IFrameworkImpl* framework)
 	{
-		// emy and emr are always switched together, and only when an app frame exists.
+		// The ribbon and the menu are always switched together, and only when an app frame exists.
 		if (AppFrameBridgeGlobals.appFrame != null)
 		{
-			emy(AppFrameBridgeGlobals.appFrame, false);
-			emr(AppFrameBridgeGlobals.appFrame, false);
+			EnableRibbon(AppFrameBridgeGlobals.appFrame, false);
+			EnableMenu(AppFrameBridgeGlobals.appFrame, false);
 		}
 	}
 
@@ -304,8 +304,8 @@ partial class Module1
 	{
 		if (AppFrameBridgeGlobals.appFrame != null)
 		{
-			emy(AppFrameBridgeGlobals.appFrame, true);
-			emr(AppFrameBridgeGlobals.appFrame, true);
+			EnableRibbon(AppFrameBridgeGlobals.appFrame, true);
+			EnableMenu(AppFrameBridgeGlobals.appFrame, true);
 		}
 	}
 

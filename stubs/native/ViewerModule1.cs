@@ -1,8 +1,7 @@
 // Stand-in for the viewer application's native functions that the bridge reaches as
 // members of Module1: Win32 window calls (mapped onto the Windows Forms control of the handle),
 // COM strings and variants, critical sections, CRT and C++ runtime helpers, ATL/MFC statics and the
-// short-named natives of the application (document, frame, containers). Where a short name is a
-// function that exists under another name, it forwards to that one body.
+// application's own natives (document, frame, app frame, containers).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -172,7 +171,7 @@ internal partial class Module1
 
 	// ---- Critical sections: a managed lock object held by a GCHandle.
 
-	internal static unsafe int elf(_RTL_CRITICAL_SECTION* cs, uint spinCount, uint flags)
+	internal static unsafe int InitializeCriticalSectionEx(_RTL_CRITICAL_SECTION* cs, uint spinCount, uint flags)
 	{
 		if (cs == null)
 		{
@@ -266,17 +265,8 @@ internal partial class Module1
 		return dst;
 	}
 
-	internal static unsafe void* dhf(ulong size) => AllocateLargeBlock(size);
-
-	internal static unsafe void* eog(ulong size, LcUMemory.Alignment alignment) => MemoryAllocate(size, alignment);
-
-	internal static unsafe void eum(void* p, ulong size, LcUMemory.Alignment alignment)
-	{
-		MemoryFree(p, size, alignment);
-	}
-
 	// Floor of log2; 0 gives all bits set, as the runtime's (63 - leading zeros).
-	internal static uint epv(ulong value)
+	internal static uint FloorLog2(ulong value)
 	{
 		uint bit = uint.MaxValue;
 		while (value != 0UL)
@@ -288,7 +278,7 @@ internal partial class Module1
 	}
 
 	// Vector of 32-byte elements: push_back, growing by doubling, and tidy.
-	internal static unsafe void drz(std.aaz* v, std.gy* value)
+	internal static unsafe void EmplaceBack(std.aaz* v, std.gy* value)
 	{
 		if (v->Last == v->End)
 		{
@@ -304,45 +294,45 @@ internal partial class Module1
 		*v->Last++ = *value;
 	}
 
-	internal static unsafe void dsy(std.aaz* v)
+	internal static unsafe void FreeVectorStorage(std.aaz* v)
 	{
 		delete(v->First);
 		v->First = v->Last = v->End = null;
 	}
 
 	// A node list: the head's first word links to the next node, back round to the head.
-	internal static unsafe void dsz(std.adl* list)
+	internal static unsafe void FreeListNodes(std.List* list)
 	{
-		std.adx* head = (std.adx*)list->Ptr;
+		std.ListNode* head = (std.ListNode*)list->Ptr;
 		if (head != null)
 		{
-			std.adx* node = (std.adx*)head->A;
+			std.ListNode* node = (std.ListNode*)head->A;
 			while (node != null && node != head)
 			{
-				std.adx* next = (std.adx*)node->A;
-				eum(node, 32UL, LcUMemory.Alignment.Default);
+				std.ListNode* next = (std.ListNode*)node->A;
+				MemoryFree(node, 32UL, LcUMemory.Alignment.Default);
 				node = next;
 			}
-			eum(head, 32UL, LcUMemory.Alignment.Default);
+			MemoryFree(head, 32UL, LcUMemory.Alignment.Default);
 		}
 		list->Ptr = null;
 		list->Size = 0;
 	}
 
 	// A hash holds its elements in a node list of the same shape.
-	internal static unsafe void dtb(std.adn* hash) => dsz((std.adl*)hash);
+	internal static unsafe void FreeHashNodes(std.Hash* hash) => FreeListNodes((std.List*)hash);
 
 	// Vector of pointers.
-	internal static unsafe void eoo(LcUVoidPtrVector* v)
+	internal static unsafe void ConstructVoidPtrVector(LcUVoidPtrVector* v)
 	{
 		v->First = v->Last = v->End = null;
 	}
 
-	internal static unsafe void** eop(LcUVoidPtrVector* v) => v->First;
+	internal static unsafe void** VoidPtrVectorBegin(LcUVoidPtrVector* v) => v->First;
 
-	internal static unsafe void** eoq(LcUVoidPtrVector* v) => v->Last;
+	internal static unsafe void** VoidPtrVectorEnd(LcUVoidPtrVector* v) => v->Last;
 
-	internal static unsafe void erx(LcUVoidPtrVector* v, void* p)
+	internal static unsafe void VoidPtrVectorPushBack(LcUVoidPtrVector* v, void* p)
 	{
 		if (v->Last == v->End)
 		{
@@ -359,7 +349,7 @@ internal partial class Module1
 	}
 
 	// Deletes the pages in [first, last) and clears their slots.
-	internal static unsafe void dut(adq* holder, CPropertyPage** first, CPropertyPage** last)
+	internal static unsafe void DeletePages(PageVector* holder, CPropertyPage** first, CPropertyPage** last)
 	{
 		for (CPropertyPage** p = first; p < last; p++)
 		{
@@ -373,12 +363,12 @@ internal partial class Module1
 	internal static bool s_stringMgrReady, s_classFactoriesReleased;
 	private static unsafe ATL.CImage.CInitGDIPlus* s_gdiPlus;
 
-	internal static void czm() { s_stringMgrReady = true; }
-	internal static void czf() { s_classFactoriesReleased = true; }
-	internal static void diz() { s_stringMgrReady = false; }
-	internal static void dlb() { s_stringMgrReady = false; }
+	internal static void InitAtlStringMgr() { s_stringMgrReady = true; }
+	internal static void ReleaseManagedClassFactories() { s_classFactoriesReleased = true; }
+	internal static void CleanupStaticsA() { s_stringMgrReady = false; }
+	internal static void CleanupStaticsB() { s_stringMgrReady = false; }
 
-	internal static unsafe void dai()
+	internal static unsafe void InitGdiPlus()
 	{
 		if (s_gdiPlus == null)
 		{
@@ -388,17 +378,17 @@ internal partial class Module1
 		s_gdiPlus->Token = 1UL;
 	}
 
-	internal static unsafe void dak()
+	internal static unsafe void RegisterGdiPlusRelease()
 	{
 		_atexit_m(&ReleaseImageStatics);
 	}
 
 	private static unsafe void ReleaseImageStatics()
 	{
-		dar(s_gdiPlus);
+		ReleaseGdiPlus(s_gdiPlus);
 	}
 
-	internal static unsafe void dar(ATL.CImage.CInitGDIPlus* p)
+	internal static unsafe void ReleaseGdiPlus(ATL.CImage.CInitGDIPlus* p)
 	{
 		if (p != null)
 		{
@@ -413,24 +403,24 @@ internal partial class Module1
 		p->r1 = 0;
 	}
 
-	internal static unsafe void etd(COleDispatchDriver* d)
+	internal static unsafe void ConstructOleDispatchDriver(COleDispatchDriver* d)
 	{
 		d->Dispatch = null;
 		d->AutoRelease = 1;
 	}
 
-	internal static unsafe void etf(COleDispatchDriver* d)
+	internal static unsafe void ReleaseDispatch(COleDispatchDriver* d)
 	{
 		d->Dispatch = null;
 	}
 
-	internal static unsafe void elp(LcUBaseWeakReference* dst, LcUBaseWeakReference* src)
+	internal static unsafe void AssignBaseWeakReference(LcUBaseWeakReference* dst, LcUBaseWeakReference* src)
 	{
 		dst->Target = src->Target;
 	}
 
 	// CDialog::Create: a modeless dialog form, hidden until shown; template 0 does not exist.
-	internal static unsafe int dmj(CDialog* dialog, ulong templateId, CWnd* parent)
+	internal static unsafe int CreateDialog(CDialog* dialog, ulong templateId, CWnd* parent)
 	{
 		if (templateId == 0UL)
 		{
@@ -445,16 +435,9 @@ internal partial class Module1
 
 	// ---- The application's document, frame and window.
 
-	internal static unsafe void* exe() => Native.GetActiveDoc();
-	internal static unsafe void* eqy() => Native.GetMainFrame();
-	internal static unsafe void* euu(LcOmDoc* doc) => Native.GetActiveView(doc);
-	internal static unsafe HWND__* dnl() => Native.s_mainHwnd;
-	internal static void evr(bool inCall) { Native.SetCOMAutomationAction(inCall); }
-	internal static bool ewd() => Autodesk.Pelvotor.OdViewDll.Bridge.Closing;
-	internal static unsafe bool edc() => Native.IsSplashScreenDisplayed(Native.GetApp());
-	internal static unsafe void ede() { Native.RemoveSplashScreen(Native.GetApp()); }
+	internal static unsafe HWND__* GetAppMainWindow() => Native.s_mainHwnd;
 
-	internal static unsafe void els()
+	internal static unsafe void AddWebServicesObserver()
 	{
 		NativeMethods.LcWebServicesManagerGetInstance();
 		if (ViewerModel.s_observer == null)
@@ -466,21 +449,21 @@ internal partial class Module1
 
 	// The app frame's window procedure: nonzero asks for default processing, so it is the frame's
 	// "handled" answer inverted.
-	internal static unsafe long emw(AdApplicationFrame* frame, HWND__* hWnd, uint msg, ulong wParam, long lParam)
+	internal static unsafe long AppFrameWindowProc(AdApplicationFrame* frame, HWND__* hWnd, uint msg, ulong wParam, long lParam)
 	{
 		return NativeMethods.ProcessMainFrameMessage(frame, hWnd, msg, (void*)wParam, (void*)lParam) != 0L ? 0L : 1L;
 	}
 
-	internal static unsafe void emy(AdApplicationFrame* frame, bool enable) { NativeMethods.s_ribbonEnabled = enable; }
-	internal static unsafe void emr(AdApplicationFrame* frame, bool enable) { NativeMethods.s_menuEnabled = enable; }
+	internal static unsafe void EnableRibbon(AdApplicationFrame* frame, bool enable) { NativeMethods.s_ribbonEnabled = enable; }
+	internal static unsafe void EnableMenu(AdApplicationFrame* frame, bool enable) { NativeMethods.s_menuEnabled = enable; }
 
-	internal static unsafe Doc* dnm(Doc* doc)
+	internal static unsafe Doc* ConstructDoc(Doc* doc)
 	{
 		doc->Constructed = 1;
 		return doc;
 	}
 
-	internal static unsafe CRuntimeClass* evk()
+	internal static unsafe CRuntimeClass* GetDocThisClass()
 	{
 		if (ViewerModel.s_docClass == null)
 		{
@@ -492,7 +475,7 @@ internal partial class Module1
 		return ViewerModel.s_docClass;
 	}
 
-	internal static unsafe AFX_MSGMAP* dnw()
+	internal static unsafe AFX_MSGMAP* GetDocThisMessageMap()
 	{
 		if (ViewerModel.s_docMessages == null)
 		{
@@ -502,52 +485,52 @@ internal partial class Module1
 	}
 
 	// The document's state is also its kernel.
-	internal static unsafe void* eqp(LcOmDoc* doc) => doc == null ? null : ViewerModel.State();
-	internal static unsafe void* euv(LcOmDoc* doc) => eqp(doc);
-	internal static unsafe void* evm(DocState* doc) => doc == null ? null : ViewerModel.Saved();
+	internal static unsafe void* GetOpState(LcOmDoc* doc) => doc == null ? null : ViewerModel.State();
+	internal static unsafe void* GetOpKernel(LcOmDoc* doc) => GetOpState(doc);
+	internal static unsafe void* GetSavedState(DocState* doc) => doc == null ? null : ViewerModel.Saved();
 
-	internal static unsafe void dpv(Doc* doc, void* state)
+	internal static unsafe void SetStateA(Doc* doc, void* state)
 	{
 		ViewerModel.s_appliedA = state;
 		ViewerModel.s_kernelCurrent = false;
 	}
 
-	internal static unsafe void dpz(Doc* doc, void* state)
+	internal static unsafe void SetStateB(Doc* doc, void* state)
 	{
 		ViewerModel.s_appliedB = state;
 		ViewerModel.s_kernelCurrent = false;
 	}
 
-	internal static unsafe void drr(Doc* doc, bool erase)
+	internal static unsafe void RedrawViews(Doc* doc, bool erase)
 	{
 		ViewerModel.s_refreshes++;
 		Native.FromHwnd(Native.s_mainHwnd)?.Invalidate();
 	}
 
-	internal static unsafe void dox(LcOpState* state, WhichName names)
+	internal static unsafe void UseNames(LcOpState* state, WhichName names)
 	{
 		ViewerModel.s_names = names;
 		ViewerModel.s_kernelCurrent = false;
 	}
 
-	internal static unsafe void esr(LcOpKernelEx* kernel) { ViewerModel.s_kernelCurrent = true; }
-	internal static unsafe void esx(LcOpState* state) { ViewerModel.s_refreshes++; }
-	internal static unsafe bool euj(LcOpKernel* kernel) => ViewerModel.s_kernelCurrent;
+	internal static unsafe void UpdateOpKernel(LcOpKernelEx* kernel) { ViewerModel.s_kernelCurrent = true; }
+	internal static unsafe void RefreshOpState(LcOpState* state) { ViewerModel.s_refreshes++; }
+	internal static unsafe bool IsKernelCurrent(LcOpKernel* kernel) => ViewerModel.s_kernelCurrent;
 
 	// With a model open the document has a current fragment; its path has an appearance with a
 	// material.
-	internal static unsafe LcOaFragment* dpn(Doc* doc) => Native.s_docPath == null ? null : (LcOaFragment*)ViewerModel.Object(0);
-	internal static unsafe LcOaFragPath* epp(LcOaFragment* fragment) => fragment == null ? null : (LcOaFragPath*)ViewerModel.Object(1);
-	internal static unsafe LcOglAppearance* eul(LcOpState* state, LcOaFragPath* path) => path == null ? null : (LcOglAppearance*)ViewerModel.Object(2);
-	internal static unsafe LcOglMaterial* epi(LcOglAppearance* appearance) => appearance == null ? null : (LcOglMaterial*)ViewerModel.Object(3);
-	internal static unsafe void* etg(LcOmFrame* frame) => frame == null ? null : ViewerModel.Object(4);
-	internal static unsafe LcOmStateSelectionTreeCtrl* erp(void* bar) => bar == null ? null : (LcOmStateSelectionTreeCtrl*)ViewerModel.Object(5);
+	internal static unsafe LcOaFragment* GetCurrentFragment(Doc* doc) => Native.s_docPath == null ? null : (LcOaFragment*)ViewerModel.Object(0);
+	internal static unsafe LcOaFragPath* GetFragPath(LcOaFragment* fragment) => fragment == null ? null : (LcOaFragPath*)ViewerModel.Object(1);
+	internal static unsafe LcOglAppearance* FindAppearance(LcOpState* state, LcOaFragPath* path) => path == null ? null : (LcOglAppearance*)ViewerModel.Object(2);
+	internal static unsafe LcOglMaterial* GetAppearanceMaterial(LcOglAppearance* appearance) => appearance == null ? null : (LcOglMaterial*)ViewerModel.Object(3);
+	internal static unsafe void* GetSelectionTreeBar(LcOmFrame* frame) => frame == null ? null : ViewerModel.Object(4);
+	internal static unsafe LcOmStateSelectionTreeCtrl* GetSelectionTreeCtrl(void* bar) => bar == null ? null : (LcOmStateSelectionTreeCtrl*)ViewerModel.Object(5);
 
-	internal static unsafe bool eug(MoveObject* move) => move->Moving;
-	internal static unsafe void euh(MoveObject* move, bool moving) { move->Moving = moving; }
+	internal static unsafe bool IsMoving(MoveObject* move) => move->Moving;
+	internal static unsafe void SetMoving(MoveObject* move, bool moving) { move->Moving = moving; }
 
 	// Opens the named files into the document; all must exist.
-	internal static unsafe bool evq(DocState* doc, ATL.et* files, bool addToRecent)
+	internal static unsafe bool OpenFiles(DocState* doc, ATL.FileNameList* files, bool addToRecent)
 	{
 		if (doc == null || files->Count == 0)
 		{

@@ -99,11 +99,11 @@ public static class IFramework
 
 // Page holders and allocators of the bridge's own translation unit.
 public unsafe struct adb { }
-public unsafe struct adp { public CPropertyPage* Page; }
-public unsafe struct adq { public void** First, Last, End; }
+public unsafe struct PageHolder { public CPropertyPage* Page; }
+public unsafe struct PageVector { public void** First, Last, End; }
 public unsafe struct adu { }
-public unsafe struct aec { }
-public unsafe struct aed { }
+public unsafe struct BucketAllocator { }
+public unsafe struct ListNodeAllocator { }
 
 namespace u
 {
@@ -118,31 +118,35 @@ namespace Gdiplus
 }
 
 // One placement-new tag per translation unit; each stays its own type.
-namespace j { public unsafe struct __clr_placement_new_t { } }
-namespace k { public unsafe struct __clr_placement_new_t { } }
-namespace o { public unsafe struct __clr_placement_new_t { } }
-namespace aa { public unsafe struct __clr_placement_new_t { } }
+namespace PlacementScopeE { public unsafe struct __clr_placement_new_t { } }
+namespace PlacementScopeF { public unsafe struct __clr_placement_new_t { } }
+namespace PlacementScopeG { public unsafe struct __clr_placement_new_t { } }
+namespace PlacementScopeH { public unsafe struct __clr_placement_new_t { } }
 namespace cli { internal static class Empty { } }
 namespace Pelvotor.Glue.Rest.Interop { internal static class Empty { } }
 
 namespace std
 {
-	public unsafe struct ni { }
+	public unsafe struct CharAllocator { }
 	// A 32-byte vector element.
 	public unsafe struct gy { public long A, B, C, D; }
 	// A vector of 32-byte elements {first, last, end}.
 	public unsafe struct aaz { public gy* First, Last, End; }
-	public unsafe struct acs { public void* Ptr; }
+	// A hash bucket: an iterator to a list node.
+	public unsafe struct BucketIterator { public void* Ptr; }
 	public unsafe struct ne { public unsafe struct _Bxty { public void* Ptr; public long r1, r2; } }
 	public unsafe struct nd { public unsafe struct _Bxty { public void* Ptr; public long r1, r2; } }
-	public unsafe struct adx { public long A, B, C, D; }
-	public unsafe struct ady { }
+	// A 32-byte list node; its first word links to the next node.
+	public unsafe struct ListNode { public long A, B, C, D; }
+	// The list an iterator is made for.
+	public unsafe struct ListVal { }
 	public unsafe struct gx { public void* A, B, C; }
 	public unsafe struct nh { }
 	public unsafe struct exception_ptr { public void* Data, Rep; }
-	public unsafe struct adn { public void* Ptr; public long Size; }
-	public unsafe struct adm { public void* Ptr; }
-	public unsafe struct adk { public void* Ptr; }
+	// A hash: its elements in a node list of the same shape as List.
+	public unsafe struct Hash { public void* Ptr; public long Size; }
+	public unsafe struct ListIterator { public void* Ptr; }
+	public unsafe struct ListConstIterator { public void* Ptr; }
 	public unsafe struct na { public void* Ptr; }
 	public unsafe struct gw { public void* Ptr; }
 	public unsafe struct adt { public float Factor; }
@@ -150,15 +154,17 @@ namespace std
 	public unsafe struct _Fake_allocator { }
 	public unsafe struct mz { }
 	public unsafe struct aej { public float Factor; }
-	public unsafe struct aea { public void* Ptr; }
+	public unsafe struct ListNodeIterator { public void* Ptr; }
 	public unsafe struct ads { }
 	public unsafe struct _Zero_then_variadic_args_t { }
 	public unsafe struct aek { }
 	public unsafe struct aeg { }
-	public unsafe struct aeb { }
+	public unsafe struct BucketVector { }
 	public unsafe struct adz { }
 	public unsafe struct ado { public uint Value; }
-	public unsafe struct adl { public void* Ptr; public long Size; }
+	// A node list {head, size}: the head's first word links to the first node, and the last node
+	// links back to the head.
+	public unsafe struct List { public void* Ptr; public long Size; }
 	public unsafe struct ade { public float Factor; }
 	public unsafe struct _Iterator_base12 { public void* Proxy; }
 	public unsafe struct _Iterator_base0 { }
@@ -180,15 +186,34 @@ namespace ATL
 	public unsafe struct CImage { public unsafe struct CInitGDIPlus { public ulong Token; public int Refs; } }
 	public unsafe struct mn { public void* Ptr; public long r1; }
 	// A list of file names {items, count}.
-	public unsafe struct et { public char** Items; public long Count; }
+	public unsafe struct FileNameList { public char** Items; public long Count; }
 	public unsafe struct adg { public void* Ptr; }
 	public unsafe struct adi { public adj* Ptr; }
 	public unsafe struct adj { }
-	public unsafe struct ob { } public unsafe struct od { } public unsafe struct of { } public unsafe struct oh { } public unsafe struct oj { }
-	public unsafe struct ol { } public unsafe struct oo { } public unsafe struct oq { } public unsafe struct ot { } public unsafe struct ov { }
-	public unsafe struct ox { } public unsafe struct oz { } public unsafe struct pb { } public unsafe struct pd { } public unsafe struct pf { }
-	public unsafe struct ph { } public unsafe struct pj { } public unsafe struct pl { } public unsafe struct pn { } public unsafe struct pp { }
-	public unsafe struct pr { } public unsafe struct pt { } public unsafe struct pw { }
+	// The trace categories, one type each.
+	public unsafe struct TraceCategory1 { }
+	public unsafe struct TraceCategory2 { }
+	public unsafe struct TraceCategory3 { }
+	public unsafe struct TraceCategory4 { }
+	public unsafe struct TraceCategory5 { }
+	public unsafe struct TraceCategory6 { }
+	public unsafe struct TraceCategory7 { }
+	public unsafe struct TraceCategory8 { }
+	public unsafe struct TraceCategory9 { }
+	public unsafe struct TraceCategory10 { }
+	public unsafe struct TraceCategory11 { }
+	public unsafe struct TraceCategory12 { }
+	public unsafe struct TraceCategory13 { }
+	public unsafe struct TraceCategory14 { }
+	public unsafe struct TraceCategory15 { }
+	public unsafe struct TraceCategory16 { }
+	public unsafe struct TraceCategory17 { }
+	public unsafe struct TraceCategory18 { }
+	public unsafe struct TraceCategory19 { }
+	public unsafe struct TraceCategory20 { }
+	public unsafe struct TraceCategory21 { }
+	public unsafe struct TraceCategory22 { }
+	public unsafe struct TraceCategory23 { }
 	namespace ATLImplementationDetails
 	{
 		public unsafe struct CAtlStringMgrStaticInitializer { }
