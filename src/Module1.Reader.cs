@@ -23,10 +23,6 @@ internal unsafe partial class Module1
         return parameters != null ? parameters->ExportScale : 1.0;
     }
 
-    public static bool adm(LcIFCRCEParameters* parameters) { return ExportBoundingBox(parameters); }
-    public static bool adn(LcIFCRCEParameters* parameters) { return ExportAxes(parameters); }
-    public static double adl(LcIFCRCEParameters* parameters) { return ExportScale(parameters); }
-
     /// <summary>
     /// Joins the IFC class and the type name with ": ", dropping an empty part; e.g. "IfcWall" and
     /// "Generic - 200" give "IfcWall: Generic - 200". Null when both are empty.

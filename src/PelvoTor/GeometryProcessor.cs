@@ -27,13 +27,13 @@ namespace PelvoTor
             m_matMap = new Dictionary<Int32, MaterialData>();
             m_shouldSkip = new Dictionary<Int32, Boolean>();
             LcIFCRCEParameters* lodParams = ExporterStates.GetParameters();
-            m_shouldSkipBoxes = !Module1.adm(lodParams);
-            m_shouldSkipAxes = !Module1.adn(lodParams);
+            m_shouldSkipBoxes = !Module1.ExportBoundingBox(lodParams);
+            m_shouldSkipAxes = !Module1.ExportAxes(lodParams);
             // Maps the level-of-detail parameter onto a 0..16 scale centred on 8: each doubling of
             // lod adds one, each halving removes one. Example: lod 4.0 halves to 2.0 and then 1.0,
             // giving level 10 and a factor of 0.625.
             int level = 8;
-            double lod = Module1.adl(ExporterStates.GetParameters());
+            double lod = Module1.ExportScale(ExporterStates.GetParameters());
             while (lod >= 2.0)
             {
                 lod *= 0.5;
