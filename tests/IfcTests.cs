@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 using PelvoTor;
 using Xunit;
 
-// Part 004: the IFC reader (jobs R3, R4, R5), run through its entry as the viewer runs it.
+// The IFC reader, run through its entry as the viewer runs it.
 [Collection("Readers")]
 public unsafe class IfcTests
 {

@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 using PelvoTor;
 using Xunit;
 
-// Part 004: the CAD model reader (jobs R1, R2, R6), run through its entry as the viewer runs it.
+// The CAD model reader, run through its entry as the viewer runs it.
 [Collection("Readers")]
 public unsafe class ReaderTests
 {
