@@ -69,7 +69,7 @@ namespace PelvoTor
 
         #region IDisposable Members
 
-        private void Dispose2()
+        private void ReleaseSavedSets()
         {
             foreach (SavedSetHolder item in m_saved_sets.Values)
             {
@@ -131,7 +131,7 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                ReleaseSavedSets();
             }
             else
             {

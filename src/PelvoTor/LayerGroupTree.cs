@@ -37,16 +37,16 @@ namespace PelvoTor
 
         #region Dispose
 
-        private void Dispose2()
+        private void Destroy()
         {
-            Dispose3();
+            ReleaseGroups();
         }
 
         /// <summary>
         /// Disposes every native group in both maps and clears the fields to null, so a second call
         /// does nothing.
         /// </summary>
-        private void Dispose3()
+        private void ReleaseGroups()
         {
             if (m_types != null)
             {
@@ -89,7 +89,7 @@ namespace PelvoTor
             {
                 try
                 {
-                    Dispose2();
+                    Destroy();
                 }
                 finally
                 {
@@ -100,7 +100,7 @@ namespace PelvoTor
             {
                 try
                 {
-                    Dispose3();
+                    ReleaseGroups();
                 }
                 finally
                 {

@@ -22,23 +22,23 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                Destroy();
             }
             else
             {
-                Dispose2();
+                Destroy();
             }
         }
 
-        private void Dispose2()
+        private void Destroy()
         {
-            Dispose3();
+            Release();
         }
 
         /// <summary>
         /// Destroys the node, then frees the cell; clearing m_data makes repeated calls do nothing.
         /// </summary>
-        private unsafe void Dispose3()
+        private unsafe void Release()
         {
             LcNwcGroup* p1;
 

@@ -13,11 +13,11 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                Release();
             }
             else
             {
-                Dispose2();
+                Release();
             }
         }
         public void Dispose()
@@ -62,7 +62,7 @@ namespace PelvoTor
 
             GC.KeepAlive(this);
         }
-        private unsafe void Dispose2()
+        private unsafe void Release()
         {
             LcNwcGuid* p1;
 

@@ -13,11 +13,11 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                Release();
             }
             else
             {
-                Dispose2();
+                Release();
             }
         }
         public void Dispose()
@@ -29,7 +29,7 @@ namespace PelvoTor
         /// Destroys the attribute reference before freeing the cell that holds it; m_data is
         /// cleared so this runs once.
         /// </summary>
-        private unsafe void Dispose2()
+        private unsafe void Release()
         {
             LcNwcMaterial* p1;
 

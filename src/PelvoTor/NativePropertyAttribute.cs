@@ -13,11 +13,11 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                Release();
             }
             else
             {
-                Dispose2();
+                Release();
             }
         }
         public void Dispose()
@@ -67,7 +67,7 @@ namespace PelvoTor
         /// Releases the reference and frees the cell once; later calls see a null pointer and do
         /// nothing.
         /// </summary>
-        private unsafe void Dispose2()
+        private unsafe void Release()
         {
             LcNwcPropertyAttribute* p1;
 

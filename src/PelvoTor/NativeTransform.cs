@@ -13,11 +13,11 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                Release();
             }
             else
             {
-                Dispose2();
+                Release();
             }
         }
         public void Dispose()
@@ -26,7 +26,7 @@ namespace PelvoTor
             GC.SuppressFinalize(this);
         }
         /// <summary>
-        /// Holds its own reference to the transform attribute, released in Dispose2.
+        /// Holds its own reference to the transform attribute, released on Dispose.
         /// </summary>
         public unsafe NativeTransform(LcNwcTransform* obj)
         {
@@ -65,7 +65,7 @@ namespace PelvoTor
         /// <summary>
         /// Destroys the reference, then frees the eight-byte cell; running it again does nothing.
         /// </summary>
-        private unsafe void Dispose2()
+        private unsafe void Release()
         {
             LcNwcTransform* p1;
 

@@ -13,17 +13,17 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                Release();
             }
             else
             {
-                Dispose2();
+                Release();
             }
         }
         /// <summary>
         /// Releases the attribute and its cell once; a null m_data skips the work.
         /// </summary>
-        private unsafe void Dispose2()
+        private unsafe void Release()
         {
             LcNwcURLAttribute* p1;
 
@@ -55,7 +55,7 @@ namespace PelvoTor
         public unsafe LcNwcURLAttribute* Instance() { return m_data; }
 
         /// <summary>
-        /// Holds its own reference to the URL attribute, released in Dispose2.
+        /// Holds its own reference to the URL attribute, released on Dispose.
         /// </summary>
         public unsafe NativeUrlAttribute(LcNwcURLAttribute* obj)
         {
