@@ -44,9 +44,9 @@ namespace PelvoTor
             {
                 item?.Dispose();
             }
-            foreach (var item1 in _otherItems)
+            foreach (var item in _otherItems)
             {
-                item1?.Dispose();
+                item?.Dispose();
             }
 
             this._itemsByIFCId.Clear();

@@ -246,8 +246,8 @@ namespace PelvoTor
       /// </summary>
       public virtual void SetGeometry(IElement geomInstEle, Transform transform)
       {
-         TypeElement te = geomInstEle as TypeElement;
-         if (te != null)
+         TypeElement typeElement = geomInstEle as TypeElement;
+         if (typeElement != null)
          {
             if (_visuals == null)
             {
@@ -260,7 +260,7 @@ namespace PelvoTor
                   return;
                }
             }
-            foreach (Representation visual in te._visuals)
+            foreach (Representation visual in typeElement._visuals)
             {
                _visuals.Add(new Representation(visual.GetGeometry(), transform));
             }

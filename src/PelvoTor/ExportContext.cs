@@ -40,9 +40,9 @@ namespace PelvoTor
             m_nodeStack = new Stack<GroupTreeInstance>();
             m_instanceData = new Dictionary<ElementId, GroupTreeInstance>();
             m_stylesToSkip = new Dictionary<ElementId, bool>();
-            LcIFCRCEParameters* a = ExporterStates.GetParameters();
-            m_exportBoundingBox = Module1.ExportBoundingBox(a);
-            m_exportAxes = Module1.ExportAxes(a);
+            LcIFCRCEParameters* parameters = ExporterStates.GetParameters();
+            m_exportBoundingBox = Module1.ExportBoundingBox(parameters);
+            m_exportAxes = Module1.ExportAxes(parameters);
             ClearMaterials();
             GC.KeepAlive(this);
         }
@@ -227,12 +227,12 @@ namespace PelvoTor
             GroupTreeInstance ginstance = new GroupTreeInstance(el, instanceXform);
             m_nodeStack.Push(ginstance);
 
-            GroupTreeInstance it;
+            GroupTreeInstance cached;
             // For a symbol already seen, content is shared and geometry traversal is skipped;
             // m_usingExisting stops OnInstanceEnd from caching this instance again.
-            if (m_instanceData.TryGetValue(symbolId, out it) == found)
+            if (m_instanceData.TryGetValue(symbolId, out cached) == found)
             {
-                ginstance.SetContent(it);
+                ginstance.SetContent(cached);
                 m_usingExisting = true;
                 return RenderNodeAction.Skip;
             }
@@ -292,25 +292,25 @@ namespace PelvoTor
 
         public virtual void OnMaterial(MaterialNode node)
         {
-            ElementId nid = node.MaterialId;
+            ElementId materialId = node.MaterialId;
 
             // Material state is looked up or created only when the id changes; an id that is not a
             // Material falls back to the invalid id and the default material.
-            if (nid != m_currentMaterialId)
+            if (materialId != m_currentMaterialId)
             {
                 Material material = null;
 
-                if (nid != ElementId.InvalidElementId)
+                if (materialId != ElementId.InvalidElementId)
                 {
-                    material = GetMaterial(nid);
+                    material = GetMaterial(materialId);
 
                     if (material == null)
                     {
-                        nid = ElementId.InvalidElementId;
+                        materialId = ElementId.InvalidElementId;
                     }
                 }
 
-                m_currentMaterialId = nid;
+                m_currentMaterialId = materialId;
 
                 var state_set = ExporterStates.GetStates();
                 var state = state_set.GetLcMaterial(material);
@@ -426,12 +426,12 @@ namespace PelvoTor
         /// Writes the geometry handle from the top node, using the current material, into the first
         /// 8 bytes of the caller's stream.
         /// </summary>
-        LcNwcGeometryStream* CreateGeomStream(LcNwcGeometryStream* a)
+        LcNwcGeometryStream* CreateGeomStream(LcNwcGeometryStream* stream)
         {
-            var nodeStack = m_nodeStack.Peek();
+            var instance = m_nodeStack.Peek();
             var material = m_currentMaterial;
-            *(Int64*)(a) = (Int64)nodeStack.AddGeometry(material);
-            return a;
+            *(Int64*)(stream) = (Int64)instance.AddGeometry(material);
+            return stream;
         }
     }
 }

@@ -158,14 +158,14 @@ namespace PelvoTor
         /// Faces are triangulated one at a time so each keeps its own material and graphics style,
         /// and skipping is decided per face.
         /// </summary>
-        void Parse(Solid e, GeometrySet geomSet)
+        void Parse(Solid solid, GeometrySet geomSet)
         {
-            foreach (Face geomObj in e.Faces)
+            foreach (Face face in solid.Faces)
             {
-                if (ShouldSkip(geomObj.GraphicsStyleId))
+                if (ShouldSkip(face.GraphicsStyleId))
                     continue;
-                Mesh mesh = geomObj.Triangulate(this.m_lodFactor);
-                ProcessMesh(mesh, geomObj.MaterialElementId, geomObj.GraphicsStyleId, geomSet);
+                Mesh mesh = face.Triangulate(this.m_lodFactor);
+                ProcessMesh(mesh, face.MaterialElementId, face.GraphicsStyleId, geomSet);
             } // foreach
         }
 

@@ -38,7 +38,7 @@ namespace PelvoTor
                 // the same property nodes.
                 NwProperties element = propertyNodeDictionary.GetNwProperties(id, document);
                 string name = element.GetStringValue("IfcName");
-                string id2 = element.GetStringValue(BuiltInParameter.IFC_GUID);
+                string guid = element.GetStringValue(BuiltInParameter.IFC_GUID);
                 if (name != null)
                 {
                     match = null;
@@ -59,10 +59,10 @@ namespace PelvoTor
                     else
                         m_nameMap.Add(name, group);
                 }
-                if (id2 != null)
+                if (guid != null)
                 {
                     // GUIDs are not ranked: a repeated GUID maps to the last group seen.
-                    m_guidMap[id2] = group;
+                    m_guidMap[guid] = group;
                 }
             }
         }
@@ -183,9 +183,9 @@ namespace PelvoTor
                         string s = new string(LcNwc.LiNwcDataGetWideString(*(long*)containerName.m_data));
                         element.AddProperty("IfcSpatialContainer", s, BuiltInParameterGroup.PG_ANALYSIS_RESULTS);
                     }
-                    string id2 = host.GetStringValue(BuiltInParameter.IFC_GUID);
-                    if (id2 != null)
-                        element.AddProperty("IfcSpatialContainer GUID", id2, BuiltInParameterGroup.PG_ANALYSIS_RESULTS);
+                    string guid = host.GetStringValue(BuiltInParameter.IFC_GUID);
+                    if (guid != null)
+                        element.AddProperty("IfcSpatialContainer GUID", guid, BuiltInParameterGroup.PG_ANALYSIS_RESULTS);
                     GC.KeepAlive(this);
                     return true;
                 }
@@ -213,10 +213,10 @@ namespace PelvoTor
             }
 
             ResolveConnections(container);
-            NamedData h = container.GetValue("Level");
-            if (h != null)
+            NamedData containerLevel = container.GetValue("Level");
+            if (containerLevel != null)
             {
-                element.AddProperty(h.Clone());
+                element.AddProperty(containerLevel.Clone());
                 return true;
             }
 

@@ -50,11 +50,11 @@ namespace PelvoTor
         {
             if (m_types != null)
             {
-                foreach (NativeGroup dptr in m_types.Values)
+                foreach (NativeGroup group in m_types.Values)
                 {
-                    if (dptr != null)
+                    if (group != null)
                     {
-                        dptr.Dispose();
+                        group.Dispose();
                     }
                 }
                 if (m_types is IDisposable)
@@ -64,11 +64,11 @@ namespace PelvoTor
 
             if (m_categories != null)
             {
-                foreach (NativeGroup dptr in m_categories.Values)
+                foreach (NativeGroup group in m_categories.Values)
                 {
-                    if (dptr != null)
+                    if (group != null)
                     {
-                        dptr.Dispose();
+                        group.Dispose();
                     }
                 }
                 if (m_categories is IDisposable)
