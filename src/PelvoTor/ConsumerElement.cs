@@ -357,7 +357,7 @@ namespace PelvoTor
          Int32 size = _visuals.Count;
          foreach (Representation visual in _visuals)
          {
-            if (_children.Count <= 0 && (Int64)size <= 1L)
+            if (_children.Count <= 0 && size <= 1)
             {
                visual.AttachDirect(_node, _transform);
             }

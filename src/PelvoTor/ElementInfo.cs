@@ -24,7 +24,7 @@ namespace PelvoTor
         /// </summary>
         public ElementInfo(Element element)
         {
-            m_id = (int)ElementId.InvalidElementId.IntegerValue;
+            m_id = ElementId.InvalidElementId.IntegerValue;
             m_visibility = eHiddenObjectOption.eOptionOn;
 
             if(element != null)

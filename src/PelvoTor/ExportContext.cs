@@ -95,8 +95,7 @@ namespace PelvoTor
 
         public virtual bool IsCanceled()
         {
-            bool exp_keepgoing = ExporterStates.GetProgress().GetKeepGoing() == true ? true : false;
-            return !exp_keepgoing ? true : false;
+            return !ExporterStates.GetProgress().GetKeepGoing();
         }
 
         /// <summary>
@@ -212,8 +211,6 @@ namespace PelvoTor
 
         public virtual RenderNodeAction OnInstanceBegin(InstanceNode node)
         {
-            const bool found = true;
-
             ElementId symbolId = node.GetSymbolGeometryId().SymbolId;
             Element el = m_document.GetElement(symbolId);
             // An instance whose symbol cannot be resolved clears its parent's children, and the
@@ -230,7 +227,7 @@ namespace PelvoTor
             GroupTreeInstance cached;
             // For a symbol already seen, content is shared and geometry traversal is skipped;
             // m_usingExisting stops OnInstanceEnd from caching this instance again.
-            if (m_instanceData.TryGetValue(symbolId, out cached) == found)
+            if (m_instanceData.TryGetValue(symbolId, out cached))
             {
                 ginstance.SetContent(cached);
                 m_usingExisting = true;

@@ -55,7 +55,7 @@ namespace PelvoTor
         [return: MarshalAs(UnmanagedType.U1)]
         public Boolean IsInstance()
         {
-            return true == m_instance;
+            return m_instance;
         }
         public ConsumerElement GetOwner()
         {

@@ -43,12 +43,11 @@ namespace PelvoTor
         {
             if (m_composite.m_geoms.Count > 0)
                 return true;
-            GroupTree grp = m_instance;
-            if (m_composite != grp)
+            if (m_composite != m_instance)
             {
-                return (grp.m_groups.Count > 1) ? true : false;
+                return m_instance.m_groups.Count > 1;
             }
-            return (grp.m_groups.Count > 0) ? true : false;
+            return m_instance.m_groups.Count > 0;
         }
 
         public string ElementName()
@@ -85,10 +84,9 @@ namespace PelvoTor
         public void ClearChildren()
         {
             GroupTree compositeKeep = null;
-            GroupTree grp = m_instance;
-            if (m_composite != grp)
+            if (m_composite != m_instance)
             {
-                foreach (GroupTree item in grp.m_groups)
+                foreach (GroupTree item in m_instance.m_groups)
                 {
                     if (item != m_composite)
                         continue;

@@ -247,11 +247,9 @@ namespace PelvoTor
                     // native sets stay in step.
                     RecordSetItem(prefix, setHolder.Name(), containerType, nodeGroup);
 
-                    LcNwcNode* nodePtr = node;
                     // The node pointer holds the native handle in its first eight bytes, and that
                     // handle is what the selection set takes.
-                    long tmpPtr = *((long*)nodePtr);
-                    LcNwc.LiNwcSelectionSetAddNode(setHolder.GetHandle(), tmpPtr);
+                    LcNwc.LiNwcSelectionSetAddNode(setHolder.GetHandle(), *((long*)node));
                 }
             }
             GC.KeepAlive(this);
