@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DiagnosticsTimer = System.Diagnostics.Stopwatch;
 using Autodesk.Revit.DB;
 
 using ZalneRex;

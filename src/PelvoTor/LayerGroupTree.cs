@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DiagnosticsTimer = System.Diagnostics.Stopwatch;
 using Autodesk.Revit.DB;
 
 namespace PelvoTor
