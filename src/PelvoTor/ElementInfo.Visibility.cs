@@ -7,7 +7,7 @@ namespace PelvoTor
         /// <summary>
         /// An element whose category is hidden in the view being read is kept, but hidden.
         /// </summary>
-        void isNeedToHide()
+        void HideIfCategoryHidden()
         {
             View view = ExporterStates.GetStates()?.ActiveView();
             if (view != null && m_category_id != ElementId.InvalidElementId.IntegerValue

@@ -80,7 +80,7 @@ namespace PelvoTor
                 // Order matters: buildIFCNames may overwrite m_name and m_type set above, so it
                 // must run after them.
                 buildIFCNames(element);
-                isNeedToHide();
+                HideIfCategoryHidden();
             }
         }
 
