@@ -40,14 +40,11 @@ namespace PelvoTor
         /// </summary>
         private unsafe void Release()
         {
-            LcNwcGroup* p1;
-
             LcNwcGroup* ptr = m_data;
             if (ptr != null)
             {
-                p1 = ptr;
-                LcNwc.LiNwcNodeDestroy(*((long*)p1));
-                LcNwc.delete((void*)p1, 8ul);
+                LcNwc.LiNwcNodeDestroy(*((long*)ptr));
+                LcNwc.delete(ptr, 8ul);
                 m_data = null;
             }
 
@@ -80,25 +77,18 @@ namespace PelvoTor
         /// </summary>
         public unsafe NativeGroup(LcNwcGroup* obj)
         {
-            LcNwcGroup* e1 = (LcNwcGroup*)LcNwc.@new(8);
+            LcNwcGroup* cell = (LcNwcGroup*)LcNwc.@new(8);
             bool ctor_finished = false;
-            LcNwcGroup* e2;
 
             try
             {
-                if (e1 != null)
+                if (cell != null)
                 {
 
-                    LcNwcNode__Handle* h0 = (LcNwcNode__Handle*)(*(long*)obj);
-                    *(long*)e1 = (long)LcNwc.LiNwcNodeCreateRef(h0);
-                    e2 = (LcNwcGroup*)e1;
-                    ctor_finished = true;
+                    LcNwcNode__Handle* handle = (LcNwcNode__Handle*)(*(long*)obj);
+                    *(long*)cell = (long)LcNwc.LiNwcNodeCreateRef(handle);
                 }
-                else
-                {
-                    e2 = null;
-                    ctor_finished = true;
-                }
+                ctor_finished = true;
             }
 
             finally
@@ -106,11 +96,11 @@ namespace PelvoTor
                 // Frees the cell when reference creation throws, so it is not leaked.
                 if (!ctor_finished)
                 {
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
                 }
             }
 
-            m_data = e2;
+            m_data = cell;
 
             GC.KeepAlive(this);
         }
@@ -120,37 +110,27 @@ namespace PelvoTor
         /// </summary>
         public unsafe NativeGroup()
         {
-            LcNwcGroup* e1 = (LcNwcGroup*)LcNwc.@new(8);
+            LcNwcGroup* cell = (LcNwcGroup*)LcNwc.@new(8);
             bool ctor_finished = false;
-            LcNwcGroup* e2;
 
             try
             {
-                if (e1 != null)
+                if (cell != null)
                 {
-                    *(long*)e1 = (long)LcNwc.LiNwcGroupCreate();
-
-                    e2 = (LcNwcGroup*)e1;
-
-                    ctor_finished = true;
+                    *(long*)cell = (long)LcNwc.LiNwcGroupCreate();
                 }
-                else
-                {
-                    e2 = null;
-
-                    ctor_finished = true;
-                }
+                ctor_finished = true;
             }
 
             finally
             {
                 if (!ctor_finished)
                 {
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
                 }
             }
 
-            m_data = e2;
+            m_data = cell;
             GC.KeepAlive(this);
         }
 

@@ -30,49 +30,39 @@ namespace PelvoTor
         /// </summary>
         public unsafe NativeGuid(LcNwcGuid* obj)
         {
-            LcNwcGuid* e1 = (LcNwcGuid*)LcNwc.@new(8);
+            LcNwcGuid* cell = (LcNwcGuid*)LcNwc.@new(8);
             bool ctor_finished = false;
-            LcNwcGuid* e2;
 
             try
             {
-                if (e1 != null)
+                if (cell != null)
                 {
-                    LcNwcGuid__Handle* h0 = (LcNwcGuid__Handle*)(*(long*)obj);
-                    *(long*)e1 = (long)LcNwc.LiNwcGuidCreateCopy(h0);
-                    e2 = (LcNwcGuid*)e1;
-                    ctor_finished = true;
+                    LcNwcGuid__Handle* handle = (LcNwcGuid__Handle*)(*(long*)obj);
+                    *(long*)cell = (long)LcNwc.LiNwcGuidCreateCopy(handle);
                 }
-                else
-                {
-                    e2 = null;
-                    ctor_finished = true;
-                }
+                ctor_finished = true;
             }
 
             finally
             {
                 if (!ctor_finished)
                 {
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
                 }
             }
 
-            m_data = e2;
+            m_data = cell;
 
             GC.KeepAlive(this);
         }
         private unsafe void Release()
         {
-            LcNwcGuid* p1;
-
             LcNwcGuid* ptr = m_data;
             if (ptr != null)
             {
-                p1 = ptr;
                 // GUIDs are released with their own destroy call, not the attribute one.
-                LcNwc.LiNwcGuidDestroy(*((long*)p1));
-                LcNwc.delete((void*)p1, 8ul);
+                LcNwc.LiNwcGuidDestroy(*((long*)ptr));
+                LcNwc.delete(ptr, 8ul);
                 m_data = null;
             }
 

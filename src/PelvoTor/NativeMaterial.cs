@@ -31,14 +31,11 @@ namespace PelvoTor
         /// </summary>
         private unsafe void Release()
         {
-            LcNwcMaterial* p1;
-
             LcNwcMaterial* ptr = m_data;
             if (ptr != null)
             {
-                p1 = ptr;
-                LcNwc.LiNwcAttributeDestroy(*((long*)p1));
-                LcNwc.delete((void*)p1, 8ul);
+                LcNwc.LiNwcAttributeDestroy(*((long*)ptr));
+                LcNwc.delete(ptr, 8ul);
                 m_data = null;
             }
 
@@ -69,35 +66,28 @@ namespace PelvoTor
         /// </summary>
         public unsafe NativeMaterial(LcNwcMaterial* obj)
         {
-            LcNwcMaterial* e1 = (LcNwcMaterial*)LcNwc.@new(8);
+            LcNwcMaterial* cell = (LcNwcMaterial*)LcNwc.@new(8);
             bool ctor_finished = false;
-            LcNwcMaterial* e2;
 
             try
             {
-                if (e1 != null)
+                if (cell != null)
                 {
-                    LcNwcAttribute__Handle* h0 = (LcNwcAttribute__Handle*)(*(long*)obj);
-                    *(long*)e1 = (long)LcNwc.LiNwcAttributeCreateRef(h0);
-                    e2 = (LcNwcMaterial*)e1;
-                    ctor_finished = true;
+                    LcNwcAttribute__Handle* handle = (LcNwcAttribute__Handle*)(*(long*)obj);
+                    *(long*)cell = (long)LcNwc.LiNwcAttributeCreateRef(handle);
                 }
-                else
-                {
-                    e2 = null;
-                    ctor_finished = true;
-                }
+                ctor_finished = true;
             }
 
             finally
             {
                 if (!ctor_finished)
                 {
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
                 }
             }
 
-            m_data = e2;
+            m_data = cell;
 
             GC.KeepAlive(this);
         }

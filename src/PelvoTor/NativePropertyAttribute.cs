@@ -31,35 +31,28 @@ namespace PelvoTor
         /// </summary>
         public unsafe NativePropertyAttribute(LcNwcPropertyAttribute* obj)
         {
-            LcNwcPropertyAttribute* e1 = (LcNwcPropertyAttribute*)LcNwc.@new(8);
+            LcNwcPropertyAttribute* cell = (LcNwcPropertyAttribute*)LcNwc.@new(8);
             bool ctor_finished = false;
-            LcNwcPropertyAttribute* e2;
 
             try
             {
-                if (e1 != null)
+                if (cell != null)
                 {
-                    LcNwcAttribute__Handle* h0 = (LcNwcAttribute__Handle*)(*(long*)obj);
-                    *(long*)e1 = (long)LcNwc.LiNwcAttributeCreateRef(h0);
-                    e2 = (LcNwcPropertyAttribute*)e1;
-                    ctor_finished = true;
+                    LcNwcAttribute__Handle* handle = (LcNwcAttribute__Handle*)(*(long*)obj);
+                    *(long*)cell = (long)LcNwc.LiNwcAttributeCreateRef(handle);
                 }
-                else
-                {
-                    e2 = null;
-                    ctor_finished = true;
-                }
+                ctor_finished = true;
             }
 
             finally
             {
                 if (!ctor_finished)
                 {
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
                 }
             }
 
-            m_data = e2;
+            m_data = cell;
 
             GC.KeepAlive(this);
         }
@@ -69,14 +62,11 @@ namespace PelvoTor
         /// </summary>
         private unsafe void Release()
         {
-            LcNwcPropertyAttribute* p1;
-
             LcNwcPropertyAttribute* ptr = m_data;
             if (ptr != null)
             {
-                p1 = ptr;
-                LcNwc.LiNwcAttributeDestroy(*((long*)p1));
-                LcNwc.delete((void*)p1, 8ul);
+                LcNwc.LiNwcAttributeDestroy(*((long*)ptr));
+                LcNwc.delete(ptr, 8ul);
                 m_data = null;
             }
 

@@ -30,35 +30,28 @@ namespace PelvoTor
         /// </summary>
         public unsafe NativeTransform(LcNwcTransform* obj)
         {
-            LcNwcTransform* e1 = (LcNwcTransform*)LcNwc.@new(8);
+            LcNwcTransform* cell = (LcNwcTransform*)LcNwc.@new(8);
             bool ctor_finished = false;
-            LcNwcTransform* e2;
 
             try
             {
-                if (e1 != null)
+                if (cell != null)
                 {
-                    LcNwcAttribute__Handle* h0 = (LcNwcAttribute__Handle*)(*(long*)obj);
-                    *(long*)e1 = (long)LcNwc.LiNwcAttributeCreateRef(h0);
-                    e2 = (LcNwcTransform*)e1;
-                    ctor_finished = true;
+                    LcNwcAttribute__Handle* handle = (LcNwcAttribute__Handle*)(*(long*)obj);
+                    *(long*)cell = (long)LcNwc.LiNwcAttributeCreateRef(handle);
                 }
-                else
-                {
-                    e2 = null;
-                    ctor_finished = true;
-                }
+                ctor_finished = true;
             }
 
             finally
             {
                 if (!ctor_finished)
                 {
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
                 }
             }
 
-            m_data = e2;
+            m_data = cell;
 
             GC.KeepAlive(this);
         }
@@ -67,14 +60,11 @@ namespace PelvoTor
         /// </summary>
         private unsafe void Release()
         {
-            LcNwcTransform* p1;
-
             LcNwcTransform* ptr = m_data;
             if (ptr != null)
             {
-                p1 = ptr;
-                LcNwc.LiNwcAttributeDestroy(*((long*)p1));
-                LcNwc.delete((void*)p1, 8ul);
+                LcNwc.LiNwcAttributeDestroy(*((long*)ptr));
+                LcNwc.delete(ptr, 8ul);
                 m_data = null;
             }
 

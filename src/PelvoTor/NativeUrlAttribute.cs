@@ -25,14 +25,11 @@ namespace PelvoTor
         /// </summary>
         private unsafe void Release()
         {
-            LcNwcURLAttribute* p1;
-
             LcNwcURLAttribute* ptr = m_data;
             if (ptr != null)
             {
-                p1 = ptr;
-                LcNwc.LiNwcAttributeDestroy(*((long*)p1));
-                LcNwc.delete((void*)p1, 8ul);
+                LcNwc.LiNwcAttributeDestroy(*((long*)ptr));
+                LcNwc.delete(ptr, 8ul);
                 m_data = null;
             }
 
@@ -59,20 +56,20 @@ namespace PelvoTor
         /// </summary>
         public unsafe NativeUrlAttribute(LcNwcURLAttribute* obj)
         {
-            LcNwcURLAttribute* e1 = (LcNwcURLAttribute*)LcNwc.@new(8);
+            LcNwcURLAttribute* cell = (LcNwcURLAttribute*)LcNwc.@new(8);
             bool ctor_finished = false;
             try
             {
-                if (e1 != null)
-                    *(long*)e1 = (long)LcNwc.LiNwcAttributeCreateRef((LcNwcAttribute__Handle*)(*(long*)obj));
+                if (cell != null)
+                    *(long*)cell = (long)LcNwc.LiNwcAttributeCreateRef((LcNwcAttribute__Handle*)(*(long*)obj));
                 ctor_finished = true;
             }
             finally
             {
                 if (!ctor_finished)
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
             }
-            m_data = e1;
+            m_data = cell;
             GC.KeepAlive(this);
         }
         public void Dispose()
