@@ -216,12 +216,11 @@ namespace PelvoTor
         {
             if (_rvtUnits.GetFormatOptions(specTypeId).CanHaveSymbol())
             {
-                var symbol = Autodesk.Revit.DB.FormatOptions.GetValidSymbols(unitsTypeId);
-                foreach (var validSpecTypeId in symbol)
+                var symbols = Autodesk.Revit.DB.FormatOptions.GetValidSymbols(unitsTypeId);
+                foreach (var symbolTypeId in symbols)
                 {
-                    if (!string.IsNullOrEmpty(validSpecTypeId.TypeId))
+                    if (!string.IsNullOrEmpty(symbolTypeId.TypeId))
                     {
-                        var symbolTypeId = validSpecTypeId;
                         string symbolLabel = Autodesk.Revit.DB.LabelUtils.GetLabelForSymbol(symbolTypeId);
                         string separator = " ";
                         string ret = $"{value}{separator}{symbolLabel}";

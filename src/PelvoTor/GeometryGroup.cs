@@ -252,21 +252,21 @@ namespace PelvoTor
         /// </summary>
         GroupTree LayerGroupForElement(IfcProperties ifcProps, Element elem, Dictionary<ElementId, LayerGroupTree> level_group)
         {
-            ElementId elemId = ElementId.InvalidElementId;
+            ElementId levelId = ElementId.InvalidElementId;
             LayerGroupTree layerGroup = null;
-            elemId = ElementId.InvalidElementId;
+            levelId = ElementId.InvalidElementId;
             if (elem.LevelId != ElementId.InvalidElementId)
-                elemId = elem.LevelId;
-            if (elemId == ElementId.InvalidElementId && ifcProps != null)
+                levelId = elem.LevelId;
+            if (levelId == ElementId.InvalidElementId && ifcProps != null)
             {
-                elemId = ifcProps.GetLevelId(elem);
+                levelId = ifcProps.GetLevelId(elem);
             }
             layerGroup = null;
-            if (!level_group.TryGetValue(elemId, out layerGroup))
+            if (!level_group.TryGetValue(levelId, out layerGroup))
             {
                 Document doc = elem.Document;
-                layerGroup = new LayerGroupTree(doc.GetElement(elemId), doc);
-                level_group.Add(elemId, layerGroup);
+                layerGroup = new LayerGroupTree(doc.GetElement(levelId), doc);
+                level_group.Add(levelId, layerGroup);
             }
             return layerGroup;
         }

@@ -191,9 +191,9 @@ namespace PelvoTor
         {
             for (char c = NextChar(); c != '\0'; )
             {
-                char c0 = c;
+                char previous = c;
                 c = NextChar();
-                if (c0 == '*' && c == '/')
+                if (previous == '*' && c == '/')
                 {
                     return true;
                 }
@@ -236,15 +236,15 @@ namespace PelvoTor
         /// </summary>
         private void ParseHeader_Description()
         {
-            char c0;
+            char separator;
 
             List<string> items = ParseStringList();
 
             string description = string.Join(", ", items);
             Description = description;
 
-            c0 = NextCharConsumeComments();
-            if (c0 != ',')
+            separator = NextCharConsumeComments();
+            if (separator != ',')
             {
                 throw new Exception();
             }
@@ -259,13 +259,13 @@ namespace PelvoTor
         /// </summary>
         private void ParseHeader_Name()
         {
-            char c0;
+            char separator;
 
             string name = ParseString();
             Name = name;
 
-            c0 = NextCharConsumeComments();
-            if (c0 != ',')
+            separator = NextCharConsumeComments();
+            if (separator != ',')
             {
                 throw new Exception();
             }
@@ -273,8 +273,8 @@ namespace PelvoTor
             // TimeStamp
             string timestr = ParseString();
 
-            c0 = NextCharConsumeComments();
-            if (c0 != ',')
+            separator = NextCharConsumeComments();
+            if (separator != ',')
             {
                 throw new Exception();
             }
@@ -285,8 +285,8 @@ namespace PelvoTor
             string author = string.Join(", ", authorItems);
             Author = author;
 
-            c0 = NextCharConsumeComments();
-            if (c0 != ',')
+            separator = NextCharConsumeComments();
+            if (separator != ',')
             {
                 throw new Exception();
             }
@@ -297,8 +297,8 @@ namespace PelvoTor
             string org = string.Join(", ", orgItems);
             Organization = org;
 
-            c0 = NextCharConsumeComments();
-            if (c0 != ',')
+            separator = NextCharConsumeComments();
+            if (separator != ',')
             {
                 throw new Exception();
             }
@@ -307,8 +307,8 @@ namespace PelvoTor
             string preprocessor = ParseString();
             PreprocessorVersion = preprocessor;
 
-            c0 = NextCharConsumeComments();
-            if (c0 != ',')
+            separator = NextCharConsumeComments();
+            if (separator != ',')
             {
                 throw new Exception();
             }
@@ -317,8 +317,8 @@ namespace PelvoTor
             string origsys = ParseString();
             OriginatingSystem = origsys;
 
-            c0 = NextCharConsumeComments();
-            if (c0 != ',')
+            separator = NextCharConsumeComments();
+            if (separator != ',')
             {
                 throw new Exception();
             }

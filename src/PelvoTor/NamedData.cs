@@ -135,12 +135,12 @@ namespace PelvoTor
       /// </summary>
       public static string BuildInternalName(Definition def)
       {
-         InternalDefinition id = def as InternalDefinition;
-         if (id != null)
+         InternalDefinition internalDef = def as InternalDefinition;
+         if (internalDef != null)
          {
-            if (id.BuiltInParameter != BuiltInParameter.INVALID)
+            if (internalDef.BuiltInParameter != BuiltInParameter.INVALID)
             {
-               return BuildInternalName(id.BuiltInParameter);
+               return BuildInternalName(internalDef.BuiltInParameter);
             }
          }
          if (def.ParameterGroup != BuiltInParameterGroup.INVALID)
