@@ -254,14 +254,12 @@ namespace PelvoTor
         {
             ElementId levelId = ElementId.InvalidElementId;
             LayerGroupTree layerGroup = null;
-            levelId = ElementId.InvalidElementId;
             if (elem.LevelId != ElementId.InvalidElementId)
                 levelId = elem.LevelId;
             if (levelId == ElementId.InvalidElementId && ifcProps != null)
             {
                 levelId = ifcProps.GetLevelId(elem);
             }
-            layerGroup = null;
             if (!level_group.TryGetValue(levelId, out layerGroup))
             {
                 Document doc = elem.Document;

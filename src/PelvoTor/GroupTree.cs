@@ -169,7 +169,7 @@ namespace PelvoTor
 						foreach (var g in m_geoms)
 						{
 							if (g != null)
-								((IDisposable)g).Dispose();
+								g.Dispose();
 						}
 						m_geoms.Clear();
 					}
@@ -252,12 +252,12 @@ namespace PelvoTor
 				//dispose managed state(managed objects).
 				if (m_groups != null)
 				{
-					m_groups.ToList().ForEach(p => { if (p != null) ((IDisposable)p).Dispose(); });
+					m_groups.ToList().ForEach(p => { if (p != null) p.Dispose(); });
 					if (m_groups is IDisposable) ((IDisposable)m_groups).Dispose();
 					m_groups = null;
 				}
 				if (m_geoms != null) {
-					m_geoms.ForEach(p => { if (p != null) ((IDisposable)p).Dispose(); }); 
+					m_geoms.ForEach(p => { if (p != null) p.Dispose(); }); 
 					if (m_geoms is IDisposable) ((IDisposable)m_geoms).Dispose();
 					m_geoms = null; }
 				DestroyShallow();

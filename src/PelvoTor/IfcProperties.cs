@@ -318,7 +318,6 @@ namespace PelvoTor
         {
             GroupTree group = null;
             string guidString = new string(LcNwc.LiNwcDataGetWideString(*(long*)eleGuid.m_data));
-            group = null;
             if (m_guidMap.TryGetValue(guidString, out group))
             {
                 ElementId id = new ElementId(group.GetElementInfo().GetId());
