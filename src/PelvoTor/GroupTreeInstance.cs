@@ -14,7 +14,7 @@ namespace PelvoTor
         private GroupTree m_instance;
         private GeometrySet m_geoms;
         /// <summary>
-        /// Without a transform it is the instance itself; SetTransform presumably sets it to a
+        /// Without a transform it is the instance itself; SetTransform sets it to a new first
         /// child group.
         /// </summary>
         private GroupTree m_composite; // always 1st node in m_instance
