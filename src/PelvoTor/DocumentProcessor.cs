@@ -70,7 +70,7 @@ namespace PelvoTor
                     {
                         Element element = ElementOf(tree);
                         if (element != null && tree.AddToLevel())
-                            ((LayerGroupTree)LayerGroupForElement(ifcProps, element, m_level_to_group)).Add(tree);
+                            LayerGroupForElement(ifcProps, element, m_level_to_group).Add(tree);
                         else
                         {
                             NativeGroup built = tree.Build(m_document);

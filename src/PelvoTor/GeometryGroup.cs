@@ -250,7 +250,7 @@ namespace PelvoTor
         /// no level share one group keyed by the invalid id, created with whatever GetElement
         /// returns for it.
         /// </summary>
-        GroupTree LayerGroupForElement(IfcProperties ifcProps, Element elem, Dictionary<ElementId, LayerGroupTree> level_group)
+        LayerGroupTree LayerGroupForElement(IfcProperties ifcProps, Element elem, Dictionary<ElementId, LayerGroupTree> level_group)
         {
             ElementId levelId = ElementId.InvalidElementId;
             LayerGroupTree layerGroup = null;
