@@ -54,16 +54,11 @@ namespace PelvoTor
 
         public unsafe bool IsValid()
         {
-            uint ret;
             // Dereferences m_data without a null check, so only call this while the cell is
             // allocated.
-            if ((*((long*)m_data)) != 0)
-
-                ret = 1;
-            else
-                ret = 0;
+            bool valid = *((long*)m_data) != 0;
             GC.KeepAlive(this);
-            return ret != 0;
+            return valid;
         }
 
         public unsafe LcNwcGroup* Instance()

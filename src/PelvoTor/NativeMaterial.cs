@@ -45,15 +45,10 @@ namespace PelvoTor
 
         public unsafe bool IsValid()
         {
-            uint ret;
             // Reads through m_data without a null check, so it must not be called after Dispose.
-            if ((*((long*)m_data)) != 0)
-
-                ret = 1;
-            else
-                ret = 0;
+            bool valid = *((long*)m_data) != 0;
             GC.KeepAlive(this);
-            return ret != 0;
+            return valid;
         }
 
         public unsafe LcNwcMaterial* Instance()

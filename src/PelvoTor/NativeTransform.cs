@@ -74,14 +74,9 @@ namespace PelvoTor
 
         public unsafe bool IsValid()
         {
-            uint ret;
-            if ((*((long*)m_data)) != 0)
-
-                ret = 1;
-            else
-                ret = 0;
+            bool valid = *((long*)m_data) != 0;
             GC.KeepAlive(this);
-            return ret != 0;
+            return valid;
         }
 
         public unsafe LcNwcTransform* Instance() { return m_data; }

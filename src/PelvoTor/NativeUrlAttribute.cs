@@ -39,14 +39,9 @@ namespace PelvoTor
 
         public unsafe bool IsValid()
         {
-            uint ret;
-            if ((*((long*)m_data)) != 0)
-
-                ret = 1;
-            else
-                ret = 0;
+            bool valid = *((long*)m_data) != 0;
             GC.KeepAlive(this);
-            return ret != 0;
+            return valid;
         }
 
         public unsafe LcNwcURLAttribute* Instance() { return m_data; }
