@@ -24,7 +24,7 @@ namespace PelvoTor
         /// </summary>
         public ElementInfo(Element element)
         {
-            m_id = (int)ElementId.InvalidElementId.IntegerValue;
+            m_id = ElementId.InvalidElementId.IntegerValue;
             m_visibility = eHiddenObjectOption.eOptionOn;
 
             if(element != null)
@@ -80,7 +80,7 @@ namespace PelvoTor
                 // Order matters: buildIFCNames may overwrite m_name and m_type set above, so it
                 // must run after them.
                 buildIFCNames(element);
-                isNeedToHide();
+                HideIfCategoryHidden();
             }
         }
 

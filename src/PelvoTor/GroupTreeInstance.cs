@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DiagnosticsTimer = System.Diagnostics.Stopwatch;
 using Autodesk.Revit.DB;
 
 using ZalneRex;
@@ -15,7 +14,7 @@ namespace PelvoTor
         private GroupTree m_instance;
         private GeometrySet m_geoms;
         /// <summary>
-        /// Without a transform it is the instance itself; SetTransform presumably sets it to a
+        /// Without a transform it is the instance itself; SetTransform sets it to a new first
         /// child group.
         /// </summary>
         private GroupTree m_composite; // always 1st node in m_instance
@@ -43,12 +42,11 @@ namespace PelvoTor
         {
             if (m_composite.m_geoms.Count > 0)
                 return true;
-            GroupTree grp = m_instance;
-            if (m_composite != grp)
+            if (m_composite != m_instance)
             {
-                return (grp.m_groups.Count > 1) ? true : false;
+                return m_instance.m_groups.Count > 1;
             }
-            return (grp.m_groups.Count > 0) ? true : false;
+            return m_instance.m_groups.Count > 0;
         }
 
         public string ElementName()
@@ -85,10 +83,9 @@ namespace PelvoTor
         public void ClearChildren()
         {
             GroupTree compositeKeep = null;
-            GroupTree grp = m_instance;
-            if (m_composite != grp)
+            if (m_composite != m_instance)
             {
-                foreach (GroupTree item in grp.m_groups)
+                foreach (GroupTree item in m_instance.m_groups)
                 {
                     if (item != m_composite)
                         continue;

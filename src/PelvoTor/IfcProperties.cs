@@ -38,7 +38,7 @@ namespace PelvoTor
                 // the same property nodes.
                 NwProperties element = propertyNodeDictionary.GetNwProperties(id, document);
                 string name = element.GetStringValue("IfcName");
-                string id2 = element.GetStringValue(BuiltInParameter.IFC_GUID);
+                string guid = element.GetStringValue(BuiltInParameter.IFC_GUID);
                 if (name != null)
                 {
                     match = null;
@@ -59,17 +59,17 @@ namespace PelvoTor
                     else
                         m_nameMap.Add(name, group);
                 }
-                if (id2 != null)
+                if (guid != null)
                 {
                     // GUIDs are not ranked: a repeated GUID maps to the last group seen.
-                    m_guidMap[id2] = group;
+                    m_guidMap[guid] = group;
                 }
             }
         }
 
         #region IDisposable Members
 
-        private void Dispose2()
+        private void ReleaseSavedSets()
         {
             foreach (SavedSetHolder item in m_saved_sets.Values)
             {
@@ -131,7 +131,7 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                ReleaseSavedSets();
             }
             else
             {
@@ -183,9 +183,9 @@ namespace PelvoTor
                         string s = new string(LcNwc.LiNwcDataGetWideString(*(long*)containerName.m_data));
                         element.AddProperty("IfcSpatialContainer", s, BuiltInParameterGroup.PG_ANALYSIS_RESULTS);
                     }
-                    string id2 = host.GetStringValue(BuiltInParameter.IFC_GUID);
-                    if (id2 != null)
-                        element.AddProperty("IfcSpatialContainer GUID", id2, BuiltInParameterGroup.PG_ANALYSIS_RESULTS);
+                    string guid = host.GetStringValue(BuiltInParameter.IFC_GUID);
+                    if (guid != null)
+                        element.AddProperty("IfcSpatialContainer GUID", guid, BuiltInParameterGroup.PG_ANALYSIS_RESULTS);
                     GC.KeepAlive(this);
                     return true;
                 }
@@ -213,10 +213,10 @@ namespace PelvoTor
             }
 
             ResolveConnections(container);
-            NamedData h = container.GetValue("Level");
-            if (h != null)
+            NamedData containerLevel = container.GetValue("Level");
+            if (containerLevel != null)
             {
-                element.AddProperty(h.Clone());
+                element.AddProperty(containerLevel.Clone());
                 return true;
             }
 
@@ -247,11 +247,9 @@ namespace PelvoTor
                     // native sets stay in step.
                     RecordSetItem(prefix, setHolder.Name(), containerType, nodeGroup);
 
-                    LcNwcNode* nodePtr = node;
                     // The node pointer holds the native handle in its first eight bytes, and that
                     // handle is what the selection set takes.
-                    long tmpPtr = *((long*)nodePtr);
-                    LcNwc.LiNwcSelectionSetAddNode(setHolder.GetHandle(), tmpPtr);
+                    LcNwc.LiNwcSelectionSetAddNode(setHolder.GetHandle(), *((long*)node));
                 }
             }
             GC.KeepAlive(this);
@@ -320,7 +318,6 @@ namespace PelvoTor
         {
             GroupTree group = null;
             string guidString = new string(LcNwc.LiNwcDataGetWideString(*(long*)eleGuid.m_data));
-            group = null;
             if (m_guidMap.TryGetValue(guidString, out group))
             {
                 ElementId id = new ElementId(group.GetElementInfo().GetId());

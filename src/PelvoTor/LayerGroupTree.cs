@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DiagnosticsTimer = System.Diagnostics.Stopwatch;
 using Autodesk.Revit.DB;
 
 namespace PelvoTor
@@ -37,24 +36,24 @@ namespace PelvoTor
 
         #region Dispose
 
-        private void Dispose2()
+        private void Destroy()
         {
-            Dispose3();
+            ReleaseGroups();
         }
 
         /// <summary>
         /// Disposes every native group in both maps and clears the fields to null, so a second call
         /// does nothing.
         /// </summary>
-        private void Dispose3()
+        private void ReleaseGroups()
         {
             if (m_types != null)
             {
-                foreach (NativeGroup dptr in m_types.Values)
+                foreach (NativeGroup group in m_types.Values)
                 {
-                    if (dptr != null)
+                    if (group != null)
                     {
-                        dptr.Dispose();
+                        group.Dispose();
                     }
                 }
                 if (m_types is IDisposable)
@@ -64,11 +63,11 @@ namespace PelvoTor
 
             if (m_categories != null)
             {
-                foreach (NativeGroup dptr in m_categories.Values)
+                foreach (NativeGroup group in m_categories.Values)
                 {
-                    if (dptr != null)
+                    if (group != null)
                     {
-                        dptr.Dispose();
+                        group.Dispose();
                     }
                 }
                 if (m_categories is IDisposable)
@@ -89,7 +88,7 @@ namespace PelvoTor
             {
                 try
                 {
-                    Dispose2();
+                    Destroy();
                 }
                 finally
                 {
@@ -100,7 +99,7 @@ namespace PelvoTor
             {
                 try
                 {
-                    Dispose3();
+                    ReleaseGroups();
                 }
                 finally
                 {

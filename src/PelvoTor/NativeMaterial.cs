@@ -13,11 +13,11 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                Release();
             }
             else
             {
-                Dispose2();
+                Release();
             }
         }
         public void Dispose()
@@ -29,16 +29,13 @@ namespace PelvoTor
         /// Destroys the attribute reference before freeing the cell that holds it; m_data is
         /// cleared so this runs once.
         /// </summary>
-        private unsafe void Dispose2()
+        private unsafe void Release()
         {
-            LcNwcMaterial* p1;
-
             LcNwcMaterial* ptr = m_data;
             if (ptr != null)
             {
-                p1 = ptr;
-                LcNwc.LiNwcAttributeDestroy(*((long*)p1));
-                LcNwc.delete((void*)p1, 8ul);
+                LcNwc.LiNwcAttributeDestroy(*((long*)ptr));
+                LcNwc.delete(ptr, 8ul);
                 m_data = null;
             }
 
@@ -48,15 +45,10 @@ namespace PelvoTor
 
         public unsafe bool IsValid()
         {
-            uint ret;
             // Reads through m_data without a null check, so it must not be called after Dispose.
-            if ((*((long*)m_data)) != 0)
-
-                ret = 1;
-            else
-                ret = 0;
+            bool valid = *((long*)m_data) != 0;
             GC.KeepAlive(this);
-            return ret != 0;
+            return valid;
         }
 
         public unsafe LcNwcMaterial* Instance()
@@ -69,35 +61,28 @@ namespace PelvoTor
         /// </summary>
         public unsafe NativeMaterial(LcNwcMaterial* obj)
         {
-            LcNwcMaterial* e1 = (LcNwcMaterial*)LcNwc.@new(8);
+            LcNwcMaterial* cell = (LcNwcMaterial*)LcNwc.@new(8);
             bool ctor_finished = false;
-            LcNwcMaterial* e2;
 
             try
             {
-                if (e1 != null)
+                if (cell != null)
                 {
-                    LcNwcAttribute__Handle* h0 = (LcNwcAttribute__Handle*)(*(long*)obj);
-                    *(long*)e1 = (long)LcNwc.LiNwcAttributeCreateRef(h0);
-                    e2 = (LcNwcMaterial*)e1;
-                    ctor_finished = true;
+                    LcNwcAttribute__Handle* handle = (LcNwcAttribute__Handle*)(*(long*)obj);
+                    *(long*)cell = (long)LcNwc.LiNwcAttributeCreateRef(handle);
                 }
-                else
-                {
-                    e2 = null;
-                    ctor_finished = true;
-                }
+                ctor_finished = true;
             }
 
             finally
             {
                 if (!ctor_finished)
                 {
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
                 }
             }
 
-            m_data = e2;
+            m_data = cell;
 
             GC.KeepAlive(this);
         }

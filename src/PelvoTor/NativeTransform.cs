@@ -13,11 +13,11 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                Release();
             }
             else
             {
-                Dispose2();
+                Release();
             }
         }
         public void Dispose()
@@ -26,55 +26,45 @@ namespace PelvoTor
             GC.SuppressFinalize(this);
         }
         /// <summary>
-        /// Holds its own reference to the transform attribute, released in Dispose2.
+        /// Holds its own reference to the transform attribute, released on Dispose.
         /// </summary>
         public unsafe NativeTransform(LcNwcTransform* obj)
         {
-            LcNwcTransform* e1 = (LcNwcTransform*)LcNwc.@new(8);
+            LcNwcTransform* cell = (LcNwcTransform*)LcNwc.@new(8);
             bool ctor_finished = false;
-            LcNwcTransform* e2;
 
             try
             {
-                if (e1 != null)
+                if (cell != null)
                 {
-                    LcNwcAttribute__Handle* h0 = (LcNwcAttribute__Handle*)(*(long*)obj);
-                    *(long*)e1 = (long)LcNwc.LiNwcAttributeCreateRef(h0);
-                    e2 = (LcNwcTransform*)e1;
-                    ctor_finished = true;
+                    LcNwcAttribute__Handle* handle = (LcNwcAttribute__Handle*)(*(long*)obj);
+                    *(long*)cell = (long)LcNwc.LiNwcAttributeCreateRef(handle);
                 }
-                else
-                {
-                    e2 = null;
-                    ctor_finished = true;
-                }
+                ctor_finished = true;
             }
 
             finally
             {
                 if (!ctor_finished)
                 {
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
                 }
             }
 
-            m_data = e2;
+            m_data = cell;
 
             GC.KeepAlive(this);
         }
         /// <summary>
         /// Destroys the reference, then frees the eight-byte cell; running it again does nothing.
         /// </summary>
-        private unsafe void Dispose2()
+        private unsafe void Release()
         {
-            LcNwcTransform* p1;
-
             LcNwcTransform* ptr = m_data;
             if (ptr != null)
             {
-                p1 = ptr;
-                LcNwc.LiNwcAttributeDestroy(*((long*)p1));
-                LcNwc.delete((void*)p1, 8ul);
+                LcNwc.LiNwcAttributeDestroy(*((long*)ptr));
+                LcNwc.delete(ptr, 8ul);
                 m_data = null;
             }
 
@@ -84,14 +74,9 @@ namespace PelvoTor
 
         public unsafe bool IsValid()
         {
-            uint ret;
-            if ((*((long*)m_data)) != 0)
-
-                ret = 1;
-            else
-                ret = 0;
+            bool valid = *((long*)m_data) != 0;
             GC.KeepAlive(this);
-            return ret != 0;
+            return valid;
         }
 
         public unsafe LcNwcTransform* Instance() { return m_data; }

@@ -13,26 +13,23 @@ namespace PelvoTor
         {
             if (explicitDispose)
             {
-                Dispose2();
+                Release();
             }
             else
             {
-                Dispose2();
+                Release();
             }
         }
         /// <summary>
         /// Releases the attribute and its cell once; a null m_data skips the work.
         /// </summary>
-        private unsafe void Dispose2()
+        private unsafe void Release()
         {
-            LcNwcURLAttribute* p1;
-
             LcNwcURLAttribute* ptr = m_data;
             if (ptr != null)
             {
-                p1 = ptr;
-                LcNwc.LiNwcAttributeDestroy(*((long*)p1));
-                LcNwc.delete((void*)p1, 8ul);
+                LcNwc.LiNwcAttributeDestroy(*((long*)ptr));
+                LcNwc.delete(ptr, 8ul);
                 m_data = null;
             }
 
@@ -42,37 +39,32 @@ namespace PelvoTor
 
         public unsafe bool IsValid()
         {
-            uint ret;
-            if ((*((long*)m_data)) != 0)
-
-                ret = 1;
-            else
-                ret = 0;
+            bool valid = *((long*)m_data) != 0;
             GC.KeepAlive(this);
-            return ret != 0;
+            return valid;
         }
 
         public unsafe LcNwcURLAttribute* Instance() { return m_data; }
 
         /// <summary>
-        /// Holds its own reference to the URL attribute, released in Dispose2.
+        /// Holds its own reference to the URL attribute, released on Dispose.
         /// </summary>
         public unsafe NativeUrlAttribute(LcNwcURLAttribute* obj)
         {
-            LcNwcURLAttribute* e1 = (LcNwcURLAttribute*)LcNwc.@new(8);
+            LcNwcURLAttribute* cell = (LcNwcURLAttribute*)LcNwc.@new(8);
             bool ctor_finished = false;
             try
             {
-                if (e1 != null)
-                    *(long*)e1 = (long)LcNwc.LiNwcAttributeCreateRef((LcNwcAttribute__Handle*)(*(long*)obj));
+                if (cell != null)
+                    *(long*)cell = (long)LcNwc.LiNwcAttributeCreateRef((LcNwcAttribute__Handle*)(*(long*)obj));
                 ctor_finished = true;
             }
             finally
             {
                 if (!ctor_finished)
-                    LcNwc.delete(e1, 8ul);
+                    LcNwc.delete(cell, 8ul);
             }
-            m_data = e1;
+            m_data = cell;
             GC.KeepAlive(this);
         }
         public void Dispose()
